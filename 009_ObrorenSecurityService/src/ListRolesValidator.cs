@@ -1,0 +1,21 @@
+using Obroren.Abstractions;
+using Obroren.Base;
+using Obroren.Common;
+using System;
+using System.Net;
+using ObrorenResources = Obroren.Base.Properties.Resources;
+
+namespace Obroren.SecurityService {
+    internal class ListRolesValidator : ISecurityValidator
+    {
+        public UserAction UserAction => UserAction.ListRoles;
+
+        public void Invoke(UserInfo user, Func<UserInfo, bool> hasAdministrativeRole)
+        {
+            // Any caller other than the guest may list roles; administrator rights are not checked
+            // here.
+            if (user.IsGuest())
+                throw new ObrorenException(HttpStatusCode.Unauthorized, AppErrorCode.NoError, ObrorenResources.AccessForbiddenForListingResource);
+        }
+    }
+}
