@@ -13,7 +13,7 @@ namespace Obroren.Types {
 	[Serializable]
 	[System.Text.Json.Serialization.JsonConverter(typeof(Dotnet_StringJsonConverter))]
 	[Newtonsoft.Json.JsonConverter(typeof(NewtonSoft_StringJsonConverter<UserId>))]
-    public struct UserId : IEquatable<string>, ISerializable {
+    public partial struct UserId : IEquatable<string>, ISerializable {
 		private readonly string _value;
 
         /// <summary>
@@ -76,8 +76,8 @@ namespace Obroren.Types {
 		/// </summary>
 		/// <returns>The hash code.</returns>
 		public override int GetHashCode() {
-			// A default instance holds null, so this throws.
-			return _value.GetHashCode();
+			// Case is ignored, so ids that are == land in the same dictionary bucket.
+			return StringComparer.OrdinalIgnoreCase.GetHashCode(ToString());
 		}	
 		
 		/// <summary>

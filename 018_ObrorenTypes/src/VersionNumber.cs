@@ -28,9 +28,9 @@ namespace Obroren.Types
 
         public VersionNumber(int major, int minor, int revision)
         {
-            if (major < 0 && major > 999) throw new ArgumentOutOfRangeException(nameof(major), "must be in range 0 - 999");
-            if (minor < 0 && minor > 999) throw new ArgumentOutOfRangeException(nameof(minor), "must be in range 0 - 999");
-            if (revision < 0 && revision > 999) throw new ArgumentOutOfRangeException(nameof(revision), "must be in range 0 - 999");
+            if (major < 0 || major > 999) throw new ArgumentOutOfRangeException(nameof(major), "must be in range 0 - 999");
+            if (minor < 0 || minor > 999) throw new ArgumentOutOfRangeException(nameof(minor), "must be in range 0 - 999");
+            if (revision < 0 || revision > 999) throw new ArgumentOutOfRangeException(nameof(revision), "must be in range 0 - 999");
 
             _major = major;
             _minor = minor;
@@ -99,7 +99,7 @@ namespace Obroren.Types
             {
                 return false;
             }
-            if (major < 0 && major > 999)
+            if (major < 0 || major > 999)
             {
                 return false;
             }
@@ -109,7 +109,7 @@ namespace Obroren.Types
                 {
                     return false;
                 }
-                if (minor < 0 && minor > 999)
+                if (minor < 0 || minor > 999)
                 {
                     return false;
                 }
@@ -120,7 +120,7 @@ namespace Obroren.Types
                 {
                     return false;
                 }
-                if (revision < 0 && revision > 999)
+                if (revision < 0 || revision > 999)
                 {
                     return false;
                 }
