@@ -39,6 +39,11 @@ public enum RepositoryFeature
     SetReadOnlyAttribute,
     ReadReadOnlyAttribute,
     Restore,
-
+    // Appended after Restore: the numbers are the ids stored in repository feature lists.
+    Workspace,
+    ResourceExchange,
+    CutOffPropertyGet,
+    CutOffPropertySet,
+    CutOffPropertyDelete,
 }
 // ReSharper restore InconsistentNaming

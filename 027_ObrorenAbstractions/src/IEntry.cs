@@ -1,5 +1,5 @@
 using System;
-using Obroren.Common;
+using Obroren.Types;
 
 namespace Obroren.Abstractions
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Obroren.Common;
+using Obroren.Types;
 
 namespace Obroren.Abstractions
 {

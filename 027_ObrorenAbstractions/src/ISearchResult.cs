@@ -1,4 +1,4 @@
-using Obroren.Common;
+using Obroren.Types;
 
 namespace Obroren.Abstractions
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Obroren.Common;
+using Obroren.Types;
 using LanguageExt.Common;
 
 namespace Obroren.Abstractions

@@ -46,6 +46,12 @@ public class Result<TValue>
     private readonly Exception? _error;
     private readonly bool _isSuccess;
     public bool IsSuccess => _isSuccess;
+    public bool IsFailure => !_isSuccess;
+
+    /// <summary>
+    /// The value of a success; on failure it throws as ValueOrThrow does.
+    /// </summary>
+    public TValue Value => ValueOrThrow();
     
     /// <summary>
     /// A success always holds a non-null value, so only a failure reaches the throw, which rethrows

@@ -8,9 +8,8 @@ using System.Text.Json.Serialization;
 using Obroren.Common;
 using Obroren.Functional;
 using Obroren.Types;
-using HelperLibrary;
+using Obroren.HelperLibrary;
 
-using IAccessControlElement = Obroren.Common.IAccessControlElement;
 
 namespace Obroren.Base
 {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace Obroren.Base;
 
@@ -73,6 +74,16 @@ public class AppIO
 
             c++;
         }
+    }
+
+    /// <summary>
+    /// SafeDeleteFile without blocking the thread: polls every 10 ms, at most 21 checks.
+    /// </summary>
+    public static async Task SafeDeleteFileAsync(string filePath)
+    {
+        File.Delete(filePath);
+        for (var c = 0; c <= 20 && File.Exists(filePath); c++)
+            await Task.Delay(10);
     }
 
     /// <summary>

@@ -18,7 +18,10 @@ namespace Obroren.Base
     {
         Notr,
         Negative,
-        Positive
+        Positive,
+        Undecided = Notr,
+        Denied = Negative,
+        Granted = Positive
     }
 
 

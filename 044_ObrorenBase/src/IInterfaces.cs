@@ -9,6 +9,7 @@ using Obroren.Abstractions;
 using Obroren.Functional;
 using Obroren.SearchService.Abstractions;
 using Obroren.Types;
+using SearchParameters = Obroren.SearchService.Abstractions.SearchParameters;
 
 
 namespace Obroren.Base
@@ -480,6 +481,8 @@ namespace Obroren.Base
 
         ISecurity SecurityService { get; set; }
         IActivityListener ActivityListener { get; set; }
+        ICutOffOperations CutOffOperations { get; set; }
+        IGetResourceInfoOperation GetResourceInfoOperation { get; set; }
 
     }
 

@@ -44,6 +44,8 @@ public abstract class OperationService: IDCServices
     private IPutVersionOperation? _putVersionOperation;
     private ISecurity? _securityService;
     private IActivityListener? _activityListener;
+    private ICutOffOperations? _cutOffOperations;
+    private IGetResourceInfoOperation? _getResourceInfoOperation;
     private readonly HashSet<string> _managedPath;
     /// <summary>
     /// The given paths are copied into a new set, so later changes to the caller's collection have
@@ -287,5 +289,17 @@ public abstract class OperationService: IDCServices
     {
         get => _activityListener ?? throw new NotImplementedException(string.Format(Properties.Resources.ClassNotImplemented, nameof(IActivityListener))) ;
         set => _activityListener = value;
+    }
+
+    public ICutOffOperations CutOffOperations
+    {
+        get => _cutOffOperations ?? throw new NotImplementedException(string.Format(Properties.Resources.ClassNotImplemented, nameof(ICutOffOperations)));
+        set => _cutOffOperations = value;
+    }
+
+    public IGetResourceInfoOperation GetResourceInfoOperation
+    {
+        get => _getResourceInfoOperation ?? throw new NotImplementedException(string.Format(Properties.Resources.ClassNotImplemented, nameof(IGetResourceInfoOperation)));
+        set => _getResourceInfoOperation = value;
     }
 }

@@ -951,6 +951,33 @@ namespace Obroren.Base.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Only administrators can add user roles..
+        /// </summary>
+        public static string OnlyAdminCanAddRoles {
+            get {
+                return ResourceManager.GetString("OnlyAdminCanAddRoles", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Only administrators can delete user roles..
+        /// </summary>
+        public static string OnlyAdminCanDeleteRoles {
+            get {
+                return ResourceManager.GetString("OnlyAdminCanDeleteRoles", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Only administrators can update roles..
+        /// </summary>
+        public static string OnlyAdminCanUpdateRoles {
+            get {
+                return ResourceManager.GetString("OnlyAdminCanUpdateRoles", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Insufficient privileges . Only &apos;Admin&apos; users can change these settings.
         /// </summary>
         public static string OnlyAdminCanChangeAppSettings {
@@ -1730,6 +1757,87 @@ namespace Obroren.Base.Properties {
         public static string WorkspaceCopyRemoveSuccess {
             get {
                 return ResourceManager.GetString("WorkspaceCopyRemoveSuccess", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cut-off cannot be removed. It is applied from an upper level..
+        /// </summary>
+        public static string CutOffCannotBeRemovedAppliedFromUpperLevel {
+            get {
+                return ResourceManager.GetString("CutOffCannotBeRemovedAppliedFromUpperLevel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cut-off applied. The resource cannot be changed after its cut-off date..
+        /// </summary>
+        public static string CutoffApplied {
+            get {
+                return ResourceManager.GetString("CutoffApplied", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Destination already exists as a resource of another type..
+        /// </summary>
+        public static string DestinationFileTypeConfilict {
+            get {
+                return ResourceManager.GetString("DestinationFileTypeConfilict", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Directory already exists in specified path.
+        /// </summary>
+        public static string DirectoryAlreadyExists {
+            get {
+                return ResourceManager.GetString("DirectoryAlreadyExists", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Locked resources cannot be cut off..
+        /// </summary>
+        public static string LockedResourcesCannotBeCutOff {
+            get {
+                return ResourceManager.GetString("LockedResourcesCannotBeCutOff", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Process cancelled..
+        /// </summary>
+        public static string ProcessCancelled {
+            get {
+                return ResourceManager.GetString("ProcessCancelled", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Resource properties cannot be changed in this repository..
+        /// </summary>
+        public static string ResourcePropertiesCannotbeChangeInthisRepo {
+            get {
+                return ResourceManager.GetString("ResourcePropertiesCannotbeChangeInthisRepo", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Resource properties cannot be removed in this repository..
+        /// </summary>
+        public static string ResourcePropertiesCannotbeRemovedInthisRepo {
+            get {
+                return ResourceManager.GetString("ResourcePropertiesCannotbeRemovedInthisRepo", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Target directory not found in specified path.
+        /// </summary>
+        public static string TargetDirectoryNotFound {
+            get {
+                return ResourceManager.GetString("TargetDirectoryNotFound", resourceCulture);
             }
         }
     }
