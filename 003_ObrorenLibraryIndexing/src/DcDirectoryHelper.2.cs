@@ -1,4 +1,5 @@
 using Obroren.HelperLibrary;
+using Obroren.Base;
 
 namespace Obroren.Library.Indexing
 {

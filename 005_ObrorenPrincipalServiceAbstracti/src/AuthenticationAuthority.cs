@@ -19,7 +19,8 @@ public enum PrincipalServiceAction
     ListRoleMembers = 58,
     ListRoles = 59,
     ListUsers = 60,
-    CreateUser = 61
+    CreateUser = 61,
+    GetUserRoles = 62
 }
   
 /// <summary>

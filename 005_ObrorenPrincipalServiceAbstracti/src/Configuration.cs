@@ -7,7 +7,8 @@ public enum AuthenticationType
 {
     Digest = 0,
     Basic = 1,
-    Ntlm = 2
+    Ntlm = 2,
+    Anonymous = 3
 }
 
 public enum AuthenticationAuthority

@@ -14,4 +14,9 @@ public class NtlmPrincipalServiceOptions
     public RoleManagementAuthority RoleManagementAuthority { get; init; }
     public UserManagementAuthority UserManagementAuthority { get; init; }
     public string UserFilter { get; init; } = string.Empty;
+    /// <summary>
+    /// JSON file of the directory stand-in (stubs/DirectoryServices) that replaces the Windows
+    /// directory where that cannot run; relative to the app base directory.
+    /// </summary>
+    public string StandInDirectoryFile { get; init; } = string.Empty;
 }

@@ -1,10 +1,11 @@
 namespace Obroren.PrincipalService.Abstractions;
 
 using System.Net;
+using Obroren.Common;
 
 public class PrincipalServiceException : Exception
 {
-    private readonly Constants.AppErrorCode _appErrorCode;
+    private readonly AppErrorCode _appErrorCode;
     private readonly HttpStatusCode _statusCode;
 
     /// <summary>
@@ -15,12 +16,12 @@ public class PrincipalServiceException : Exception
         _statusCode = httpStatusCode;
     }
 
-    public PrincipalServiceException(HttpStatusCode httpStatusCode, Constants.AppErrorCode appErrorCode, string message) : base(message??string.Empty)
+    public PrincipalServiceException(HttpStatusCode httpStatusCode, AppErrorCode appErrorCode, string message) : base(message??string.Empty)
     {
         _statusCode = httpStatusCode;
         _appErrorCode = appErrorCode;
     }
 
     public HttpStatusCode HttpStatusCode => _statusCode;
-    public Constants.AppErrorCode AppErrorCode => _appErrorCode;
+    public AppErrorCode AppErrorCode => _appErrorCode;
 }

@@ -1,3 +1,4 @@
+using Obroren.Functional;
 using Obroren.WebDAV.Abstractions;
 using Obroren.WebDAV.ResponseWriters;
 using System;

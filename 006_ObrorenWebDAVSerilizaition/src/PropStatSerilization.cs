@@ -16,7 +16,7 @@ namespace Obroren.WebDAV.Serilizaition
         /// description gives "HTTP/1.1 404". A null propNames omits prop entirely, while an empty
         /// array writes an empty prop.
         /// </summary>
-        public static async Task SerializeAsync(IWebWriter ww, HttpStatusCode statusCode, string statusDescription, string[] propNames)
+        public static async Task SerializeAsync(IWebWriter ww, HttpStatusCode statusCode, string statusDescription, params string[] propNames)
         {
             string statusCodeString = "HTTP/1.1 " + ((int)statusCode).ToString(CultureInfo.InvariantCulture);
             if (!string.IsNullOrEmpty(statusDescription))

@@ -1,3 +1,4 @@
+using Obroren.Functional;
 using Obroren.WebDAV.Abstractions;
 using Obroren.WebDAV.Base;
 using Obroren.WebDAV.ResponseWriters;
@@ -173,7 +174,7 @@ namespace Obroren.WebDAV.Serilizaition
             }
             // For a property-name request, the fixed name list is written after any values already
             // written above.
-            if (propertyRq.PropertyRequestType == PropertyRqType.ProperyName)
+            if (propertyRq.PropertyRequestType == PropertyRqType.PropertyNames)
             {
                 await WritePropertyNamesAsync(rw);
             }

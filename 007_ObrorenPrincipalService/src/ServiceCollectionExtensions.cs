@@ -24,6 +24,8 @@ namespace Obroren.PrincipalService
             // at registration time. The same values are then copied into the options.
             var principalServiceConfigurationTemp = new PrincipalServiceConfiguration();
             configurePrincipalServiceConfiguration(principalServiceConfigurationTemp);
+            // The ticket cache (dapi/users/GetSession, link sign-in) must exist before it is listed.
+            Directory.CreateDirectory(principalServiceConfigurationTemp.TicketCacheLocation);
             services.Configure<PrincipalServiceConfiguration>(o =>
             {
                 o.OverrideValuesWith(principalServiceConfigurationTemp);
@@ -33,15 +35,17 @@ namespace Obroren.PrincipalService
 
             // Only the Internal authority gets PrincipalStoreIO. Any authority other than Internal
             // or NTLM stops registration with an exception.
-            if (principalServiceConfigurationTemp.AuthenticationAuthority == AuthenticationAuthority.Internal)
+            if (principalServiceConfigurationTemp.AuthenticationAuthority == AuthenticationAuthority.BuiltIn)
             {
                 services.AddSingleton<PrincipalStoreIO>();
 
                 services.AddSingleton<IUserStore, InternalUserStore>();
                 services.AddSingleton<IRoleStore, InternalRoleStore>();
             }
-            else if (principalServiceConfigurationTemp.AuthenticationAuthority == AuthenticationAuthority.NTLM)
+            else if (principalServiceConfigurationTemp.AuthenticationAuthority == AuthenticationAuthority.Ntlm)
             {
+                // Read by the directory stand-in (stubs/DirectoryServices) where it replaces the Windows directory.
+                AppContext.SetData("Obroren.DirectoryStandIn", principalServiceConfigurationTemp.NtlmPrincipalServiceOptions.StandInDirectoryFile);
                 services.AddSingleton<IUserStore, NTLMUserStore>();
                 services.AddSingleton<IRoleStore, NTLMRoleStore>();
             }

@@ -1,5 +1,6 @@
 using Obroren.Base;
 using Obroren.Common;
+using Obroren.Types;
 using System;
 using System.Net;
 using Obroren.Abstractions;
@@ -10,7 +11,7 @@ namespace Obroren.SecurityService {
     {
         UserAction ISecurityValidator.UserAction => UserAction.AddRoleMember;
 
-        void ISecurityValidator.Invoke(UserInfo user, Func<UserInfo, bool> hasAdministrativeRole)
+        void ISecurityValidator.Invoke(IUserInfo user, Func<IUserInfo, bool> hasAdministrativeRole)
         {
             // The guest check comes first, so hasAdministrativeRole is never called for an
             // anonymous caller and the result is 401, not 403.

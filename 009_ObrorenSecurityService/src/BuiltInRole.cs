@@ -1,4 +1,5 @@
-using Obroren.Base.Interfaces;
+using Obroren.Base;
+using Obroren.Types;
 
 namespace Obroren.SecurityService
 {
@@ -8,14 +9,14 @@ namespace Obroren.SecurityService
         {
             // Only null falls back to "administrators"; the URI then becomes
             // "/roles/administrators".
-            Administrators = administratorsRoleName ?? "administrators";
-            AdministratorsURI = "/roles/" + Administrators;
+            AdminRoleName = administratorsRoleName ?? "administrators";
+            AdminRoleURI = "/roles/" + AdminRoleName;
             // List holds just the administrators role.
-            List = new[] { Administrators };
+            List = new[] { AdminRoleName };
         }
 
-        public string AdministratorsURI { get; }
-        public string Administrators { get; }
+        public PrincipalName AdminRoleURI { get; }
+        public string AdminRoleName { get; }
 
         public string[] List { get; }
     }

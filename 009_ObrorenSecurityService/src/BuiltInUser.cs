@@ -1,5 +1,5 @@
 using Obroren.Base;
-using Obroren.Base.Interfaces;
+using Obroren.Types;
 
 namespace Obroren.SecurityService
 {
@@ -9,18 +9,18 @@ namespace Obroren.SecurityService
         {
             // Only null falls back to "administrator", giving AdministratorURI
             // "/users/administrator".
-            Administrator = administratorUserName ?? "administrator";
-            AdministratorURI = "/users/" + Administrator;
+            AdminAccountName = administratorUserName ?? "administrator";
+            AdminAccountURI = "/users/" + AdminAccountName;
             // Property initializers run before this body, so Guest, All, Owner and Auhenticated
             // are already set here.
-            List = new[] { Guest, All, Owner, Auhenticated, Administrator };
+            List = new[] { Guest, All, Owner, Auhenticated, AdminAccountName };
         }
 
-        public string Administrator { get; }
+        public string AdminAccountName { get; }
 
-        public string AdministratorURI { get; }
+        public PrincipalName AdminAccountURI { get; }
 
-        public string Guest { get; } = Obroren.Base.Constants.PrimaryAccountName.Guest;
+        public string Guest { get; } = Obroren.Base.Constants.PrincipalNames.Guest;
 
         public string All { get; } = "all";
 

@@ -1,5 +1,6 @@
 using Obroren.Base;
 using Obroren.Common;
+using Obroren.Types;
 using System;
 using System.Net;
 using Obroren.Abstractions;
@@ -10,7 +11,7 @@ namespace Obroren.SecurityService {
     {
         UserAction ISecurityValidator.UserAction => UserAction.DeleteRole;
 
-        void ISecurityValidator.Invoke(UserInfo user, Func<UserInfo, bool> hasAdministrativeRole)
+        void ISecurityValidator.Invoke(IUserInfo user, Func<IUserInfo, bool> hasAdministrativeRole)
         {
             // An anonymous caller gets 401 and never reaches the administrator check; any other
             // caller lacking administrator rights gets 403 when deleting a role.

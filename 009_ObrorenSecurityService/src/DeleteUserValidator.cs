@@ -1,5 +1,6 @@
 using Obroren.Base;
 using Obroren.Common;
+using Obroren.Types;
 using System;
 using System.Net;
 using Obroren.Abstractions;
@@ -10,7 +11,7 @@ namespace Obroren.SecurityService {
     {
         UserAction ISecurityValidator.UserAction => UserAction.DeleteUser;
 
-        void ISecurityValidator.Invoke(UserInfo user, Func<UserInfo, bool> hasAdministrativeRole)
+        void ISecurityValidator.Invoke(IUserInfo user, Func<IUserInfo, bool> hasAdministrativeRole)
         {
             // Deleting a user needs a signed-in caller (else 401) who also has administrator
             // rights (else 403); the guest test must stay first.

@@ -1,4 +1,5 @@
 using Obroren.Base;
+using Obroren.Types;
 using System;
 using Obroren.Abstractions;
 
@@ -7,9 +8,12 @@ namespace Obroren.SecurityService
     /// <summary>
     /// Invoke denies by throwing; returning normally allows the action.
     /// </summary>
-    public interface ISecurityValidator
+    public interface ISecurityValidator : Obroren.Base.ISecurityValidator
     {
-        UserAction UserAction { get; }
-        void Invoke(UserInfo user, Func<UserInfo, bool> hasAdministrativeRole);
+        new UserAction UserAction { get; }
+        new void Invoke(IUserInfo user, Func<IUserInfo, bool> hasAdministrativeRole);
+
+        int Obroren.Base.ISecurityValidator.UserAction => (int)UserAction;
+        void Obroren.Base.ISecurityValidator.Invoke(IUserInfo user, Func<IUserInfo, bool> hasAdministrativeRole) => Invoke(user, hasAdministrativeRole);
     }
 }

@@ -1,6 +1,7 @@
 using Obroren.Abstractions;
 using Obroren.Base;
 using Obroren.Common;
+using Obroren.Types;
 using System;
 using System.Net;
 using ObrorenResources = Obroren.Base.Properties.Resources;
@@ -10,7 +11,7 @@ namespace Obroren.SecurityService {
     {
         public UserAction UserAction => UserAction.ListUsers;
 
-        public void Invoke(UserInfo user, Func<UserInfo, bool> hasAdministrativeRole)
+        public void Invoke(IUserInfo user, Func<IUserInfo, bool> hasAdministrativeRole)
         {
             // Only the guest is refused, with 401; every signed-in caller may list users,
             // administrator or not.

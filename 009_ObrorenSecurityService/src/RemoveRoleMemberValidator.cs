@@ -1,5 +1,6 @@
 using Obroren.Base;
 using Obroren.Common;
+using Obroren.Types;
 using System;
 using System.Net;
 using Obroren.Abstractions;
@@ -10,7 +11,7 @@ namespace Obroren.SecurityService {
     {
         UserAction ISecurityValidator.UserAction => UserAction.RemoveRoleMember;
 
-        void ISecurityValidator.Invoke(UserInfo user, Func<UserInfo, bool> hasAdministrativeRole)
+        void ISecurityValidator.Invoke(IUserInfo user, Func<IUserInfo, bool> hasAdministrativeRole)
         {
             // Removing a role member: guests are refused with 401 first, then callers without
             // administrator rights with 403; hasAdministrativeRole never sees a guest.

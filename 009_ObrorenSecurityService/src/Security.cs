@@ -1,5 +1,5 @@
 using Obroren.Base;
-using Obroren.Base.Interfaces;
+using Obroren.Types;
 using System.Collections.Generic;
 using Obroren.Abstractions;
 
@@ -11,7 +11,7 @@ namespace Obroren.SecurityService
     /// </summary>
     public class Security : ISecurity
     {
-        private List<ISecurityValidator> _validators;
+        private List<Obroren.Base.ISecurityValidator> _validators;
 
         public AccessControlElement AdministratorsAllGranted { get; }
         public AccessControlElement AuthenticatedListGranted { get; }
@@ -23,7 +23,7 @@ namespace Obroren.SecurityService
             BuiltInUser = builtInUser;
             BuiltInRole = builtInRole;
             // Must exist before RegistorDefaultValidators adds to it.
-            _validators = new List<ISecurityValidator>(); ;
+            _validators = new List<Obroren.Base.ISecurityValidator>(); ;
 
             RegistorDefaultValidators();
 
@@ -31,7 +31,7 @@ namespace Obroren.SecurityService
             // e.g. "/roles/administrators".
             AdministratorsAllGranted = new AccessControlElement()
             {
-                PrincipalName = BuiltInRole.AdministratorsURI,
+                PrincipalName = BuiltInRole.AdminRoleURI,
                 Granted = true,
                 ProtectedAce = true,
                 Privileges = new List<Privilege>() { Privileges.All },
@@ -45,9 +45,9 @@ namespace Obroren.SecurityService
             };
         }
 
-        public void AddValidator(ISecurityValidator validator) => _validators.Add(validator);
+        public void AddValidator(Obroren.Base.ISecurityValidator validator) => _validators.Add(validator);
 
-        public void RemoveValidator(ISecurityValidator validator) => _validators.Remove(validator);
+        public void RemoveValidator(Obroren.Base.ISecurityValidator validator) => _validators.Remove(validator);
 
         /// <summary>
         /// Calling this again adds a second set; every match runs, so each check would run twice.
@@ -73,11 +73,11 @@ namespace Obroren.SecurityService
         /// Matching the built-in administrator name is enough even without membership in the
         /// administrators role.
         /// </summary>
-        public bool HasAdministrativeRole(UserInfo user)
+        public bool HasAdministrativeRole(IUserInfo user)
         {
-            if (user.UserId.Equals(BuiltInUser.Administrator))
+            if (user.UserId().Equals(BuiltInUser.AdminAccountName))
                 return true;
-            if (user.IsInRole((RoleId)BuiltInRole.Administrators))
+            if (user.IsInRole((RoleId)BuiltInRole.AdminRoleName))
                 return true;
             return false;
         }
@@ -86,7 +86,7 @@ namespace Obroren.SecurityService
         /// Every validator registered for the action runs in order; the first to throw stops the
         /// rest. No match means no restriction.
         /// </summary>
-        void ISecurity.CheckRoleForAction(UserAction actionType, UserInfo user)
+        void ISecurity.CheckRoleForAction(int actionType, IUserInfo user)
         {
             foreach (var validator in  _validators)
             {

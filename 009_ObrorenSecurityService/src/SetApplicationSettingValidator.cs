@@ -1,5 +1,6 @@
 using Obroren.Base;
 using Obroren.Common;
+using Obroren.Types;
 using System;
 using System.Net;
 using Obroren.Abstractions;
@@ -10,7 +11,7 @@ namespace Obroren.SecurityService {
     {
         UserAction ISecurityValidator.UserAction => UserAction.SetApplicationSetting;
 
-        void ISecurityValidator.Invoke(UserInfo user, Func<UserInfo, bool> hasAdministrativeRole)
+        void ISecurityValidator.Invoke(IUserInfo user, Func<IUserInfo, bool> hasAdministrativeRole)
         {
             // Changing application settings: the guest check runs first and yields 401; a
             // signed-in caller without administrator rights then gets 403.

@@ -1,5 +1,6 @@
 using Obroren.Base;
 using Obroren.Common;
+using Obroren.Types;
 using System;
 using System.Net;
 using Obroren.Abstractions;
@@ -10,7 +11,7 @@ namespace Obroren.SecurityService {
         {
             UserAction ISecurityValidator.UserAction => UserAction.SetUserProfile;
 
-            void ISecurityValidator.Invoke(UserInfo user, Func<UserInfo, bool> hasAdministrativeRole)
+            void ISecurityValidator.Invoke(IUserInfo user, Func<IUserInfo, bool> hasAdministrativeRole)
         {
                 // Setting a user profile is administrator-only here: guests get 401, and every
                 // other caller, even for their own profile, needs administrator rights or gets

@@ -30,7 +30,7 @@ public class CheckInHandler : IDavHandler
     {
         try
         {
-            var path = new DavEntryPath(GetRelativePath(context));
+            var path = new DavEntryPath(context.GetRelativePath());
             // Any exception from the delegate is turned into an error response by the catch below.
             var resourceLocation = await checkInResource(context.User, path, cancellationToken);
             var headers = new Dictionary<string, string>

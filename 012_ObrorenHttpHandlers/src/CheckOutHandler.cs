@@ -26,7 +26,7 @@ public class CheckOutHandler : IDavHandler
     {
         try
         {
-            var path = new DavEntryPath(GetRelativePath(context));
+            var path = new DavEntryPath(context.GetRelativePath());
             var resourceLocation = await implementor.CheckOutResource(context.User, path, cancellationToken);
 
             // Cancellation is checked only after the check-out call returns. A request canceled

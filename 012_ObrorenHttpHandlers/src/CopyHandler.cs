@@ -52,7 +52,7 @@ public class CopyHandler : IDavHandler
             ;
 
 
-            var requestPath = DavResourcePath.Create(GetRelativePath(context));
+            var requestPath = DavResourcePath.Create(context.GetRelativePath());
 
             // Collection paths go to the folder copy. Every other path is copied as a single
             // document.

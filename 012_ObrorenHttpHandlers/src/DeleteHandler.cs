@@ -25,17 +25,17 @@ public class DeleteHandler : IDavHandler
     {
         try
         {
-            var resourcePath = DavResourcePath.Create(GetRelativePath(context));
+            var resourcePath = DavResourcePath.Create(context.GetRelativePath());
             // Existence is checked first, so a missing resource gets 404 before any delete is
             // attempted.
             var existInfo = await implementor.ResourceExistsAsync(resourcePath);
-            if(existInfo == ExistResult.NotFound)
+            if(existInfo == ExistResult.None)
             {
                 return new FuncResponse(HttpStatusCode.NotFound, "", "", "");
             }
             // A folder addressed without its trailing slash is rewritten as a collection path,
             // e.g. "docs" becomes "docs/". This makes the delete act on the folder.
-            if(!resourcePath.IsCollectionPath && existInfo==ExistResult.ExistsAsCollection)
+            if(!resourcePath.IsCollectionPath && existInfo==ExistResult.Container)
             {
                 resourcePath=new DavCollectionPath(resourcePath.Value+"/");
             }

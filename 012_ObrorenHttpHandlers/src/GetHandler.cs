@@ -34,7 +34,7 @@ public class GetHandler : IDavHandler
             return FuncResponse.NotFound();
         }
 
-        return await GetResponse(context, implementor.GetMimeTypeMap, resourceInfoResult.Value, getRequest);
+        return await GetResponse(context, implementor.MimeLookUp, resourceInfoResult.Value, getRequest);
     }
 
     /// <summary>
@@ -120,7 +120,8 @@ public class GetHandler : IDavHandler
         if(getRequest.GetParams.ContainsKey("StartByte"))
         {
             long startByte = long.Parse(getRequest.GetParams["StartByte"]);
-            long endByte = getRequest.GetParams.ContainsKey("EndByte")? long.Parse(getRequest.GetParams["EndByte"])
+            // EndByte is inclusive (bytes=0-99 is 100 bytes), so one past it ends the range.
+            long endByte = getRequest.GetParams.ContainsKey("EndByte")? long.Parse(getRequest.GetParams["EndByte"]) + 1
                                    : contentLength;
             context.Response.Headers.
                     Add("Content-Range", CreateContentRangeHeader(getRequest.GetParams, contentLength));

@@ -1,3 +1,4 @@
+using Obroren.Functional;
 using Obroren.WebDAV.Abstractions;
 using static Obroren.WebDAV.Base.WebDavHelper;
 using Obroren.WebDAV.Base;
@@ -25,12 +26,12 @@ public class HeadHandler : IDavHandler
     {
         try
         {
-            var resourcePath = DavResourcePath.Create(GetRelativePath(context));
+            var resourcePath = DavResourcePath.Create(context.GetRelativePath());
             // Documents need a second lookup for size and checksum. Folders answer 200 with no
             // extra headers.
             switch(await implementor.ResourceExistsAsync(context.User, resourcePath))
             {
-            case ExistResult.ExistsAsDocument:
+            case ExistResult.Entry:
                     return (await implementor.
                                             GetResourceInfoAsync(context.User,
                                                                     new DavEntryPath(resourcePath.Value))).
@@ -48,9 +49,9 @@ public class HeadHandler : IDavHandler
                                {
                                    return FuncResponse.FromException(dex);
                                });
-            case ExistResult.ExistsAsCollection:
+            case ExistResult.Container:
                 return FuncResponse.OK("", "");
-            case ExistResult.NotFound:
+            case ExistResult.None:
             // Any other ExistResult value is treated as not found.
             default:
                 return new FuncResponse(HttpStatusCode.NotFound, "", "", "", new Dictionary<string, string>());

@@ -25,16 +25,16 @@ public class MoveHandler : IDavHandler
     {
         try
         {
-            var requestPath = DavResourcePath.Create(GetRelativePath(context));
+            var requestPath = DavResourcePath.Create(context.GetRelativePath());
             // A missing source gets 404 before the Destination header is read.
             var resourceExistCheck = await implementor.ResourceExistsAsync(requestPath);
-            if(resourceExistCheck == ExistResult.NotFound)
+            if(resourceExistCheck == ExistResult.None)
             {
                 return FuncResponse.NotFound();
             }
             // A folder addressed without its trailing slash is rewritten as a collection path, as
             // in DELETE.
-            if(!requestPath.IsCollectionPath && resourceExistCheck == ExistResult.ExistsAsCollection)
+            if(!requestPath.IsCollectionPath && resourceExistCheck == ExistResult.Container)
             {
                 requestPath = new DavCollectionPath(requestPath.Value + "/");
             }

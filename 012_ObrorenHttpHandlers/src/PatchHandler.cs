@@ -45,11 +45,11 @@ namespace Obroren.HttpHandlers
 
                 var existsResult = await this.implementor.ResourceExistsAsync(requestPath);
 
-                if (existsResult == ExistResult.NotExist)
+                if (existsResult == ExistResult.None)
                 {
                     return new FuncResponse(HttpStatusCode.NotFound);
                 }
-                else if (!requestPath.IsCollectionPath && existsResult == ExistResult.Conflict)
+                else if (!requestPath.IsCollectionPath && existsResult == ExistResult.Container)
                 {
                     // Conflict means a collection sits on this file's path.
                     return new FuncResponse(HttpStatusCode.Conflict, "A collection exists on this path");
@@ -68,7 +68,7 @@ namespace Obroren.HttpHandlers
                 int DEFAULT_TIME_OUT_TRIGGER = 600;
                 if (lockInfo == null)
                 {
-                    await implementor.LockResourceAsync(principal, dest, DEFAULT_TIME_OUT, DepthType.Zero, cancellationToken);
+                    await implementor.LockResourceAsync(principal, dest, DEFAULT_TIME_OUT, DepthType.ResourceOnly, cancellationToken);
 
                     // The lock is read back so the uploader receives the stored lock info. If it
                     // cannot be found, the upload is refused with 409.

@@ -85,7 +85,7 @@ namespace Obroren.HttpHandlers
             return rcResponse;
         }
 
-        private async Task<FuncResponse> PostUploadAsync(HttpContext context, ClaimsPrincipal principal, CancellationToken cancellationToken)
+        private async Task<IFuncResponse> PostUploadAsync(HttpContext context, ClaimsPrincipal principal, CancellationToken cancellationToken)
         {
             // qqpath is a subfolder appended to the request path. Any whole ".." segment rejects
             // the request before anything is written.
@@ -128,11 +128,17 @@ namespace Obroren.HttpHandlers
             bool IfNonMatchParam = WebDavHelper.GetBoolParamValue(context, "If-None-Match");
 
             DavCollectionPath uploadContainer = new DavCollectionPath(uploadPath);
+            // The first file that could not be stored gives the answer; the others are still tried.
+            IFuncResponse failed = null;
             foreach (KeyValuePair<string, string> file in savedFiles)
             {
                 DavEntryPath dest = uploadContainer.AppendEntryName(file.Key);
                 string tempFilePath = file.Value;
-                await StoreResourceAsync(context, principal, dest, tempFilePath, IfNonMatchParam, description, versionComment);
+                IFuncResponse stored = await StoreResourceAsync(context, principal, dest, tempFilePath, IfNonMatchParam, description, versionComment);
+                if (stored.HttpStatusCode != HttpStatusCode.Created)
+                {
+                    failed ??= stored;
+                }
 
                 try
                 {
@@ -142,7 +148,7 @@ namespace Obroren.HttpHandlers
                 {
                 }
             }
-            return FuncResponse.MessageOnly(HttpStatusCode.Created, "Created, MultiFile ");
+            return failed ?? FuncResponse.MessageOnly(HttpStatusCode.Created, "Created, MultiFile ");
         }
 
         private static async Task<Dictionary<string, string>> SaveFilesAsync(HttpContext context, string tempLocation, CancellationToken cancellationToken)

@@ -30,7 +30,7 @@ public class UploadBase
         {
             var fileProps = await implementor.ResourceExistsAsync(entryPath);
             // A folder already at the target path blocks the upload with 412.
-            if(fileProps == ExistResult.ExistsAsCollection)
+            if(fileProps == ExistResult.Container)
             {
                 return new FuncResponse(HttpStatusCode.PreconditionFailed,
                                         Properties.Resources.FolderExistsInSpecifiedPath, "", "");
@@ -38,7 +38,7 @@ public class UploadBase
 
             // An existing document always gets a new version. overWrite and description are used
             // only when a new document is created.
-            if(fileProps == ExistResult.ExistsAsDocument)
+            if(fileProps == ExistResult.Entry)
             {
                 await implementor.StoreResourceVersionAsync(claimsPrincipal, entryPath, tempFilePath, versionComment);
                 context.Response.HttpContext.Features.

@@ -21,7 +21,7 @@ namespace Obroren.HttpHandlers
         private readonly IDAVImplementor implementor;
 
 
-        public string HttpMethod => "VERSIONCONTROL";
+        public string HttpMethod => "VERSION-CONTROL";
 
 
         public VersionControlHandler(IDAVImplementor implementor)

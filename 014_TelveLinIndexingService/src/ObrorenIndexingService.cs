@@ -4,12 +4,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using Obroren.Abstractions;
 using Obroren.Base;
-using Obroren.Base.Constants;
+using static Obroren.Base.Constants;
 using Obroren.Common;
 using Obroren.Indexer.LuceneCore;
 using Obroren.Library.Indexing;
 using Obroren.SearchService.Abstractions;
-using Obroren.SearchService.Abstractions.DTOs;
 using Obroren.Storage.Abstractions;
 using Obroren.Types;
 using Obroren.PlugIns;
@@ -178,10 +177,10 @@ namespace TelveLin.IndexingService
             string? docDescription;
             var docContent = "";
             // A missing title, description or owner becomes an empty string.
-            var docTitle = (await _storageServiceContainer.GetPropertyValueAsync(resourceInfo.Path, PropertyNames.Title, default)) ?? string.Empty;
-            docDescription = (await _storageServiceContainer.GetPropertyValueAsync(resourceInfo.Path, PropertyNames.Description, default)) ?? string.Empty;
+            var docTitle = (await _storageServiceContainer.GetPropertyValueAsync(resourceInfo.Path, PropertyNames.Title)) ?? string.Empty;
+            docDescription = (await _storageServiceContainer.GetPropertyValueAsync(resourceInfo.Path, PropertyNames.Description)) ?? string.Empty;
 
-            string? docOwner = (await _storageServiceContainer.GetPropertyValueAsync(resourceInfo.Path, PropertyNames.Owner, default)) ?? string.Empty;
+            string? docOwner = (await _storageServiceContainer.GetPropertyValueAsync(resourceInfo.Path, PropertyNames.Owner)) ?? string.Empty;
 
             var docMetaDataCollection = await _storageServiceContainer.GetAllMetaAsync(resourceInfo.Path);
             // Zero-length files skip the text extractor and are indexed with empty content.
@@ -203,9 +202,9 @@ namespace TelveLin.IndexingService
         private async Task<IndexingDocument?> CreateIndexingFolder(IResourceInfo resourceInfo)
         {
             string? docDescription;
-            var folderTitle = (await _storageServiceContainer.GetPropertyValueAsync(resourceInfo.Path, PropertyNames.Title, default)) ?? string.Empty;
-            docDescription = (await _storageServiceContainer.GetPropertyValueAsync(resourceInfo.Path, PropertyNames.Description, default)) ?? string.Empty;
-            string? folderOwner = (await _storageServiceContainer.GetPropertyValueAsync(resourceInfo.Path, PropertyNames.Owner, default)) ?? string.Empty;
+            var folderTitle = (await _storageServiceContainer.GetPropertyValueAsync(resourceInfo.Path, PropertyNames.Title)) ?? string.Empty;
+            docDescription = (await _storageServiceContainer.GetPropertyValueAsync(resourceInfo.Path, PropertyNames.Description)) ?? string.Empty;
+            string? folderOwner = (await _storageServiceContainer.GetPropertyValueAsync(resourceInfo.Path, PropertyNames.Owner)) ?? string.Empty;
             var docMetaDataCollection = await _storageServiceContainer.GetAllMetaAsync(resourceInfo.Path);
 
             // Folders are indexed with length 0, no content and an empty MIME type.

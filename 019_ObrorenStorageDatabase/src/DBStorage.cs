@@ -853,7 +853,7 @@ namespace Obroren.Storage.Database
             using var dbContext = new FileStoreDbContext();
             // Same root mapping as EnumerateSubItemsAsync; only collection rows are yielded, so
             // IsCollection is always true in the tuple.
-            await foreach (var r in dbContext.Resources.AsAsyncEnumerable().Where(r => r.IsCollection && r.ParentPath == (collectionPath.Length == 0 ? "/" : collectionPath)).OrderBy(r => r.FullPath).AsAsyncEnumerable().WithCancellation(cancellationToken))
+            await foreach (var r in dbContext.Resources.AsAsyncEnumerable().Where(r => r.IsCollection && r.ParentPath == (collectionPath.Length == 0 ? "/" : collectionPath)).OrderBy(r => r.FullPath).WithCancellation(cancellationToken))
                 yield return (r.FullPath, r.IsCollection, r.ModificationDate, r.CreationDate, r.IsHidden, r.IsReadOnly, r.ContentLength, r.CheckSum);
 
             cancellationToken.ThrowIfCancellationRequested();
@@ -863,7 +863,7 @@ namespace Obroren.Storage.Database
         {
             using var dbContext = new FileStoreDbContext();
             // Same root mapping as EnumerateSubItemsAsync; only entry rows are yielded.
-            await foreach (var r in dbContext.Resources.AsAsyncEnumerable().Where(r => r.IsCollection == false && r.ParentPath == (collectionPath.Length == 0 ? "/" : collectionPath)).OrderBy(r => r.FullPath).AsAsyncEnumerable().WithCancellation(cancellationToken))
+            await foreach (var r in dbContext.Resources.AsAsyncEnumerable().Where(r => r.IsCollection == false && r.ParentPath == (collectionPath.Length == 0 ? "/" : collectionPath)).OrderBy(r => r.FullPath).WithCancellation(cancellationToken))
                 yield return (r.FullPath, r.IsCollection, r.ModificationDate, r.CreationDate, r.IsHidden, r.IsReadOnly, r.ContentLength, r.CheckSum);
 
             cancellationToken.ThrowIfCancellationRequested();
@@ -876,7 +876,7 @@ namespace Obroren.Storage.Database
                 // An empty path is mapped to "/" because top-level items get ParentPath "/" (the
                 // parent of "/a" is "/"). Neither root row is ever listed, since both have
                 // ParentPath "".
-                await foreach (var r in dbContext.Resources.AsAsyncEnumerable().Where(r => r.ParentPath == (collectionPath.Length == 0 ? "/" : collectionPath)).OrderBy(r => r.FullPath).AsAsyncEnumerable().WithCancellation(cancellationToken))
+                await foreach (var r in dbContext.Resources.AsAsyncEnumerable().Where(r => r.ParentPath == (collectionPath.Length == 0 ? "/" : collectionPath)).OrderBy(r => r.FullPath).WithCancellation(cancellationToken))
                     yield return (r.FullPath, r.IsCollection, r.ModificationDate, r.CreationDate, r.IsHidden, r.IsReadOnly, r.ContentLength, r.CheckSum);
             }
 

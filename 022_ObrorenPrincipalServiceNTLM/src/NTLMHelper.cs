@@ -7,7 +7,7 @@ using System.Security.Claims;
 
 using Obroren.Types;
 using Obroren.PrincipalService.Abstractions;
-using Obroren.PrincipalService.Abstractions.Constants;
+using static Obroren.PrincipalService.Abstractions.Constants;
 
 namespace Obroren.PrincipalService.NTLM
 {
@@ -285,7 +285,7 @@ namespace Obroren.PrincipalService.NTLM
                 const int logonFailureCode = unchecked((int)0x8007052E);
                 if (e.ErrorCode == logonFailureCode)
                 {
-                    throw new PrincipalServiceException(HttpStatusCode.Unauthorized, AppErrorCode.InvalidLogon, Resources.LogonDenied);
+                    throw new PrincipalServiceException(HttpStatusCode.Unauthorized, Obroren.Common.AppErrorCode.InvalidLogon, Resources.LogonDenied);
                 }
 
                 // A bare throw keeps the original stack trace for every other COM error.

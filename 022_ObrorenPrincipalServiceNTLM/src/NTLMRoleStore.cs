@@ -45,10 +45,10 @@ namespace Obroren.PrincipalService.NTLM
         {
             try
             {
-                // Only FromDomain selects the domain; any other setting uses the local machine.
+                // Only Domain selects the domain; any other setting uses the local machine.
                 // Errors become a faulted task instead of being thrown, so callers see them when
                 // awaiting.
-                return Task.FromResult(_ntlmPrincipalServiceOptions.RoleManagementAuthority == RoleManagementAuthority.FromDomain ?
+                return Task.FromResult(_ntlmPrincipalServiceOptions.RoleManagementAuthority == RoleManagementAuthority.Domain ?
                     NTLMHelper.IsGroupExistsFromDomain(roleId, _domainName) :
                     NTLMHelper.IsGroupExistsFromMachine(roleId));
             }
@@ -62,7 +62,7 @@ namespace Obroren.PrincipalService.NTLM
         {
             try
             {
-                var exists = _ntlmPrincipalServiceOptions.RoleManagementAuthority == RoleManagementAuthority.FromDomain ?
+                var exists = _ntlmPrincipalServiceOptions.RoleManagementAuthority == RoleManagementAuthority.Domain ?
                     NTLMHelper.IsGroupExistsFromDomain(roleId, _domainName) :
                     NTLMHelper.IsGroupExistsFromMachine(roleId);
 
@@ -84,11 +84,11 @@ namespace Obroren.PrincipalService.NTLM
         {
             // This is an async iterator, so the authorization check runs on the first
             // MoveNextAsync, not when the method is called.
-            _actionAuthorization.CheckRoleForAction(PrincipalServiceAction.GetAllRoles, currentUser);
+            _actionAuthorization.CheckRoleForAction(PrincipalServiceAction.ListRoles, currentUser);
 
             // The whole group list is fetched before anything is yielded. The token is checked
             // only after this query, which cannot be cancelled.
-            var list = _ntlmPrincipalServiceOptions.RoleManagementAuthority == RoleManagementAuthority.FromDomain
+            var list = _ntlmPrincipalServiceOptions.RoleManagementAuthority == RoleManagementAuthority.Domain
                 ? NTLMHelper.GetGroupsFromDomain(_domainName)
                 : NTLMHelper.GetGroupsFromMachine(_machineName);
 

@@ -133,7 +133,7 @@ public class NTLMUserStore : IUserStore
         // Built-in pseudo-users can never sign in. They are rejected before any directory call.
         if (userId.Equals(BuiltInUser.All) || userId.Equals(BuiltInUser.Owner) || userId.Equals(BuiltInUser.Auhenticated))
         {
-            throw new PrincipalServiceException(HttpStatusCode.PreconditionFailed, Constants.AppErrorCode.ReservedUserIdViolation, Resources.OnlyUsersAcceptPasswordProperty);
+            throw new PrincipalServiceException(HttpStatusCode.PreconditionFailed, Obroren.Common.AppErrorCode.ReservedUserIdViolation, Resources.OnlyUsersAcceptPasswordProperty);
         }
 
         switch (_ntlmPrincipalServiceOptions.UserManagementAuthority)
@@ -149,7 +149,7 @@ public class NTLMUserStore : IUserStore
                     }
                     break;
                 }
-            case UserManagementAuthority.Machine:
+            case UserManagementAuthority.LocalMachine:
                 if( NTLMHelper.AuthenticateUserByMachine(_machineName, userId.ToString(), password))
                 {
                     // Machine sign-in builds the user without looking up the account, so it

@@ -86,7 +86,13 @@ public sealed class ActivityListener : ResourceOperation, IActivityListener
             UserAction.Rename,
             UserAction.Share,
             UserAction.VersionDelete,
-            UserAction.Unkock
+            UserAction.Unkock,
+            // the names the operation wrappers write
+            UserAction.New, UserAction.NewVersion, UserAction.CreateFolder, UserAction.CopyFile, UserAction.MoveEntry, UserAction.MoveContainer,
+            UserAction.CheckInFile, UserAction.CheckOutFile, UserAction.UnCheckOut, UserAction.Unlock, UserAction.RefreshLock,
+            UserAction.SetAttributes, UserAction.DeleteAttribute, UserAction.SetOwner, UserAction.SetDescription, UserAction.SetCreationDate,
+            UserAction.SetHiddenAttribute, UserAction.SetReadOnlyAttribute, UserAction.MoveToCutOff, UserAction.RemoveCutOff,
+            UserAction.GetAccessControlInformation, UserAction.ReplaceAccessControlInformation
             };
     }
 }

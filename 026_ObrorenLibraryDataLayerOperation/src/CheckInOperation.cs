@@ -61,7 +61,7 @@ public sealed class CheckInOperation : ResourceOperation, ICheckInOperation
         }
 
         // A failed resource lookup rethrows its error instead of producing a version string.
-        return await (await _getResourceOperation.RunAsync(currentUser, entryPath)).Match<Task<string>>(async resourceInfo =>
+        return await (await _getResourceOperation.RunAsync(currentUser, entryPath)).Match<IResourceInfo, Task<string>>(async resourceInfo =>
         {
             // True only for an empty item with a single First or Empty version. In that case the
             // publish call receives false as its last argument.

@@ -30,7 +30,8 @@ public sealed class CheckInWrapper : OperationWrapper, ICheckInOperation
         var result = await instance.RunAsync(currentUser, entryPath, cancellationToken);
         (await GetResourceOperation.RunAsync(entryPath)).Match(resourceInfo =>
         {
-            ActionQue.Enqueue(UserAction.UpdateFile, resourceInfo);
+            ActionQue.Enqueue(UserAction.ResourceModified, resourceInfo);
+            ActionQue.Enqueue(UserAction.NewContentVersion, resourceInfo);
             // Detail is JSON of the form {"result":"<value returned by check-in>"}.
             var activityDetail = JsonConvert.SerializeObject(new { result });
             ActivityListener.WriteActivity(currentUser, resourceInfo.Id, entryPath, UserAction.CheckInFile, DateTime.UtcNow,

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Obroren.Abstractions;
 using Obroren.Base;
 using Obroren.Common;
-using Obroren.Library.DataLayer.Operations.Common;
+using Obroren.Base.Properties;
 using Obroren.Storage.Abstractions;
 using Obroren.Types;
 using Microsoft.Extensions.Logging;
@@ -30,7 +30,7 @@ namespace Obroren.Library.DataLayer.Operations
 
         async Task<string> ICheckOutOperation.RunAsync(IUserInfo currentUser, EntryPath entryPath, CancellationToken cancellationToken)
         {
-            if (!Storage.IsRepositorySupport(entryPath.GetRoot(), RepositoryFeature.Locking))
+            if (!Storage.IsRepositorySupport(entryPath.GetRoot(), RepositoryFeature.Lock))
             {
                 throw new ObrorenException(
                     HttpStatusCode.PreconditionFailed,
@@ -57,7 +57,7 @@ namespace Obroren.Library.DataLayer.Operations
                                                     CancellationToken cancellationToken)
         {
                 await _lockOperation.RunAsync(user, entryPath, string.Empty, true, 0, LockDepth.Deep, cancellationToken);
-                await Storage.CreateWorkspaceCopyAsync(entryPath);
+                await Storage.CreateWorkspaceCopyAsync(entryPath, null);
 
                 return entryPath?.ToString() + "?version=000.000.000";
         }

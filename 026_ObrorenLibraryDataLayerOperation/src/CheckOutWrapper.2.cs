@@ -31,7 +31,7 @@ public sealed class CheckOutWrapper : OperationWrapper, ICheckOutOperation
         (await GetResourceOperation.RunAsync(entryPath)).Match(resourceInfo =>
         {
             ActivityListener.WriteActivity(currentUser, resourceInfo.Id, entryPath,
-                UserAction.CheckOutFile, DateTime.UtcNow);
+                UserAction.CheckOutFile, DateTime.UtcNow, string.Empty);
         }, ex => { throw ex; });
         return result;
     }

@@ -5,7 +5,7 @@ using Obroren.Abstractions;
 using Obroren.Base;
 using Obroren.Common;
 using Obroren.Functional;
-using Obroren.Library.DataLayer.Operations.Common;
+using Obroren.Base.Properties;
 using Obroren.Storage.Abstractions;
 using Obroren.Types;
 using Microsoft.Extensions.Logging;
@@ -107,7 +107,7 @@ namespace Obroren.Library.DataLayer.Operations
                                                             CopyOptions copyOptions,
                                                             string? tempLocation)
         {
-            if (!Storage.IsRepositorySupport(sourcePath, RepositoryFeature.CopyCollection))
+            if (!Storage.IsRepositorySupport(sourcePath, RepositoryFeature.CopyFolder))
             {
                 throw new ObrorenException(
                     HttpStatusCode.PreconditionFailed,

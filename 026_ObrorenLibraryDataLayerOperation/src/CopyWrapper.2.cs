@@ -33,7 +33,8 @@ public sealed class CopyWrapper : OperationWrapper, ICopyOperation
         ActivityListener.WriteActivity(currentUser, resourceInfo.Id, sourcePath,
             UserAction.CopyFile, DateTime.UtcNow, activityDetail);
         // The new copy is queued, not the source.
-        ActionQue.Enqueue(UserAction.CopyFile, resourceInfo);
+        ActionQue.Enqueue(UserAction.ResourceCreated, resourceInfo);
+        ActionQue.Enqueue(UserAction.AddNewContent, resourceInfo);
         return resourceInfo;
     }
 
@@ -46,7 +47,7 @@ public sealed class CopyWrapper : OperationWrapper, ICopyOperation
         var activityDetail = JsonConvert.SerializeObject(new { resourceInfo.Path });
         ActivityListener.WriteActivity(currentUser, resourceInfo.Id, sourcePath,
             UserAction.CopyFile, DateTime.UtcNow, activityDetail);
-        ActionQue.Enqueue(UserAction.CopyFile, resourceInfo);
+        ActionQue.Enqueue(UserAction.ResourceCreated, resourceInfo);
         return resourceInfo;
     }
 }

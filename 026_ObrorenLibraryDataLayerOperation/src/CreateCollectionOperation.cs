@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using Obroren.Abstractions;
 using Obroren.Base;
 using Obroren.Common;
-using Obroren.Library.DataLayer.Operations.Common;
+using Obroren.Base.Properties;
 using Obroren.Storage.Abstractions;
 using Obroren.Types;
 using Microsoft.Extensions.Logging;
@@ -47,7 +47,7 @@ namespace Obroren.Library.DataLayer.Operations
             {
                 //First check if the supplied parentPath supports creation of subcollections.
                 if (!Storage.IsRepositorySupport(parentPath,
-                                                 RepositoryFeature.CollectionCreation))
+                                                 RepositoryFeature.CreateFolder))
                 {
                     throw new ObrorenException(
                     HttpStatusCode.PreconditionFailed,

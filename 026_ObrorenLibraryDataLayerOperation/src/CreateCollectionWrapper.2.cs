@@ -28,10 +28,10 @@ public sealed class CreateCollectionWrapper : OperationWrapper, ICreateCollectio
         var resourceInfo = await _instance.RunAsync(currentUser, parentPath, newCollectionName);
         // Logged under the new folder's own path and Id, not the parent path.
         ActivityListener.WriteActivity(currentUser, resourceInfo.Id, resourceInfo.Path, UserAction.CreateFolder,
-            DateTime.UtcNow);
+            DateTime.UtcNow, string.Empty);
         // Queued only after creation succeeds; a failed create throws before anything is logged or
         // queued.
-        ActionQue.Enqueue(UserAction.CreateFolder, resourceInfo);
+        ActionQue.Enqueue(UserAction.ResourceCreated, resourceInfo);
         return resourceInfo;
     }
 }

@@ -19,7 +19,7 @@ namespace Obroren.Library.DataLayer.Operations
 	{
 		ICutOffOperations _instance;
 		public CutOffOperationsWrapper(ILogger logger, IActivityListener activityListener, ICutOffOperations instance,
-			ActionQueue actionQue, IGetResourceInfoOperation getResourceOperation)
+			ActionQueue actionQue, IGetResourceOperation getResourceOperation)
 			: base(logger, activityListener, actionQue, getResourceOperation)
 		{
 			_instance = instance;
@@ -46,7 +46,7 @@ namespace Obroren.Library.DataLayer.Operations
 			var resultInfo = await _instance.RemoveCutOffAsync(currentUser, resourcePath, cancellationToken); // asynchronous operation execution		
 			// Logged with no payload.
 			ActivityListener.WriteActivity(currentUser, resultInfo.Id, resultInfo.Path, UserAction.RemoveCutOff, DateTime.UtcNow, string.Empty);
-			ActionQue.Enqueue(UserAction.MoveToCutOff, resultInfo);
+			ActionQue.Enqueue(UserAction.PropertyRemoved, resultInfo);
 			return resultInfo;
 		}
 
@@ -57,7 +57,7 @@ namespace Obroren.Library.DataLayer.Operations
 			var jsonObject = JsonConvert.SerializeObject(new { cutoffDate = cutOffProperty.CutOffDate });
 			// The activity is written before the queue entry.
 			ActivityListener.WriteActivity(currentUser, resultInfo.Id, resultInfo.Path, UserAction.MoveToCutOff, DateTime.UtcNow, jsonObject);
-			ActionQue.Enqueue(UserAction.MoveToCutOff, resultInfo);
+			ActionQue.Enqueue(UserAction.PropertyModified, resultInfo);
 			return resultInfo;
 		}
 	}

@@ -55,7 +55,7 @@ public sealed class DeleteOperation:ResourceOperation, IDeleteOperation
     {
         try
         {
-            if (!Storage.IsRepositorySupport(entryPath.GetRoot(), RepositoryFeature.Delete))
+            if (!Storage.IsRepositorySupport(entryPath.GetRoot(), RepositoryFeature.DeleteDocument))
             {
                 throw new ObrorenException(
                     HttpStatusCode.PreconditionFailed
@@ -119,7 +119,7 @@ public sealed class DeleteOperation:ResourceOperation, IDeleteOperation
                     , Base.Properties.Resources.RootFolderCannotbeDeleted
                 );
 
-            if (!Storage.IsRepositorySupport(containerPath, RepositoryFeature.DeleteCollection))
+            if (!Storage.IsRepositorySupport(containerPath, RepositoryFeature.DeleteFolder))
             {
                 throw new ObrorenException(
                     HttpStatusCode.PreconditionFailed

@@ -30,7 +30,7 @@ namespace Obroren.Library.DataLayer.Operations
             ActivityListener.WriteActivity(currentUser, resourceId, resourcePath, UserAction.Delete, DateTime.UtcNow, string.Empty);
             // Only the id and path are real here; dates are MinValue, flags false, size zero,
             // strings empty and the version empty.
-            ActionQue.Enqueue(UserAction.Delete, new ResourceInfo(resourceId, resourcePath, DateTime.MinValue, DateTime.MinValue, false, false, 0L, string.Empty, string.Empty, VersionNumber.Empty));
+            ActionQue.Enqueue(UserAction.ResourceRemoved, new ResourceInfo(resourceId, resourcePath, DateTime.MinValue, DateTime.MinValue, false, false, 0L, string.Empty, string.Empty, VersionNumber.Empty));
             
             return resourceId;
         }

@@ -97,7 +97,7 @@ public sealed class GetContentOperation: ResourceOperation, IGetContentOperation
     {
         if (!Storage.IsRepositorySupport(
                 entryPath.GetRoot()
-                , RepositoryFeature.Read | RepositoryFeature.Storage
+                , RepositoryFeature.ReadDocument
             ))
         {
             throw new ObrorenException(

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Obroren.Abstractions;
 using Obroren.Base;
 using Obroren.Common;
-using Obroren.HelperLibrary.Services;
 using Obroren.Storage.Abstractions;
 using Obroren.Types;
 using Microsoft.Extensions.Logging;
@@ -37,7 +36,7 @@ public sealed class GetDescriptionOperation:ResourceOperation, IGetDescriptionOp
         if (resourcePath.ParentPath() == null)
             return string.Empty;
 
-        if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.Description))
+        if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.ReadDescription))
             return string.Empty;
 
         // Reading a description requires the listing right, not the read-content right.

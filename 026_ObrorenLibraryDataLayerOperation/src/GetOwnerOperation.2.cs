@@ -32,7 +32,7 @@ public sealed class GetOwnerOperation: ResourceOperation, IGetOwnerOperation
         if (resourcePath.ParentPath() == null)
             return (UserId)string.Empty;
 
-        if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.Owner))
+        if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.ReadOwner))
             return (UserId)string.Empty;
 
         // As with descriptions, the listing right is enough to see the owner.

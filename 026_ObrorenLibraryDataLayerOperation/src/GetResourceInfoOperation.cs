@@ -38,10 +38,10 @@ public sealed class GetResourceInfoOperation : ResourceOperation, IGetResourceIn
     {
         if (resourcePath.IsCollectionPath)
         {
-            return await GetResourceAsync((ContainerPath)resourcePath, async u => await _authorizationService.HasRightAsync(currentUser, u, GetOwnerAsync, _readAccessControlList.ReadResourceAclAsync, Privileges.List));
+            return await GetResourceAsync((ContainerPath)resourcePath, async u => await _authorizationService.HasRightAsync(currentUser, u, GetOwnerAsync, _readAccessControlList.ReadResourceAclAsync, UserAction.List));
         }
 
-        return await GetResourceAsync((EntryPath)resourcePath, async u => await _authorizationService.HasRightAsync(currentUser, u, GetOwnerAsync, _readAccessControlList.ReadResourceAclAsync, Privileges.List));
+        return await GetResourceAsync((EntryPath)resourcePath, async u => await _authorizationService.HasRightAsync(currentUser, u, GetOwnerAsync, _readAccessControlList.ReadResourceAclAsync, UserAction.List));
     }
 
     /// <summary>
@@ -49,17 +49,17 @@ public sealed class GetResourceInfoOperation : ResourceOperation, IGetResourceIn
     /// </summary>
     async Task<Result<IResourceInfo>> IGetResourceInfoOperation.RunForDownloadInfoAsync(IUserInfo currentUser, EntryPath resourcePath)
     {
-        return await GetResourceAsync(resourcePath, async p => await _authorizationService.HasRightAsync(currentUser, p, GetOwnerAsync, _readAccessControlList.ReadResourceAclAsync, Privileges.ReadContent));
+        return await GetResourceAsync(resourcePath, async p => await _authorizationService.HasRightAsync(currentUser, p, GetOwnerAsync, _readAccessControlList.ReadResourceAclAsync, UserAction.ReadContent));
     }
 
     async Task<Result<IResourceInfo>> IGetResourceInfoOperation.RunAsync(IUserInfo currentUser, EntryPath resourcePath)
     {
-        return await GetResourceAsync(resourcePath, async p => await _authorizationService.HasRightAsync(currentUser, p, GetOwnerAsync, _readAccessControlList.ReadResourceAclAsync, Privileges.List));
+        return await GetResourceAsync(resourcePath, async p => await _authorizationService.HasRightAsync(currentUser, p, GetOwnerAsync, _readAccessControlList.ReadResourceAclAsync, UserAction.List));
     }
 
     async Task<Result<IResourceInfo>> IGetResourceInfoOperation.RunAsync(IUserInfo currentUser, ContainerPath containerPath)
     {
-        return await GetResourceAsync(containerPath, resourcePath => _authorizationService.HasRightAsync(currentUser, resourcePath, GetOwnerAsync, _readAccessControlList.ReadResourceAclAsync, Privileges.List));
+        return await GetResourceAsync(containerPath, resourcePath => _authorizationService.HasRightAsync(currentUser, resourcePath, GetOwnerAsync, _readAccessControlList.ReadResourceAclAsync, UserAction.List));
     }
 
     /// <summary>

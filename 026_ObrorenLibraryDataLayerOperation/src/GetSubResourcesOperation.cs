@@ -82,7 +82,7 @@ public sealed class GetSubResourcesOperation : ResourceOperation, IGetSubResourc
     /// </summary>
     private async Task CheckRightsAsync(IUserInfo currentUser, ResourcePath resourcePath)
     {
-        if ( ! Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.ListResource))
+        if ( ! Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.List))
         {
             throw new ObrorenException(
                 HttpStatusCode.Forbidden,

@@ -5,6 +5,7 @@ using Obroren.Common;
 using Obroren.Storage.Abstractions;
 using Obroren.Types;
 using Microsoft.Extensions.Logging;
+using Properties = Obroren.Base.Properties;
 
 namespace Obroren.Library.DataLayer.Operations;
 
@@ -31,7 +32,7 @@ public sealed class GetTitleOperation : ResourceOperation, IGetTitleOperation
     {
         // A repository without title metadata gives an empty string rather than an error, and no
         // access check runs in that case.
-        if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.TitleMeta))
+        if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.ReadTitle))
         {
             return string.Empty;
         }

@@ -5,6 +5,7 @@ using Obroren.Common;
 using Obroren.Storage.Abstractions;
 using Obroren.Types;
 using Microsoft.Extensions.Logging;
+using Properties = Obroren.Base.Properties;
 
 namespace Obroren.Library.DataLayer.Operations;
 
@@ -32,7 +33,7 @@ public sealed class GetVersionsOperation : ResourceOperation, IGetVersionsOperat
         // Unlike the title lookup, a missing version feature is an error (412,
         // FeatureNotSupported). It is raised before the access check, so a caller without read
         // rights still learns that the feature is absent.
-        if (!Storage.IsRepositorySupport(entryPath.GetRoot(), RepositoryFeature.VersionFeature))
+        if (!Storage.IsRepositorySupport(entryPath.GetRoot(), RepositoryFeature.VersionControl))
         {
             throw new ObrorenException(HttpStatusCode.PreconditionFailed,
                 AppErrorCode.FeatureNotSupported, Properties.Resources.ResourceTypeHasNoVersionInformation);

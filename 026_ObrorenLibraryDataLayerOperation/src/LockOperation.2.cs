@@ -6,6 +6,7 @@ using Obroren.Functional;
 using Obroren.Storage.Abstractions;
 using Obroren.Types;
 using Microsoft.Extensions.Logging;
+using Properties = Obroren.Base.Properties;
 
 namespace Obroren.Library.DataLayer.Operations;
 
@@ -21,6 +22,7 @@ public sealed class LockOperation : ResourceOperation, ILockOperation
     private readonly IReadAccessControlList _readAccessControlList;
     private readonly IGetResourceOperation _getResourceOperation;
     private readonly IGetOwnerOperation _getOwnerOperation;
+    private readonly ICutOffOperations _cutOffOperations;
 
     public LockOperation(
         ILogger logger, 
@@ -30,7 +32,8 @@ public sealed class LockOperation : ResourceOperation, ILockOperation
         IGetSubResourcesOperation getSubResourcesOperation,
         IReadAccessControlList readAccessControlList,
         IGetResourceOperation getResourceOperation,
-        IGetOwnerOperation getOwnerOperation) : base(logger, storage)
+        IGetOwnerOperation getOwnerOperation,
+        ICutOffOperations cutOffOperations) : base(logger, storage)
     {
         _authorizationService = authorizationService;
         _getLockInfoOperation = getLockInfoOperation;
@@ -38,6 +41,7 @@ public sealed class LockOperation : ResourceOperation, ILockOperation
         _readAccessControlList = readAccessControlList;
         _getResourceOperation = getResourceOperation;
         _getOwnerOperation = getOwnerOperation;
+        _cutOffOperations = cutOffOperations;
     }
 
     Task<ILockInfo> ILockOperation.RunAsync(
@@ -94,11 +98,13 @@ public sealed class LockOperation : ResourceOperation, ILockOperation
         string lockOwner, bool forCheckout, int timeOutInSecond,
         LockDepth depth, CancellationToken cancellationToken)
     {
-        if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.Lockable))
+        if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.Lock))
         {
             throw new ObrorenException(HttpStatusCode.PreconditionFailed,
                 AppErrorCode.FeatureNotSupported, Properties.Resources.ResourceCannotbeLocked);
         }
+
+        await _cutOffOperations.CheckForCutOffAsync(resourcePath, DateTime.Now);
 
         var requiredRights = await GetRequiredUserActionForLockAsync(currentUser, resourcePath);
 
@@ -157,7 +163,7 @@ public sealed class LockOperation : ResourceOperation, ILockOperation
         await Library.DataLayer.Functions.
             LockFunctions.SetLockAsync(
             currentUser, Storage,
-            resourcePath, (LockInfo)lockInfo);
+            resourcePath, (LockInfo)lockInfo, true);
 
         return lockInfo;
     }

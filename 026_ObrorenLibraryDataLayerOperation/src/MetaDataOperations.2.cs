@@ -5,6 +5,7 @@ using Obroren.Common;
 using Obroren.Storage.Abstractions;
 using Obroren.Types;
 using Microsoft.Extensions.Logging;
+using Properties = Obroren.Base.Properties;
 
 namespace Obroren.Library.DataLayer.Operations;
 
@@ -44,6 +45,9 @@ public sealed class MetaDataOperations : ResourceOperation, IMetaDataOperations
             throw new ObrorenException(HttpStatusCode.NotFound,
                 Properties.Resources.ResourceNotFound);
         }
+
+        if (resourcePath.IsRoot)
+            return new Dictionary<string, Dictionary<string, object>>();
 
         if (!await _authorizationService.HasRightAsync(
                 currentUser, resourcePath, GetOwnerAsync,
@@ -95,7 +99,7 @@ public sealed class MetaDataOperations : ResourceOperation, IMetaDataOperations
     {
         // Setting and removing each need their own feature flag. An unsupported repository throws
         // 412, while reads fall back quietly.
-        if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.MetaDataWrite))
+        if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.SetMeta))
         {
             throw new ObrorenException(HttpStatusCode.PreconditionFailed,
                 AppErrorCode.FeatureNotSupported, Properties.Resources.MetaCannotbeSetOnThisResourceType);
@@ -120,7 +124,7 @@ public sealed class MetaDataOperations : ResourceOperation, IMetaDataOperations
         ResourcePath resourcePath, string metaName)
     {
         // Removal needs the same WriteMeta right as setting.
-        if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.MetaDataRemove))
+        if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.RemoveMeta))
         {
             throw new ObrorenException(
                 HttpStatusCode.PreconditionFailed, 
@@ -152,7 +156,7 @@ public sealed class MetaDataOperations : ResourceOperation, IMetaDataOperations
     {
         if (!Storage.IsRepositorySupport(
                 resourcePath.GetRoot(), 
-                RepositoryFeature.MetaDataRead))
+                RepositoryFeature.ReadMetaData))
         {
             return null;
         }
@@ -191,7 +195,7 @@ public sealed class MetaDataOperations : ResourceOperation, IMetaDataOperations
         var result = new Dictionary<string, Dictionary<string, object>>();
 
         // An unsupported repository gives an empty dictionary rather than an error.
-        if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.MetaDataRead))
+        if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.ReadMetaData))
         {
             return result;
         }

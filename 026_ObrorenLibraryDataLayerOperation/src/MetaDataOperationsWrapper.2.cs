@@ -36,7 +36,7 @@ public sealed class MetaDataOperationsWrapper : OperationWrapper, IMetaDataOpera
         ActivityListener.WriteActivity(currentUser, resourceInfo.Id, resourceInfo.Path, UserAction.DeleteAttribute, DateTime.UtcNow, activityInfo);
         
         // actionQue
-        ActionQue.Enqueue(UserAction.DeleteAttribute, resourceInfo);
+        ActionQue.Enqueue(UserAction.PropertyRemoved, resourceInfo);
     }
 
     public async Task<IResourceInfo> SetMetaAsync(IUserInfo currentUser, ResourcePath resourcePath, string metaName, 
@@ -54,7 +54,7 @@ public sealed class MetaDataOperationsWrapper : OperationWrapper, IMetaDataOpera
         ActivityListener.WriteActivity(currentUser, resourceInfo.Id, resourceInfo.Path, UserAction.SetAttributes, DateTime.UtcNow, activityInfo);
         
         // actionQue
-        ActionQue.Enqueue(UserAction.SetAttributes, resourceInfo);
+        ActionQue.Enqueue(UserAction.PropertyModified, resourceInfo);
         
         return resourceInfo;
     }

@@ -5,6 +5,7 @@ using Obroren.Common;
 using Obroren.Storage.Abstractions;
 using Obroren.Types;
 using Microsoft.Extensions.Logging;
+using Properties = Obroren.Base.Properties;
 
 namespace Obroren.Library.DataLayer.Operations;
 
@@ -122,8 +123,8 @@ public sealed class MoveOperation : ResourceOperation, IMoveOperation
             if (!Storage.IsRepositorySupport(
                     sourcePath.GetRoot(),
                     sourcePath.IsCollectionPath
-                        ? RepositoryFeature.CollectionRename
-                        : RepositoryFeature.DocumentRename))
+                        ? RepositoryFeature.MoveFolder
+                        : RepositoryFeature.MoveDocument))
             {
                 throw new ObrorenException(HttpStatusCode.PreconditionFailed,
                     AppErrorCode.FeatureNotSupported, Properties.Resources.ResourceTypeCannotBeMoved);
@@ -134,8 +135,8 @@ public sealed class MoveOperation : ResourceOperation, IMoveOperation
             if (!Storage.IsRepositorySupport(
                     sourcePath.GetRoot(),
                     sourcePath.IsCollectionPath
-                        ? RepositoryFeature.CollectionRemove
-                        : RepositoryFeature.DocumentRemove))
+                        ? RepositoryFeature.DeleteFolder
+                        : RepositoryFeature.DeleteDocument))
             {
                 throw new ObrorenException(HttpStatusCode.PreconditionFailed,
                     AppErrorCode.FeatureNotSupported, Properties.Resources.ResourceTypeCannotbeDeleted);
@@ -144,7 +145,7 @@ public sealed class MoveOperation : ResourceOperation, IMoveOperation
             if (!Storage.IsRepositorySupport(
                     targetParentPath,
                     sourcePath.IsCollectionPath
-                    ? RepositoryFeature.CreateCollection
+                    ? RepositoryFeature.CreateFolder
                     : RepositoryFeature.CreateDocument))
             {
                 throw new ObrorenException(HttpStatusCode.PreconditionFailed,

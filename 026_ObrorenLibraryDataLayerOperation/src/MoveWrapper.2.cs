@@ -44,10 +44,10 @@ public sealed class MoveWrapper : OperationWrapper, IMoveOperation
         ActivityListener.WriteActivity(currentUser, targetInfo.Id, targetInfo.Path, UserAction.MoveContainer, DateTime.UtcNow, activityInfo);
         
         // action
-        ActionQue.Enqueue(UserAction.Delete, new ResourceInfo(sourcePath));
+        ActionQue.Enqueue(UserAction.ResourceMoved, new ResourceInfo(sourcePath));
         // This follows the Delete for the old path. That Delete is built from the path alone,
         // since nothing exists there any more. A folder move queues its target as Changed.
-        ActionQue.Enqueue(UserAction.Changed, targetInfo);
+        ActionQue.Enqueue(UserAction.ResourceModified, targetInfo);
         
         // crawler
         _crawlerQue.AddtoQueue(targetInfo.Path.Value);
@@ -71,10 +71,10 @@ public sealed class MoveWrapper : OperationWrapper, IMoveOperation
         ActivityListener.WriteActivity(currentUser, targetInfo.Id, targetInfo.Path, UserAction.MoveEntry, DateTime.UtcNow, activityInfo);
         
         // action
-        ActionQue.Enqueue(UserAction.Delete, new ResourceInfo(sourcePath));
+        ActionQue.Enqueue(UserAction.ResourceMoved, new ResourceInfo(sourcePath));
         // Unlike a folder move, a moved entry is queued as New, and nothing goes to the crawler
         // queue.
-        ActionQue.Enqueue(UserAction.New, targetInfo);
+        ActionQue.Enqueue(UserAction.ResourceCreated, targetInfo);
         
         return (EntryPath)targetInfo.Path;
     }

@@ -71,14 +71,14 @@ namespace Obroren.Library.DataLayer.Operations
             try
             {
                 // validate input
-                if (!Storage.IsRepositorySupport(parentPath, RepositoryFeature.Versioning))
-                    throw new ObrorenException(HttpStatusCode.PreconditionFailed,AppErrorCode.DCN0455_0001, Properties.Resources.ChildDocumentCannotBeCreatedInThisResourceType);
+                if (!Storage.IsRepositorySupport(parentPath, RepositoryFeature.VersionControl))
+                    throw new ObrorenException(HttpStatusCode.PreconditionFailed,AppErrorCode.ChildDocumentCannotBeCreatedInSomeRepository, Properties.Resources.ChildDocumentCannotBeCreatedInThisResourceType);
 
                 // check container exists
                 var existResult = await _resourceExistsOperation.RunAsync(currentUser, parentPath);
                 // A missing folder is reported as Conflict, not as not found.
                 if (!existResult)
-                    throw new ObrorenException(HttpStatusCode.Conflict, AppErrorCode.DCN9043_0003, Properties.Resources.TargetFolderCannotbeFound);
+                    throw new ObrorenException(HttpStatusCode.Conflict, AppErrorCode.ParentResourceNotFound, Properties.Resources.TargetFolderCannotbeFound);
 
                 // check rights
                 if (!await _authorizationService.HasRightAsync(currentUser, parentPath, GetOwnerAsync, _readAccessControlList.ReadResourceAclAsync, UserAction.ModifyClass))
@@ -86,11 +86,11 @@ namespace Obroren.Library.DataLayer.Operations
 
                 // validte file name
                 if (!RuleHelper.IsValidFileName(documentName, out var messages))
-                    throw new ObrorenException(HttpStatusCode.PreconditionFailed, AppErrorCode.DCN0459_0004, messages);
+                    throw new ObrorenException(HttpStatusCode.PreconditionFailed, AppErrorCode.InvalidResourceName, messages);
 
                 // generate entry path
                 var entryPath = parentPath.AppendEntryName(documentName);
-                var exist = await _resourceExistsOperation.RunAsync(currentUser, entryPath);
+                var exist = await _resourceExistsOperation.RunAsync(currentUser, (ResourcePath)entryPath);
                 // Only MayCreate continues without changes. An existing entry without overWrite,
                 // and any other result, go to the default branch.
                 switch (exist)
@@ -105,13 +105,13 @@ namespace Obroren.Library.DataLayer.Operations
                         // storing fails afterwards the entry is gone. A failed lookup rethrows its
                         // exception.
                         await (await _getResourceOperation.RunAsync(currentUser, entryPath)).MatchAsync(
-                            async (resourceInfo) => await _deleteOperation.RunAsync(currentUser, resourceInfo.Path),
+                            async (resourceInfo) => await _deleteOperation.RunAsync(currentUser, resourceInfo.Path, default),
                             (ex) => throw ex);
                         break;
 
                     // exist but cannot over write
                     default:
-                        throw new ObrorenException(HttpStatusCode.Conflict, AppErrorCode.DCN4043_0003, Properties.Resources.ResourceAlreadyExists);
+                        throw new ObrorenException(HttpStatusCode.Conflict, AppErrorCode.ResourceAlreadyExist, Properties.Resources.ResourceAlreadyExists);
                 }
 
                 // store data in storage

@@ -38,7 +38,8 @@ public sealed class PutNewWrapper : OperationWrapper, IPutNewOperation
         ActivityListener.WriteActivity(currentUser, resourceInfo.Id, resourceInfo.Path, UserAction.New, DateTime.UtcNow, activityInfo);
         
         // action
-        ActionQue.Enqueue(UserAction.New, resourceInfo);
+        ActionQue.Enqueue(UserAction.ResourceCreated, resourceInfo);
+        ActionQue.Enqueue(UserAction.AddNewContent, resourceInfo);
         
         return resourceInfo;
     }
@@ -53,7 +54,8 @@ public sealed class PutNewWrapper : OperationWrapper, IPutNewOperation
         ActivityListener.WriteActivity(currentUser, resourceInfo.Id, resourceInfo.Path, UserAction.New, DateTime.UtcNow, activityInfo);
         
         // action
-        ActionQue.Enqueue(UserAction.New, resourceInfo);    
+        ActionQue.Enqueue(UserAction.ResourceCreated, resourceInfo);
+        ActionQue.Enqueue(UserAction.AddNewContent, resourceInfo);
         
         return resourceInfo;
     }

@@ -27,10 +27,11 @@ namespace Obroren.Library.DataLayer.Operations
         private readonly IAuthorizationService _authorizationService;
         private readonly IReadAccessControlList _readAccessControlList;
         private readonly IGetOwnerOperation _getOwnerOperation;
+        private readonly ICutOffOperations _cutOffOperations;
 
         public PutVersionOperation(ILogger logger, IStorageService storage,
             IGetVersionsOperation getVersionsOperation, IGetLockInfoOperation getLockInfoOperation, IGetResourceOperation getResourceOperation, 
-            IAuthorizationService authorizationService, IReadAccessControlList readAccessControlList, IGetOwnerOperation getOwnerOperation) : base(logger, storage)
+            IAuthorizationService authorizationService, IReadAccessControlList readAccessControlList, IGetOwnerOperation getOwnerOperation, ICutOffOperations cutOffOperations) : base(logger, storage)
         {
             _getVersionsOperation = getVersionsOperation;
             _getLockInfoOperation = getLockInfoOperation;
@@ -38,6 +39,7 @@ namespace Obroren.Library.DataLayer.Operations
             _authorizationService = authorizationService;
             _readAccessControlList = readAccessControlList;
             _getOwnerOperation = getOwnerOperation;
+            _cutOffOperations = cutOffOperations;
         }
         #endregion
 
@@ -88,11 +90,13 @@ namespace Obroren.Library.DataLayer.Operations
                 throw new ArgumentNullException(nameof(entryPath));
 
             // All three features are required together, combined into one flag check.
-            if (!Storage.IsRepositorySupport(entryPath.GetRoot(), RepositoryFeature.Versioning| RepositoryFeature.Lock| RepositoryFeature.Workspace))
+            if (!Storage.IsRepositorySupport(entryPath.GetRoot(), RepositoryFeature.VersionControl) || !Storage.IsRepositorySupport(entryPath.GetRoot(), RepositoryFeature.Lock) || !Storage.IsRepositorySupport(entryPath.GetRoot(), RepositoryFeature.Workspace))
                 throw new ObrorenException(
                     HttpStatusCode.PreconditionFailed,
-                    AppErrorCode.DCN0455_0001,
+                    AppErrorCode.ChildDocumentCannotBeCreatedInSomeRepository,
                     Properties.Resources.ChildDocumentCannotBeCreatedInThisResourceType);
+
+            await _cutOffOperations.CheckForCutOffAsync(entryPath, DateTime.Now);
 
             // user action for check
             var action = await GetRequiredUserActionForChangeAsync(currentUser, entryPath);
@@ -107,11 +111,11 @@ namespace Obroren.Library.DataLayer.Operations
             // A version may be written only under a lock. No lock, and a lock held by another
             // user, both give PreconditionFailed, each with its own error code.
             if (lockInfo == null)
-                throw new ObrorenException(HttpStatusCode.PreconditionFailed, AppErrorCode.DCN0460_0001,
+                throw new ObrorenException(HttpStatusCode.PreconditionFailed, AppErrorCode.ResourceMustBeLockedInSourceRepository,
                     Properties.Resources.ResourceNotLocked);
 
             if (!currentUser.IsNameEquals(lockInfo.UserName))
-                throw new ObrorenException(HttpStatusCode.PreconditionFailed, AppErrorCode.DCN0460_0002,
+                throw new ObrorenException(HttpStatusCode.PreconditionFailed, AppErrorCode.ResourceLockedBySomeoneElse,
                     Properties.Resources.ResourceLockedBySomeoneElse);
 
             // store

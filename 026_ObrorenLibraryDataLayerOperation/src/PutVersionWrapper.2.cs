@@ -65,7 +65,8 @@ namespace Obroren.Library.DataLayer.Operations
             ActivityListener.WriteActivity(currentUser, resourceInfo.Id, resourceInfo.Path, UserAction.NewVersion, DateTime.UtcNow, activityInfo);
 
             // Action
-            ActionQue.Enqueue(UserAction.NewVersion, resourceInfo);
+            ActionQue.Enqueue(UserAction.ResourceModified, resourceInfo);
+            ActionQue.Enqueue(UserAction.NewContentVersion, resourceInfo);
         }
     }
 }

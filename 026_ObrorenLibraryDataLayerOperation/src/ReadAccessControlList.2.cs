@@ -105,7 +105,7 @@ public sealed class ReadAccessControlList : ResourceOperation, IReadAccessContro
         var acl = CreateDefaultAccesList();
 
         // Repositories without ACL support report only the built-in admin entries.
-        if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.AccessControlListSupported))
+        if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.ReadACL))
         {
             return acl;
         }
@@ -118,6 +118,11 @@ public sealed class ReadAccessControlList : ResourceOperation, IReadAccessContro
     async Task<IEnumerable<IAccessControlElement>> IReadAccessControlList.ReadAllRelatedAclAsync(IUserInfo currentUser,
         ResourcePath resourcePath)
     {
+        if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.ReadACL))
+        {
+            return new List<IAccessControlElement>();
+        }
+
         if (await Storage.IsExistsAsync(resourcePath) == ExistResult.NotExisted)
         {
             throw new ObrorenException(HttpStatusCode.NotFound,

@@ -45,7 +45,7 @@ public sealed class RefreshLockOperation : ResourceOperation, IRefreshLockOperat
     {
         // This runs before the rights check, so a repository without locking gives 412 whatever
         // the user's rights.
-        if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.LockingSupported))
+        if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.Lock))
         {
             throw new ObrorenException(HttpStatusCode.PreconditionFailed,
                 AppErrorCode.ResourceCannotBeLocked,

@@ -7,6 +7,7 @@ using Obroren.Base;
 using Obroren.Common;
 using Obroren.Storage.Abstractions;
 using Obroren.Types;
+using Properties = Obroren.Base.Properties;
 
 namespace Obroren.Library.DataLayer.Operations
 {
@@ -79,7 +80,7 @@ namespace Obroren.Library.DataLayer.Operations
             // The restored path is rebuilt from the original location and name. It keeps the
             // trashed item's collection or entry kind so the trash marker is removed at the new
             // location.
-            var restoredItemPath = resourcePath.IsCollectionPath ? originalResourcePath.AppendCollectionName(originalResourceName) : originalResourcePath.AppendEntryName(originalResourceName);
+            ResourcePath restoredItemPath = resourcePath.IsCollectionPath ? originalResourcePath.AppendCollectionName(originalResourceName) : originalResourcePath.AppendEntryName(originalResourceName);
             // The marker is cleared only after the move succeeds. If the move throws, the item
             // stays in trash still marked.
             await Storage.RemovePropertyAsync(restoredItemPath, "trash");

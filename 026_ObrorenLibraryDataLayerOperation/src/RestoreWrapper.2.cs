@@ -30,7 +30,7 @@ public sealed class RestoreWrapper : OperationWrapper, IRestoreOperation
         
         // actionQue
         
-        ActionQue.Enqueue(UserAction.New, resourceInfo);
+        ActionQue.Enqueue(UserAction.ResourceCreated, resourceInfo);
         
         // The activity is logged as Restore with empty details, but the restored resource is
         // queued as New, the same action used for added documents.

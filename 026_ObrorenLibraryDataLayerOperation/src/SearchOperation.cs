@@ -8,6 +8,7 @@ using Obroren.Base;
 using Obroren.Common;
 using Obroren.Functional;
 using Obroren.SearchService.Abstractions;
+using SearchParameters = Obroren.SearchService.Abstractions.SearchParameters;
 using Obroren.Storage.Abstractions;
 using Obroren.Types;
 

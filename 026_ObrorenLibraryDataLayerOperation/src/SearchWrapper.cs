@@ -1,6 +1,7 @@
 using Obroren.Abstractions;
 using Obroren.Base;
 using Obroren.SearchService.Abstractions;
+using SearchParameters = Obroren.SearchService.Abstractions.SearchParameters;
 using Obroren.Types;
 using Microsoft.Extensions.Logging;
 using System.Runtime.CompilerServices;

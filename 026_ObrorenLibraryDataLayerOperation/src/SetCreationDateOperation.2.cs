@@ -6,6 +6,7 @@ using Obroren.Base;
 using Obroren.Common;
 using Obroren.Storage.Abstractions;
 using Obroren.Types;
+using Properties = Obroren.Base.Properties;
 
 namespace Obroren.Library.DataLayer.Operations
 {

@@ -52,7 +52,7 @@ public sealed class SetCreationDateWrapper : OperationWrapper,
                                      DateTime.UtcNow,
                                      payload);
 
-      ActionQue.Enqueue(UserAction.SetCreationDate,
+      ActionQue.Enqueue(UserAction.PropertyModified,
                         resourceInfo);
 
       return resourceInfo;

@@ -6,6 +6,7 @@ using Obroren.Base;
 using Obroren.Common;
 using Obroren.Storage.Abstractions;
 using Obroren.Types;
+using Properties = Obroren.Base.Properties;
 
 namespace Obroren.Library.DataLayer.Operations
 {
@@ -37,7 +38,7 @@ namespace Obroren.Library.DataLayer.Operations
         {
             // The feature check runs before authorization, so an unsupported store gives
             // PreconditionFailed regardless of the user's rights.
-            if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.ManageDescription))
+            if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.SetDescription))
             {
                 throw new ObrorenException(HttpStatusCode.PreconditionFailed, AppErrorCode.ActionCantPerform, Properties.Resources.NoDescriptionSupport);
             }

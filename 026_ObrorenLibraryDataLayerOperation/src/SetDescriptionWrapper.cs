@@ -51,7 +51,7 @@ public sealed class SetDescriptionWrapper : OperationWrapper,
                                      payload);
 
       // Queued with the resource as returned, only after the activity has been written.
-      ActionQue.Enqueue(UserAction.SetDescription,
+      ActionQue.Enqueue(UserAction.PropertyModified,
                         r);
 
       return r;

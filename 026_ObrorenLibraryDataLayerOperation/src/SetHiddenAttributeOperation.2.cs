@@ -6,6 +6,7 @@ using Obroren.Base;
 using Obroren.Common;
 using Obroren.Storage.Abstractions;
 using Obroren.Types;
+using Properties = Obroren.Base.Properties;
 
 
 namespace Obroren.Library.DataLayer.Operations
@@ -36,7 +37,7 @@ namespace Obroren.Library.DataLayer.Operations
             {
                 // The feature check comes before authorization, so an unsupported store gives
                 // PreconditionFailed regardless of the user's rights.
-                if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.ManageAttributes))
+                if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.SetHiddenAttribute))
                 {
                     throw new ObrorenException(HttpStatusCode.PreconditionFailed, AppErrorCode.ActionCantPerform, Properties.Resources.AttributesCannotbeChangeOnThisResourceType);
                 }

@@ -51,7 +51,7 @@ public sealed class SetHiddenAttributeWrapper : OperationWrapper,
                                      DateTime.UtcNow,
                                      payload);
 
-      ActionQue.Enqueue(UserAction.SetHiddenAttribute,
+      ActionQue.Enqueue(UserAction.PropertyModified,
                         r);
 
       return r;

@@ -5,6 +5,7 @@ using Obroren.Common;
 using Obroren.Storage.Abstractions;
 using Obroren.Types;
 using Microsoft.Extensions.Logging;
+using Properties = Obroren.Base.Properties;
 
 namespace Obroren.Library.DataLayer.Operations;
 
@@ -32,7 +33,7 @@ public sealed class SetOwnerOperation : ResourceOperation, ISetOwnerOperation
     {
         // The support check comes before the rights check, so on a repository without writable
         // properties every caller gets 412, even one who lacks the right.
-        if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.WriteProperty))
+        if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.SetOwner))
         {
             var errorMessage = Properties.Resources.OwnerInfoNotAvaible;
             throw new ObrorenException(HttpStatusCode.PreconditionFailed, AppErrorCode.NotSupported, errorMessage);

@@ -50,7 +50,7 @@ public sealed class SetOwnerWrapper : OperationWrapper,
                                      DateTime.UtcNow,
                                      payload);
 
-      ActionQue.Enqueue(UserAction.SetOwner,
+      ActionQue.Enqueue(UserAction.PropertyModified,
                         r);
 
       return r;

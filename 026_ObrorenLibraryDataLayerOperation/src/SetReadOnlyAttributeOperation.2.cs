@@ -5,6 +5,7 @@ using Obroren.Common;
 using Obroren.Storage.Abstractions;
 using Obroren.Types;
 using Microsoft.Extensions.Logging;
+using Properties = Obroren.Base.Properties;
 
 namespace Obroren.Library.DataLayer.Operations;
 
@@ -33,7 +34,7 @@ public sealed class SetReadOnlyAttributeOperation : ResourceOperation, ISetReadO
         // the original message appended.
         try
         {
-            if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.WriteProperty))
+            if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.SetReadOnlyAttribute))
             {
                 var errorMessage = Properties.Resources.AttributesCannotbeChangeOnThisResourceType;
                 throw new ObrorenException(HttpStatusCode.PreconditionFailed, AppErrorCode.NotSupported, errorMessage);

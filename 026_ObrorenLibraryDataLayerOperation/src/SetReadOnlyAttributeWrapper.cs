@@ -51,7 +51,7 @@ public sealed class SetReadOnlyAttributeWrapper : OperationWrapper,
 
       // Follow-up work is queued only after the activity is written, and only when the inner call
       // succeeded.
-      ActionQue.Enqueue(UserAction.SetReadOnlyAttribute,
+      ActionQue.Enqueue(UserAction.PropertyModified,
                         r);
 
       return r;

@@ -5,6 +5,7 @@ using Obroren.Common;
 using Obroren.Storage.Abstractions;
 using Obroren.Types;
 using Microsoft.Extensions.Logging;
+using Properties = Obroren.Base.Properties;
 
 namespace Obroren.Library.DataLayer.Operations;
 
@@ -47,7 +48,7 @@ public sealed class UnCheckOutOperation : ResourceOperation, IUnCheckOutOperatio
 
         // The unlock operation still checks the lock owner or admin role and that the lock is
         // rooted at this path.
-        await _unlockOperation.RunAsync(currentUser, entryPath, lockInfo.Locktoken);
+        await _unlockOperation.RunAsync(currentUser, entryPath, lockInfo.Locktoken, CancellationToken.None);
         return (await _getResourceOperation.RunAsync(entryPath)).ValueOrThrow();
     }
 }

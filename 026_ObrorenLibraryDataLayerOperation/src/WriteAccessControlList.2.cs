@@ -6,6 +6,7 @@ using Obroren.NotificationService.Abstractions;
 using Obroren.Storage.Abstractions;
 using Obroren.Types;
 using Microsoft.Extensions.Logging;
+using Properties = Obroren.Base.Properties;
 
 namespace Obroren.Library.DataLayer.Operations;
 
@@ -40,7 +41,7 @@ public sealed class WriteAccessControlList : ResourceOperation, IWriteAccessCont
     public async Task<IResourceInfo> RunAsync(IUserInfo currentUser, ResourcePath resourcePath,
         IEnumerable<IAccessControlElement> acl)
     {
-        if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.Acl))
+        if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.SetACL))
         {
             var errorMessage = Properties.Resources.ResourceTypeDoesnotAcceptACL;
             throw new ObrorenException(HttpStatusCode.PreconditionFailed, AppErrorCode.NotSupported, errorMessage);
@@ -73,7 +74,7 @@ public sealed class WriteAccessControlList : ResourceOperation, IWriteAccessCont
     public async Task<IResourceInfo> ReplacePrincipalAsync(IUserInfo currentUser, ResourcePath resourcePath,
         PrincipalName oldPrincipal, PrincipalName newPrincipal, CancellationToken cancellationToken)
     {
-        if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.Acl))
+        if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.SetACL))
         {
             var errorMessage = Properties.Resources.ResourceTypeDoesnotAcceptACL;
             throw new ObrorenException(HttpStatusCode.PreconditionFailed, AppErrorCode.NotSupported, errorMessage);

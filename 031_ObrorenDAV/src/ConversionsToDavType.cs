@@ -8,6 +8,7 @@ using Obroren.Functional;
 using Obroren.HelperLibrary;
 using Obroren.Types;
 using Obroren.WebDAV.Abstractions;
+using DepthType = Obroren.WebDAV.Abstractions.DepthType;
 
 namespace Obroren.DAV;
 
@@ -142,9 +143,9 @@ internal static class ConversionsToDavType
     {
         return existResult switch
         {
-            Obroren.Abstractions.ExistResult.DoesNotExist => WebDAV.Abstractions.ExistResult.DoesNotExist,
-            Obroren.Abstractions.ExistResult.AlreadyExistsSameType => WebDAV.Abstractions.ExistResult.AlreadyExistsSameType,
-            Obroren.Abstractions.ExistResult.AlreadyExistsOtherType => WebDAV.Abstractions.ExistResult.AlreadyExistsOtherType,
+            Obroren.Abstractions.ExistResult.DoesNotExist => WebDAV.Abstractions.ExistResult.None,
+            Obroren.Abstractions.ExistResult.EntryExists => WebDAV.Abstractions.ExistResult.Entry,
+            Obroren.Abstractions.ExistResult.CollectionExists => WebDAV.Abstractions.ExistResult.Container,
             _ => throw new ArgumentException("cannot convert type ExistResult to DavType", nameof(existResult))
         };
     }
@@ -153,8 +154,8 @@ internal static class ConversionsToDavType
     {
         return depth switch
         {
-            LockDepth.Zero => DepthType.Zero,
-            LockDepth.One => DepthType.One,
+            LockDepth.Zero => DepthType.ResourceOnly,
+            LockDepth.One => DepthType.ResourceChildren,
             LockDepth.Infinity => DepthType.Infinity,
             _ => throw new ArgumentException("cannot convert type LockDepth to DavType", nameof(depth))
         };

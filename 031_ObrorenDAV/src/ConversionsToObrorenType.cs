@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Obroren.Abstractions;
+using CopyOptions = Obroren.Abstractions.CopyOptions;
+using LockDepth = Obroren.Abstractions.LockDepth;
 using Obroren.SearchService.Abstractions;
 using Obroren.Types;
 using Obroren.WebDAV.Abstractions;
@@ -48,12 +49,12 @@ internal static class ConversionsToObrorenType
     {
         return depth switch
         {
-            DepthType.Zero => LockDepth.Zero,
-            DepthType.One => LockDepth.One,
+            DepthType.ResourceOnly => LockDepth.Zero,
+            DepthType.ResourceChildren => LockDepth.One,
             DepthType.Infinity => LockDepth.Infinity,
             // Depth header values 1,noroot and 2, noroot are not supported
-            DepthType.NoRootZero => LockDepth.One,
-            DepthType.NoRootInfinity => LockDepth.Infinity,
+            DepthType.ResourceChildrenNoRoot => LockDepth.One,
+            DepthType.InfinityNoRoot => LockDepth.Infinity,
             _ => throw new ArgumentException("cannot convert type LockDepth to DavType", nameof(depth))
         };
     }
@@ -77,15 +78,15 @@ internal static class ConversionsToObrorenType
     {
         return value switch
         {
-            "eq" => ComparisonOperator.eq,
-            "lt" => ComparisonOperator.lt,
-            "gt" => ComparisonOperator.gt,
-            "lte" => ComparisonOperator.lte,
-            "gte" => ComparisonOperator.gte,
-            "like" => ComparisonOperator.like,
-            "contains" => ComparisonOperator.contains,
-            "is-defined" => ComparisonOperator.isdefined,
-            _ => ComparisonOperator.none
+            "eq" => ComparisonOperator.Equal,
+            "lt" => ComparisonOperator.LessThan,
+            "gt" => ComparisonOperator.GreaterThan,
+            "lte" => ComparisonOperator.LessOrEqualTo,
+            "gte" => ComparisonOperator.GreaterOrEqualTo,
+            "like" => ComparisonOperator.Like,
+            "contains" => ComparisonOperator.Contains,
+            "is-defined" => ComparisonOperator.IsDefined,
+            _ => ComparisonOperator.Unspecified
         };
     }
 

@@ -13,6 +13,8 @@ using Obroren.Common;
 using Obroren.Functional;
 using Obroren.Types;
 using Obroren.WebDAV.Abstractions;
+using DepthType = Obroren.WebDAV.Abstractions.DepthType;
+using ExistResult = Obroren.WebDAV.Abstractions.ExistResult;
 
 namespace Obroren.DAV
 {
@@ -771,6 +773,38 @@ namespace Obroren.DAV
                 await repoServiceContainer.GetRepoService(resourcePath)
                     .SetOwnerOperation
                     .RunAsync(currentUser, resourcePath, newOwner);
+            }
+            catch (ObrorenException e)
+            {
+                throw ConversionsToDavType.ToDavType(e);
+            }
+        }
+
+        async Task IDAVImplementor.SetCutOffAsync(ClaimsPrincipal principal, IDavResourcePath davResourcePath, DateTime cutOffDate)
+        {
+            try
+            {
+                var currentUser = UserInfo.CreateFromClaimsPrincipal(principal);
+                var resourcePath = ConversionsToObrorenType.ToObrorenType(davResourcePath);
+                await repoServiceContainer.GetRepoService(resourcePath)
+                    .CutOffOperations
+                    .SetCutOffAsync(currentUser, resourcePath, new CutOffProperty(cutOffDate, currentUser.UserId(), DateTime.Now), CancellationToken.None);
+            }
+            catch (ObrorenException e)
+            {
+                throw ConversionsToDavType.ToDavType(e);
+            }
+        }
+
+        async Task IDAVImplementor.RemoveCutOffAsync(ClaimsPrincipal principal, IDavResourcePath davResourcePath)
+        {
+            try
+            {
+                var currentUser = UserInfo.CreateFromClaimsPrincipal(principal);
+                var resourcePath = ConversionsToObrorenType.ToObrorenType(davResourcePath);
+                await repoServiceContainer.GetRepoService(resourcePath)
+                    .CutOffOperations
+                    .RemoveCutOffAsync(currentUser, resourcePath, CancellationToken.None);
             }
             catch (ObrorenException e)
             {

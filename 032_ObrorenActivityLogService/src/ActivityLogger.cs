@@ -15,7 +15,7 @@ namespace Obroren.ActivityLogService;
 public class ActivityLogger : IActivityLogService, IBackgroundService, IPlugIn, IDisposable
 {
 	private readonly IStartupSettings _startupSettings;
-	private readonly Queue<ILogEntry> _logQue;
+	private readonly ConcurrentQueue<ILogEntry> _logQue;
 	private readonly ILogger _logger;
 	private bool _isBusy = false;
 
@@ -29,7 +29,7 @@ public class ActivityLogger : IActivityLogService, IBackgroundService, IPlugIn, 
 	{
 		_startupSettings = startupSetttings;
 		_logger = statusLogger;
-		_logQue = new Queue<ILogEntry>();
+		_logQue = new ConcurrentQueue<ILogEntry>();
 		// Creates the database and schema if none exists, so reads and writes work from the start.
 		// An existing database is left as it is.
 		EnsureCreated();
@@ -72,9 +72,8 @@ public class ActivityLogger : IActivityLogService, IBackgroundService, IPlugIn, 
 			if (_logQue.Count > 0)
 			{
 				List<ResourceLog> logs = new();
-				while (_logQue.Count > 0)
+				while (_logQue.TryDequeue(out var logEntry))
 				{
-					var logEntry = _logQue.Dequeue();
 					// Null entries are dropped.
 					if (logEntry != null)
 					{

@@ -29,7 +29,7 @@ namespace Obroren.HttpHandlers
                 this._patchSections = new List<PatchSection>();
                 this._acceptType = acceptType;
                 this._resourcePath = resourcePath;
-                if (this._acceptType == EnumAcceptType.Json)
+                if (this._acceptType == EnumAcceptType.JSON)
                 {
                     // JSON is turned into XML so both formats share one walk. The JSON needs a
                     // single root property to become the XML root. The added json:Array attributes

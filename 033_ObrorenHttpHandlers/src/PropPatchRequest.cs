@@ -380,11 +380,11 @@ namespace Obroren.HttpHandlers
             // carries no body.
             var exists = await implementor.ResourceExistsAsync(resourcePath);
 
-            if (exists == ExistResult.NotFound)
+            if (exists == ExistResult.None)
                return new FuncResponse(HttpStatusCode.NotFound, string.Empty, string.Empty, string.Empty);
 
             // Adjust resource path. Client may say to us that it's a entry resource path, but it's a collection and vice vera
-            if (!resourcePath.IsCollectionPath && exists == ExistResult.IsCollection)
+            if (!resourcePath.IsCollectionPath && exists == ExistResult.Container)
                resourcePath = new DavCollectionPath(resourcePath.Value + "/");
 
             var ppreq = new PropPatchRequest(acceptType, resourcePath, requestBody);

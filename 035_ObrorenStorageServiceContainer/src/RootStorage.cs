@@ -86,8 +86,8 @@ internal class RootStorage : IStorageService
         // A failed Result is rethrown here, so the caller sees it as a faulted task rather than a
         // return value.
         await CreateRepo(repoName).Match(
-            ok: () => Task.CompletedTask,
-            error: ex => throw ex
+            () => Task.CompletedTask,
+            ex => throw ex
         );
     }
 

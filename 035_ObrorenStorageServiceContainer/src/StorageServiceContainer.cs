@@ -399,7 +399,7 @@ namespace Obroren.Storage.ServiceContainer
 
             return subItems.Select(resourcePath =>
                 resourcePath.IsCollectionPath ?
-                    new ContainerPath(rootPath.Value + resourcePath.Value.Substring(1)) :
+                    (ResourcePath)new ContainerPath(rootPath.Value + resourcePath.Value.Substring(1)) :
                     new EntryPath(rootPath.Value + resourcePath.Value.Substring(1)))
                 .ToList();
         }

@@ -55,7 +55,7 @@ namespace Obroren.PrincipalService.Internal
                 // than the stored member list.
                 if (await _storage.IsUserExistsAsync(member))
                 {
-                    yield return await StoreHelper.GetUserAsync(_storage, member);
+                    yield return await StoreHelper.GetUserAsync(_storage, member, false);
                 }
             }
         }
@@ -87,13 +87,13 @@ namespace Obroren.PrincipalService.Internal
         /// </summary>
         async Task<RoleId> IRoleStore.UpdateAsync(IUserInfo currentUser, RoleId roleId, RoleId newRoleId)
         {
-            _security.CheckRoleForAction(PrincipalServiceAction.UpdateRole, currentUser);
+            _security.CheckRoleForAction(PrincipalServiceAction.RenameRole, currentUser);
 
             if (await _storage.IsRoleExistsAsync(roleId) == false)
             {
                 throw new PrincipalServiceException(
                     HttpStatusCode.NotFound,
-                    errorCode: Constants.AppErrorCode.RolesStore_UpdateAsync_RoleNotFound,
+                    appErrorCode: Obroren.Common.AppErrorCode.RolesStore_UpdateAsync_RoleNotFound,
                     message: Resources.RoleNotFound);
             }
 
@@ -103,7 +103,7 @@ namespace Obroren.PrincipalService.Internal
             {
                 throw new PrincipalServiceException(
                     HttpStatusCode.Conflict,
-                    errorCode: Constants.AppErrorCode.RolesStore_UpdateAsync_RoleAlreadyExists,
+                    appErrorCode: Obroren.Common.AppErrorCode.RolesStore_UpdateAsync_RoleAlreadyExists,
                     message: Resources.RoleAlreadyExists);
             }
 
@@ -128,7 +128,7 @@ namespace Obroren.PrincipalService.Internal
         {
             // Because this is an iterator, the permission check runs on the first enumeration
             // step, not when the method is called.
-            _security.CheckRoleForAction(PrincipalServiceAction.GetRoles, currentUser);
+            _security.CheckRoleForAction(PrincipalServiceAction.ListRoles, currentUser);
 
             var roles = await _storage.GetRoleList();
 
@@ -180,7 +180,7 @@ namespace Obroren.PrincipalService.Internal
             // them reports the first.
             try
             {
-                _security.CheckRoleForAction(PrincipalServiceAction.CreateRoleMember, currentUser);
+                _security.CheckRoleForAction(PrincipalServiceAction.AddRoleMember, currentUser);
 
                 if (await _storage.IsRoleExistsAsync(roleId) == false)
                 {
@@ -217,11 +217,11 @@ namespace Obroren.PrincipalService.Internal
             {
                 throw new PrincipalServiceException(
                     HttpStatusCode.Conflict,
-                    Constants.AppErrorCode.RolesStore_AddRoleAsync_RoleAlreadyExists,
+                    Obroren.Common.AppErrorCode.RolesStore_AddRoleAsync_RoleAlreadyExists,
                     Resources.RoleAlreadyExists);
             }
 
-            _security.CheckRoleForAction(PrincipalServiceAction.CreateRole, currentUser);
+            _security.CheckRoleForAction(PrincipalServiceAction.AddNewRole, currentUser);
 
             await _storage.CreateRoleAsync(roleName);
         }

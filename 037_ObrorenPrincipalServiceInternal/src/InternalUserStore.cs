@@ -119,7 +119,7 @@ namespace Obroren.PrincipalService.Internal
         {
             if (!currentUser.IsNameEquals(userId.ToString()))
             {
-                _actionAuthorization.CheckRoleForAction(PrincipalServiceAction.SetUserClaims, currentUser);
+                _actionAuthorization.CheckRoleForAction(PrincipalServiceAction.SetUserProfile, currentUser);
             }
             var user = await _storage.IsUserExistsAsync(userId);
             if (!user)
@@ -128,7 +128,7 @@ namespace Obroren.PrincipalService.Internal
             }
             NormalizeClaims(userClaims);
             await _storage.SetPropertyKeyValueCollectionAsync(userId, _metaNameUserClaims, userClaims);
-            await _storage.WriteLogAsync(userId, PrincipalServiceAction.SetUserClaims.ToString(), DateTime.UtcNow, currentUser.UserId(), userClaims);
+            await _storage.WriteLogAsync(userId, PrincipalServiceAction.SetUserProfile.ToString(), DateTime.UtcNow, currentUser.UserId(), userClaims);
         }
 
         static void NormalizeClaims(Dictionary<string, string> userClaims)
@@ -199,11 +199,11 @@ namespace Obroren.PrincipalService.Internal
         {
             if (!_actionAuthorization.HasAdministrativeRole(currentUser!))
             {
-                throw new PrincipalServiceException(System.Net.HttpStatusCode.Forbidden, Constants.AppErrorCode.AdministrativeFunctionWarning, Resources.AdminFunctionWarning);
+                throw new PrincipalServiceException(System.Net.HttpStatusCode.Forbidden, Obroren.Common.AppErrorCode.AdministrativeFunctionWarning, Resources.AdminFunctionWarning);
             }
             if (StringOperations.IsStringInArray(userId, _builtInUsers.Select(u => u.ToString()), StringComparison.OrdinalIgnoreCase))
             {
-                throw new PrincipalServiceException(HttpStatusCode.Forbidden, Constants.AppErrorCode.CannotExecuteThisFunctionOnBuiltInPrincipals,
+                throw new PrincipalServiceException(HttpStatusCode.Forbidden, Obroren.Common.AppErrorCode.CannotExecuteThisFunctionOnBuiltInPrincipals,
                     Resources.ActionCannotbeDoneOnBuiltInUsers);
             }
             await _storage.DeleteUser(userId);
@@ -249,13 +249,13 @@ namespace Obroren.PrincipalService.Internal
             // the uid is empty or null for some reason.
             if (string.IsNullOrEmpty(userName))
             {
-                throw new PrincipalServiceException(HttpStatusCode.Unauthorized, Constants.AppErrorCode.LogonDenied, Resources.LogonDenied);
+                throw new PrincipalServiceException(HttpStatusCode.Unauthorized, Obroren.Common.AppErrorCode.LogonDenied, Resources.LogonDenied);
             }
 
             var exists = await _storage.IsUserExistsAsync(userName);
             if (!exists)
             {
-                throw new PrincipalServiceException(HttpStatusCode.Unauthorized, Constants.AppErrorCode.LogonDenied, Resources.LogonDenied);
+                throw new PrincipalServiceException(HttpStatusCode.Unauthorized, Obroren.Common.AppErrorCode.LogonDenied, Resources.LogonDenied);
             }
             var user = await StoreHelper.GetUserAsync(_storage, userName, true);
 
@@ -263,7 +263,7 @@ namespace Obroren.PrincipalService.Internal
                 user.IsNameEquals(Constants.BuiltInUser.Owner) ||
                 user.IsNameEquals(Constants.BuiltInUser.Auhenticated))
             {
-                throw new PrincipalServiceException(HttpStatusCode.PreconditionFailed, Constants.AppErrorCode.CannotExecuteThisFunctionOnBuiltInPrincipals,
+                throw new PrincipalServiceException(HttpStatusCode.PreconditionFailed, Obroren.Common.AppErrorCode.CannotExecuteThisFunctionOnBuiltInPrincipals,
                     Resources.OnlyUsersAcceptPasswordProperty);
             }
             return user;
@@ -301,7 +301,7 @@ namespace Obroren.PrincipalService.Internal
             }
             if (!IsAuthenticableUser(userName))
             {
-                throw new PrincipalServiceException(HttpStatusCode.PreconditionFailed, Constants.AppErrorCode.CannotExecuteThisFunctionOnBuiltInPrincipals,
+                throw new PrincipalServiceException(HttpStatusCode.PreconditionFailed, Obroren.Common.AppErrorCode.CannotExecuteThisFunctionOnBuiltInPrincipals,
                     Resources.OnlyNamedUserCanSetTheirPasswords);
             }
             if (!_actionAuthorization.HasAdministrativeRole(currentUser!))
@@ -328,12 +328,12 @@ namespace Obroren.PrincipalService.Internal
             }
             if (!IsAuthenticableUser(currentUser.UserId()))
             {
-                throw new PrincipalServiceException(HttpStatusCode.PreconditionFailed, Constants.AppErrorCode.CannotExecuteThisFunctionOnBuiltInPrincipals,
+                throw new PrincipalServiceException(HttpStatusCode.PreconditionFailed, Obroren.Common.AppErrorCode.CannotExecuteThisFunctionOnBuiltInPrincipals,
                     Resources.OnlyNamedUserCanSetTheirPasswords);
             }
             if (currentUser.IsAuthenticated() == false)
             {
-                throw new PrincipalServiceException(HttpStatusCode.PreconditionFailed, Constants.AppErrorCode.CannotExecuteThisFunctionOnBuiltInPrincipals,
+                throw new PrincipalServiceException(HttpStatusCode.PreconditionFailed, Obroren.Common.AppErrorCode.CannotExecuteThisFunctionOnBuiltInPrincipals,
                     Resources.OnlyNamedUserCanSetTheirPasswords);
             }
 
@@ -345,24 +345,24 @@ namespace Obroren.PrincipalService.Internal
         {
             if (string.IsNullOrEmpty(userName))
             {
-                throw new PrincipalServiceException(HttpStatusCode.PreconditionFailed, Constants.AppErrorCode.UserNameCannotbeBlank, Resources.UserNameCannotbeBlank);
+                throw new PrincipalServiceException(HttpStatusCode.PreconditionFailed, Obroren.Common.AppErrorCode.UserNameCannotbeBlank, Resources.UserNameCannotbeBlank);
             }
             if (string.IsNullOrEmpty(passwordResetCode))
             {
-                throw new PrincipalServiceException(HttpStatusCode.PreconditionFailed, Constants.AppErrorCode.PasswordResetForbidden, Resources.SettingPasswordFailedInvalidResetCode);
+                throw new PrincipalServiceException(HttpStatusCode.PreconditionFailed, Obroren.Common.AppErrorCode.PasswordResetForbidden, Resources.SettingPasswordFailedInvalidResetCode);
             }
             if (string.IsNullOrEmpty(newPassword))
             {
-                throw new PrincipalServiceException(HttpStatusCode.PreconditionFailed, Constants.AppErrorCode.PasswordCannotbeBlank, Resources.PasswordEmpty);
+                throw new PrincipalServiceException(HttpStatusCode.PreconditionFailed, Obroren.Common.AppErrorCode.PasswordCannotbeBlank, Resources.PasswordEmpty);
             }
             if (!IsAuthenticableUser(userName))
             {
-                throw new PrincipalServiceException(HttpStatusCode.PreconditionFailed, Constants.AppErrorCode.CannotExecuteThisFunctionOnBuiltInPrincipals,
+                throw new PrincipalServiceException(HttpStatusCode.PreconditionFailed, Obroren.Common.AppErrorCode.CannotExecuteThisFunctionOnBuiltInPrincipals,
                     Resources.OnlyNamedUserCanSetTheirPasswords);
             }
             if (!await CheckPasswordResetCodeAsync(userName, passwordResetCode))
             {
-                throw new PrincipalServiceException(HttpStatusCode.Forbidden, Constants.AppErrorCode.PasswordResetForbidden, Resources.SettingPasswordFailedInvalidResetCode);
+                throw new PrincipalServiceException(HttpStatusCode.Forbidden, Obroren.Common.AppErrorCode.PasswordResetForbidden, Resources.SettingPasswordFailedInvalidResetCode);
             }
             var user = await StoreHelper.GetUserAsync(_storage, userName, false);
             await SetPasswordAsync(userName, newPassword);
@@ -380,7 +380,7 @@ namespace Obroren.PrincipalService.Internal
             }
             if (!IsAuthenticableUser(userName))
             {
-                throw new PrincipalServiceException(HttpStatusCode.PreconditionFailed, Constants.AppErrorCode.CannotExecuteThisFunctionOnBuiltInPrincipals,
+                throw new PrincipalServiceException(HttpStatusCode.PreconditionFailed, Obroren.Common.AppErrorCode.CannotExecuteThisFunctionOnBuiltInPrincipals,
                     Resources.OnlyNamedUserCanSetTheirPasswords);
             }
             var user = await StoreHelper.GetUserAsync(_storage, userName, false);
@@ -499,7 +499,7 @@ namespace Obroren.PrincipalService.Internal
         {
             if (string.IsNullOrEmpty(newPwd))
             {
-                throw new PrincipalServiceException(HttpStatusCode.PreconditionFailed, Constants.AppErrorCode.PasswordCannotbeBlank, Resources.PasswordEmpty);
+                throw new PrincipalServiceException(HttpStatusCode.PreconditionFailed, Obroren.Common.AppErrorCode.PasswordCannotbeBlank, Resources.PasswordEmpty);
             }
 
             string encryptedPassword = StringOperations.Encrypt(userId.ToUpperInvariant(), newPwd);
@@ -512,20 +512,20 @@ namespace Obroren.PrincipalService.Internal
             {
                 pwd = string.Empty;
             }
-            var storedPassword = await _storage.GetPropertyValueAsync(user.UserId(), _propertyPassword);
+            var storedPassword = await _storage.GetPropertyValueAsync(user.UserId(), _propertyPassword, null);
             if (string.IsNullOrEmpty(storedPassword))
             {
-                throw new PrincipalServiceException(HttpStatusCode.Unauthorized, Constants.AppErrorCode.LogonDenied, Resources.LogonDenied);
+                throw new PrincipalServiceException(HttpStatusCode.Unauthorized, Obroren.Common.AppErrorCode.LogonDenied, Resources.LogonDenied);
             }
             string p = await GetUserPasswordHashAsync(user);
             if (!p.Equals(pwd))
             {
-                throw new PrincipalServiceException(HttpStatusCode.Unauthorized, Constants.AppErrorCode.LogonDenied, Resources.LogonDenied);
+                throw new PrincipalServiceException(HttpStatusCode.Unauthorized, Obroren.Common.AppErrorCode.LogonDenied, Resources.LogonDenied);
             }
         }
         async Task<string> GetUserPasswordHashAsync(IUserInfo user)
         {
-            var pws = await _storage.GetPropertyValueAsync(user.UserId(), _propertyPassword);
+            var pws = await _storage.GetPropertyValueAsync(user.UserId(), _propertyPassword, null);
             if (string.IsNullOrEmpty(pws))
             {
                 return string.Empty;

@@ -164,7 +164,7 @@ public class ACLController : DapiController
                 IEnumerable<RoleId>? roles = userInfo.Roles?.Select(roleName => new RoleId(roleName));
                 // This user is built from the request body, not from the claims, so the result
                 // shows what the listed roles would be granted.
-                UserInfo user = new UserInfo(userInfo.UserName, true, roles);
+                UserInfo user = new UserInfo(userInfo.UserName, true, roles, null);
 
                 // The caller's identity comes from the claims, and the rights check below is made
                 // for this user.

@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using Obroren.Abstractions;
 using Obroren.API.Models;
 using Obroren.Base;
 using Obroren.Common;

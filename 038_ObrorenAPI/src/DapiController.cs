@@ -1,5 +1,6 @@
 using System.Net;
 using Obroren.API.Models;
+using Obroren.Base;
 using Obroren.Common;
 using Microsoft.AspNetCore.Http.Features;
 using Microsoft.AspNetCore.Mvc;
@@ -10,10 +11,18 @@ namespace Obroren.API
     public class DapiController : ControllerBase
     {
         protected readonly ILogger _logger;
+        protected readonly ISettingStore _settingStore;
+        protected readonly IRepoServiceContainer _repoServiceContainer;
 
         public DapiController(ILogger logger)
         {
             _logger = logger;
+        }
+
+        public DapiController(ISettingStore settingStore, IRepoServiceContainer repoServiceContainer, ILogger logger) : this(logger)
+        {
+            _settingStore = settingStore;
+            _repoServiceContainer = repoServiceContainer;
         }
 
         protected ObjectResult RenderError(ObrorenException dex)

@@ -121,6 +121,8 @@ public interface IDAVImplementor
 
     Task SetDescriptionAsync(ClaimsPrincipal currentUser, IDavResourcePath resourcePath, string newDescription);
     Task SetOwnerAsync(ClaimsPrincipal currentUser, IDavResourcePath resourcePath, string newOwner);
+    Task SetCutOffAsync(ClaimsPrincipal currentUser, IDavResourcePath resourcePath, DateTime cutOffDate);
+    Task RemoveCutOffAsync(ClaimsPrincipal currentUser, IDavResourcePath resourcePath);
 
     Task RemoveMetaAsync(ClaimsPrincipal currentUser, IDavResourcePath resourcePath, string metaName);
     Task SetMetaAsync(ClaimsPrincipal currentUser, IDavResourcePath resourcePath, string metaName, Dictionary<string, object> metaValues);

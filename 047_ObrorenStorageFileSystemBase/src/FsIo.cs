@@ -11,6 +11,7 @@ using Obroren.Abstractions;
 using Obroren.Common;
 using Obroren.HelperLibrary;
 using Obroren.Types;
+using Resources = Obroren.Base.Properties.Resources;
 
 namespace Obroren.Storage.FileSystemBase
 {
@@ -97,7 +98,7 @@ namespace Obroren.Storage.FileSystemBase
             }
         }
 
-        static async public Task FileCopyAsync(string sourceFileName, string destFileName, bool overWrite)
+        static async public Task FileCopyAsync(string sourceFileName, string destFileName, bool overwrite)
         {
             var validFilePath = GetValidatedFileSystemPath(destFileName);
             // A trailing separator means the destination resolved to an existing directory.
@@ -114,7 +115,7 @@ namespace Obroren.Storage.FileSystemBase
                 // validFilePath is the entry as found on disk, which on Unix may differ in case
                 // from destFileName. That entry is deleted and the copy is then written under
                 // destFileName as given.
-                if (overWrite)
+                if (overwrite)
                 {
                     await DeleteFileDelayedAsync(validFilePath);
                 }
@@ -274,7 +275,7 @@ namespace Obroren.Storage.FileSystemBase
 
         public static void CheckResourceName(string resourceName)
         {
-            if (!IOHelper.IsValidFileName(resourceName, out var messageFormat))
+            if (!Obroren.Base.RuleHelper.IsValidFileName(resourceName, out var messageFormat))
                 throw new ObrorenException(HttpStatusCode.PreconditionFailed, AppErrorCode.FileNameContainsInvalidCharacter,
                     messageFormat);
         }
@@ -539,9 +540,9 @@ namespace Obroren.Storage.FileSystemBase
             Directory.Move(sourceDirName, destDirName);
         }
 
-        public static string GetPropertyDirectoryPath(string mappedFileSystemPath, IResourcePath resourcePath, bool createIfNotExists)
+        public static string GetPropertyDirectoryPath(string mappedFileSystemPath, IResourcePath resourcePath, bool createIfnoExists)
         {
-            return GetPropertyDirectory(mappedFileSystemPath, resourcePath.Value, createIfNotExists);
+            return GetPropertyDirectory(mappedFileSystemPath, resourcePath.Value, createIfnoExists);
         }
 
         public static string GetPropertyDirectory(string mappedFileSystemPath, string resourcePath, bool createIfNotExists)
@@ -550,18 +551,18 @@ namespace Obroren.Storage.FileSystemBase
             return GetPropertyDirectoryPathUsingFileSystemPath(fileSystemPath, createIfNotExists);
         }
 
-        public static string GetPropertyDirectoryPathUsingFileSystemPath(string fileSystemPath, bool createIfNotExists)
+        public static string GetPropertyDirectoryPathUsingFileSystemPath(string fileSystemPath, bool createIfnoExists)
         {
-            // For a folder the path first goes through IOHelper.CloseFileSystemPath, then gets the
+            // For a folder the path first goes through AppIO.CloseFileSystemPath, then gets the
             // same suffix.
             var propertyDirectoryPath = IsDirectoryExists(fileSystemPath)
-                ? IOHelper.CloseFileSystemPath(fileSystemPath)
+                ? Obroren.Base.AppIO.CloseFileSystemPath(fileSystemPath)
                 : fileSystemPath;
             // The property folder is a sibling named after the document plus ".obroren";
             // /data/a.txt gives /data/a.txt.obroren.
             propertyDirectoryPath = propertyDirectoryPath + ".obroren";
 
-            if (createIfNotExists && !IsDirectoryExists(propertyDirectoryPath))
+            if (createIfnoExists && !IsDirectoryExists(propertyDirectoryPath))
                 CreateDirectory(propertyDirectoryPath);
 
             return propertyDirectoryPath;

@@ -6,7 +6,7 @@ namespace Obroren.PrincipalService.ActionAuthorization
 {
 	internal class AddNewRoleValidator : IAuthorizationValidator
 	{
-		public PrincipalServiceAction UserAction => PrincipalServiceAction.AddRole;
+		public PrincipalServiceAction UserAction => PrincipalServiceAction.AddNewRole;
 		public void Invoke(IUserInfo user, Func<IUserInfo, bool> hasAdministrativeRole)
 		{
 			// Authentication is checked first, so an anonymous caller gets 401 and only a

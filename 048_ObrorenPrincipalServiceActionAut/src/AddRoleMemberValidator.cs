@@ -6,7 +6,7 @@ namespace Obroren.PrincipalService.ActionAuthorization
 {
 	internal class AddRoleMemberValidator : IAuthorizationValidator
 	{
-		public PrincipalServiceAction UserAction => PrincipalServiceAction.AssignUserToRole;
+		public PrincipalServiceAction UserAction => PrincipalServiceAction.AddRoleMember;
 		public void Invoke(IUserInfo user, Func<IUserInfo, bool> hasAdministrativeRole)
 		{
 			if (!user.IsAuthenticated())

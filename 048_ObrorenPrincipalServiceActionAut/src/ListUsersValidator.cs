@@ -6,7 +6,7 @@ namespace Obroren.PrincipalService.ActionAuthorization
 {
 	internal class ListUsersValidator : IAuthorizationValidator
 	{
-		public PrincipalServiceAction UserAction => PrincipalServiceAction.ListUser;
+		public PrincipalServiceAction UserAction => PrincipalServiceAction.ListUsers;
 		/// <summary>
 		/// Any authenticated caller may list users; the administrator delegate goes unused.
 		/// </summary>

@@ -6,7 +6,7 @@ namespace Obroren.PrincipalService.ActionAuthorization
 {
 	internal class RemoveRoleMemberValidator : IAuthorizationValidator
 	{
-		public PrincipalServiceAction UserAction => PrincipalServiceAction.RemoveRoleMember;
+		public PrincipalServiceAction UserAction => PrincipalServiceAction.DeleteRoleMember;
 		public void Invoke(IUserInfo user, Func<IUserInfo, bool> hasAdministrativeRole)
 		{
 			if (!user.IsAuthenticated())

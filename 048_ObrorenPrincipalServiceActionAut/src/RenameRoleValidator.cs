@@ -7,10 +7,10 @@ namespace Obroren.PrincipalService.ActionAuthorization
 	internal class RenameRoleValidator : IAuthorizationValidator
 	{
 		/// <summary>
-		/// Runs for UpdateRoleMemberShip; CheckRoleForAction picks validators by this value alone,
+		/// Runs for RenameRole; CheckRoleForAction picks validators by this value alone,
 		/// not by class name.
 		/// </summary>
-		public PrincipalServiceAction UserAction => PrincipalServiceAction.UpdateRoleMemberShip;
+		public PrincipalServiceAction UserAction => PrincipalServiceAction.RenameRole;
 		public void Invoke(IUserInfo user, Func<IUserInfo, bool> hasAdministrativeRole)
 		{
 			if (!user.IsAuthenticated())

@@ -7,7 +7,7 @@ namespace Obroren.PrincipalService.ActionAuthorization
 {
 	internal class SetUserProfileValidator : IAuthorizationValidator
 	{
-		public PrincipalServiceAction UserAction => PrincipalServiceAction.UpdateUserProfile;
+		public PrincipalServiceAction UserAction => PrincipalServiceAction.SetUserProfile;
 		public void Invoke(IUserInfo user, Func<IUserInfo, bool> hasAdministrativeRole)
 		{
 			if(!user.IsAuthenticated())

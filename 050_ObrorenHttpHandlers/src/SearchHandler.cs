@@ -30,9 +30,9 @@ namespace Obroren.HttpHandlers
 
             // A missing Accept header falls back to the XML default, so clients that send no
             // Accept still get an XML multistatus.
-            var acceptType = context.Request.GetHeaderValueAs<EnumAcceptType>(WebDavHelper.HTTP_HEADER_ACCEPT, WebDavHelper.DefaultAcceptType(EnumContentType.Xml));
-            var contentType = context.Request.GetHeaderValueAs<EnumContentType>(WebDavHelper.HTTP_HEADER_CONTENT_TYPE, WebDavHelper.DefaultContentType);
-            var body = await context.Request.BodyReader.ReadStringAsync();
+            var acceptType = WebDavHelper.GetAcceptType(context);
+            var contentType = WebDavHelper.GetRequestContentType(context);
+            var body = await WebDavHelper.GetRequestBodyAsync(context);
 
             // The request path is lowercased and used as the search scope only for free-text
             // queries; XML and JSON queries take their scope from the body.
@@ -43,9 +43,10 @@ namespace Obroren.HttpHandlers
 
             // The backend is not enumerated here; the sequence is consumed, and any backend
             // failure surfaces, inside GetResultsAsync.
-            var searchResultIterator = implementor.FindResourcesAsync(searchParameters, authData.ToList(), cancellationToken);
+            var searchScope = DavResourcePath.Create(WebDavHelper.GetRelativePath(context)).SelfOrParent();
+            var searchResultIterator = implementor.SearchAsync(context.User, searchScope, searchParameters, cancellationToken);
 
-            var ret = await GetResultsAsync(implementor, context.Request.GetPropFindRequest(acceptType, contentType), implementor.GetContentType, searchResultIterator,
+            var ret = await GetResultsAsync(implementor, context.Request.GetPropFindRequest(acceptType, contentType), implementor.MimeLookUp, searchResultIterator,
                 cancellationToken);
 
             return ret;

@@ -45,10 +45,10 @@ namespace Obroren.PrincipalService.UserStoreService
                     UserListUri = "/users/",
                     Capabilities = new PrincipalServiceCapabilities 
                     {
-                        RoleManagement = _principalServiceConfiguration.AuthenticationAuthority == AuthenticationAuthority.Internal,
-                        RoleManagemt = _principalServiceConfiguration.AuthenticationAuthority == AuthenticationAuthority.Internal,
-                        UserManagement = _principalServiceConfiguration.AuthenticationAuthority == AuthenticationAuthority.Internal,
-                        SetPassword = _principalServiceConfiguration.AuthenticationAuthority == AuthenticationAuthority.Internal,
+                        RoleManagement = _principalServiceConfiguration.AuthenticationAuthority == AuthenticationAuthority.BuiltIn,
+                        RoleManagemt = _principalServiceConfiguration.AuthenticationAuthority == AuthenticationAuthority.BuiltIn,
+                        UserManagement = _principalServiceConfiguration.AuthenticationAuthority == AuthenticationAuthority.BuiltIn,
+                        SetPassword = _principalServiceConfiguration.AuthenticationAuthority == AuthenticationAuthority.BuiltIn,
                         Logout = _principalServiceConfiguration.AuthenticationType != AuthenticationType.Anonymous
                     }
                 };
@@ -74,7 +74,7 @@ namespace Obroren.PrincipalService.UserStoreService
         private ObjectResult RenderError(PrincipalServiceException pex)
         {
             var errorDetail = pex.Message;
-            if (pex.AppErrorCode != Constants.AppErrorCode.None)
+            if (pex.AppErrorCode != Obroren.Common.AppErrorCode.None)
             {
                 errorDetail += " (" + pex.AppErrorCode + ")";
             }

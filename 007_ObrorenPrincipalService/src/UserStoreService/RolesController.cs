@@ -41,7 +41,7 @@ namespace Obroren.PrincipalService.UserStoreService
         [HttpGet("ManagedBy")]
         public ActionResult<string> ManagedBy()
         {
-            if (_principalServiceConfiguration.AuthenticationAuthority == AuthenticationAuthority.NTLM)
+            if (_principalServiceConfiguration.AuthenticationAuthority == AuthenticationAuthority.Ntlm)
                 return _principalServiceConfiguration.NtlmPrincipalServiceOptions.RoleManagementAuthority.ToString();
             else
                 return _principalServiceConfiguration.AuthenticationAuthority.ToString();
@@ -216,7 +216,7 @@ namespace Obroren.PrincipalService.UserStoreService
         private ObjectResult RenderError(PrincipalServiceException pex)
         {
             var errorDetail = pex.Message;
-            if (pex.AppErrorCode != Constants.AppErrorCode.None)
+            if (pex.AppErrorCode != Obroren.Common.AppErrorCode.None)
             {
                 errorDetail += " (" + pex.AppErrorCode + ")";
             }

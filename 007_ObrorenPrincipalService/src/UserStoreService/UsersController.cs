@@ -88,7 +88,7 @@ namespace Obroren.PrincipalService.UserStoreService
          try
          {
             IUserInfo currentUser  = UserInfo.CreateFromClaimsPrincipal(HttpContext.User);
-            var       ui           = await _userStore.GetUserAsync(currentUser, userId);
+            var       ui           = await _userStore.GetUserAsync(currentUser, userId, true);
             return new OkObjectResult(new FullUserInfo(ui));
          }
          catch (PrincipalServiceException pex)
@@ -248,7 +248,7 @@ namespace Obroren.PrincipalService.UserStoreService
 
             switch (_principalServiceConfiguration.AuthenticationAuthority)
             {
-               case AuthenticationAuthority.ActiveDirectory:
+               case AuthenticationAuthority.BuiltIn:
                   if (password.Length != 32) // then we must MD-5 it, PasswordGeneratedge in Ws03 is MD5(UPPER(USER:DAPIWS03SOMETHING:PASSWORD))
                   {
                      password = MD5Hash($"{userId.ToLowerInvariant()}:{_principalServiceConfiguration.Realm}:{password}").ToUpperInvariant();
@@ -394,15 +394,15 @@ namespace Obroren.PrincipalService.UserStoreService
             IUserInfo ui = await _userStore.GetUserAsync(userId, false);
             if (password.Length != 32) // then we must MD-5 it, PasswordGeneratedge in Ws03 is MD5(UPPER(USER:DAPIWS03SOMETHING:PASSWORD))
             {
-               password = MD5Hash($"{userId.ToLowerInvariant()}:{_principalServiceConfiguration.Realm}:{password}");
+               password = MD5Hash($"{userId.ToLowerInvariant()}:{_principalServiceConfiguration.Realm}:{password}").ToUpperInvariant();
             }
             
             if (newPassword.Length != 32) // then we must MD-5 it, PasswordGeneratedge in Ws03 is MD5(UPPER(USER:DAPIWS03SOMETHING:PASSWORD))
             {
-               newPassword = MD5Hash($"{userId.ToLowerInvariant()}:{_principalServiceConfiguration.Realm}:{newPassword}");
+               newPassword = MD5Hash($"{userId.ToLowerInvariant()}:{_principalServiceConfiguration.Realm}:{newPassword}").ToUpperInvariant();
             }
 
-            await _userStore.ChangePasswordAsync(ui, password, newPassword);
+            await _userStore.ChangePasswordAsync(UserInfo.CreateFromClaimsPrincipal(HttpContext.User), password, newPassword);
             return new OkResult();
          }
          catch (PrincipalServiceException pex)
@@ -429,7 +429,7 @@ namespace Obroren.PrincipalService.UserStoreService
             }
             else
             {
-               ui = await _userStore.GetUserAsync(currentUser, userId);
+               ui = await _userStore.GetUserAsync(currentUser, userId, true);
             }
 
             return new OkObjectResult(ui.GetRoles().Select(r => r.ToString()));
@@ -457,7 +457,7 @@ namespace Obroren.PrincipalService.UserStoreService
             }
             else
             {
-               ui = await _userStore.GetUserAsync(currentUser, userId);
+               ui = await _userStore.GetUserAsync(currentUser, userId, false);
             }
 
             await _userStore.SetUserClaimsAsync(currentUser, userId, claims);

@@ -206,8 +206,9 @@ namespace TelveLin
                 if (!string.IsNullOrEmpty(funcResponse.ContentType))
                     context.Response.ContentType = funcResponse.ContentType;
                 // The length comes from the content itself; empty content sends an empty body with
-                // length 0.
-                context.Response.ContentLength = funcResponse.Content.Length;
+                // length 0. A handler's own Content-Length (HEAD) is kept.
+                if (!funcResponse.Headers.ContainsKey("Content-Length"))
+                    context.Response.ContentLength = funcResponse.Content.Length;
                 await context.Response.Body.WriteAsync(funcResponse.Content, 0, funcResponse.Content.Length);
                 await context.Response.Body.FlushAsync();
             }

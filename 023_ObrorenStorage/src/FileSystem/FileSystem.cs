@@ -5,6 +5,7 @@ using Obroren.HelperLibrary;
 using Obroren.Storage.FileSystemBase;
 
 using Obroren.Types;
+using Resources = Obroren.Base.Properties.Resources;
 
 
 using System;
@@ -114,7 +115,7 @@ public static class FileSystem
         {
             throw new ObrorenException(HttpStatusCode.InternalServerError, AppErrorCode.General, Resources.TempFileCannotbeFound);
         }
-        await FsIo.FileCopyAsync(tempFilePath, fileSystemPath);
+        await FsIo.FileCopyAsync(tempFilePath, fileSystemPath, overwrite: false);
         await SetPropertyValueAsync(mappedFileSystemPath, resourcePath, "id", id.ToString());
 
         string hash = await FsIo.ComputeHashAsync(fileSystemPath);
@@ -262,7 +263,7 @@ public static class FileSystem
     {
         string fileSystemPath = FsIo.GetFilePath(mappedFileSystemPath, resourcePath);
         // The property directory is deleted before the directory it belongs to.
-        await FsIo.DeleteDirectoryAsync(FsIo.GetPropertyDirectoryPathUsingFileSystemPath(fileSystemPath, false), recursiveToo: true);
+        await FsIo.DeleteDirectoryAsync(FsIo.GetPropertyDirectoryPathUsingFileSystemPath(fileSystemPath, false), recursive: true);
         await FsIo.DeleteDirectoryAsync(fileSystemPath, true);
     }
 

@@ -1,5 +1,6 @@
 using Obroren.Abstractions;
 using Obroren.Common;
+using Obroren.HelperLibrary;
 using Obroren.Types;
 using Newtonsoft.Json;
 

@@ -15,11 +15,12 @@ namespace Obroren.Library.Preview
         {
             try
             {
-                byte[] content = await getContentOperation.GetContentAsync(currentUser, entryPath);
+                byte[] content = await getContentOperation.GetContentAsync(currentUser, entryPath, new Dictionary<string, string>());
                 using (var rawContentStream = new MemoryStream(content))
                 {
                     var convertedContentStream = await contentConversionService.ConvertAsync(entryPath.GetFileName(),
-                        outputType, rawContentStream);
+                        outputType, rawContentStream, string.Empty,
+                        name => getContentOperation.GetContentAsync(currentUser, new EntryPath(Constants.RootContainers.Res.Value + name), new Dictionary<string, string>()));
                     using (var msOuput = (MemoryStream)convertedContentStream)
                     {
                         return Result<byte[]>.Ok(msOuput.ToArray());;

@@ -48,7 +48,7 @@ namespace Obroren.Library.PreviewRendererService
         {
             _settings = DefaultSettings;
             _operationUser = new UserInfo(authorizationSettings.AdminAccountName, true,
-                new List<RoleId>() { new RoleId(authorizationSettings.AdminGroupName) });
+                new List<RoleId>() { new RoleId(authorizationSettings.AdminGroupName) }, new Dictionary<string, string>());
 
             _logger = logger;
             _previewCacheStorage = previewCacheStorage; 

@@ -44,7 +44,7 @@ namespace Obroren.HttpHandlers.ACLHandler
         {
             var aclRequest = new ACLRequest();
 
-            if (acceptType == EnumAcceptType.Json)
+            if (acceptType == EnumAcceptType.JSON)
             {
                 var result = Newtonsoft.Json.JsonConvert.DeserializeObject<ACLRequestData>(rqString);
                 // An empty JSON body or a literal null leaves the empty default, whose Aces is

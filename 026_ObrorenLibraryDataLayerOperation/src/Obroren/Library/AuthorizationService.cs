@@ -311,7 +311,33 @@ public sealed class AuthorizationService : IAuthorizationService
         { UserAction.Lock, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteACL }},
         { UserAction.Move, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteProperties }},
         { UserAction.NewVersion, new HashSet<Privilege>{ Privileges.All,  Privileges.Write, Privileges.WriteContent, Privileges.Add }},
-        { UserAction.Unkock, new HashSet<Privilege>{ Privileges.All,  Privileges.Write, Privileges.WriteContent }}
+        { UserAction.Unkock, new HashSet<Privilege>{ Privileges.All,  Privileges.Write, Privileges.WriteContent }},
+        // the actions the operations check (Read = may see/list the resource)
+        { UserAction.Read, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.List }},
+        { UserAction.List, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.List }},
+        { UserAction.ListSubResources, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.List }},
+        { UserAction.ReadContent, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.ReadContent }},
+        { UserAction.Preview, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.Preview }},
+        { UserAction.ReadProperties, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.ReadProperties }},
+        { UserAction.ReadMeta, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.ReadProperties }},
+        { UserAction.ReadACL, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.ReadACL }},
+        { UserAction.Write, new HashSet<Privilege>{ Privileges.All, Privileges.Write }},
+        { UserAction.WriteContent, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteContent }},
+        { UserAction.ReplaceContent, new HashSet<Privilege>{ Privileges.All, Privileges.Add, Privileges.Write, Privileges.WriteContent }},
+        { UserAction.WriteProperties, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteProperties }},
+        { UserAction.WriteMeta, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteProperties }},
+        { UserAction.EditMetadata, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteProperties }},
+        { UserAction.SetOwner, new HashSet<Privilege>{ Privileges.All, Privileges.WriteACL }},
+        { UserAction.WriteAcl, new HashSet<Privilege>{ Privileges.All, Privileges.WriteACL }},
+        { UserAction.WriteAccessControlList, new HashSet<Privilege>{ Privileges.All, Privileges.WriteACL }},
+        { UserAction.CreateCollection, new HashSet<Privilege>{ Privileges.All, Privileges.Add, Privileges.Write }},
+        { UserAction.CreateFolder, new HashSet<Privilege>{ Privileges.All, Privileges.Add, Privileges.Write }},
+        { UserAction.CreateFile, new HashSet<Privilege>{ Privileges.All, Privileges.Add, Privileges.Write }},
+        { UserAction.ModifyClass, new HashSet<Privilege>{ Privileges.All, Privileges.Add, Privileges.Write }},
+        { UserAction.AddEntryVersion, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteContent, Privileges.Add }},
+        { UserAction.AgreeEntryVersionContent, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteContent, Privileges.Add }},
+        { UserAction.RenameFile, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteProperties }},
+        { UserAction.RenameFolder, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteProperties }}
     };
     /// <summary>
     /// Checked only for denying entries. Checkin is denied only through All or List, though many
@@ -334,7 +360,33 @@ public sealed class AuthorizationService : IAuthorizationService
         { UserAction.Lock, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteACL }},
         { UserAction.Move, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteProperties }},
         { UserAction.NewVersion, new HashSet<Privilege>{ Privileges.All,  Privileges.Write, Privileges.WriteContent, Privileges.Add }},
-        { UserAction.Unkock, new HashSet<Privilege>{ Privileges.All,  Privileges.Write, Privileges.WriteContent }}
+        { UserAction.Unkock, new HashSet<Privilege>{ Privileges.All,  Privileges.Write, Privileges.WriteContent }},
+        // the actions the operations check (Read = may see/list the resource)
+        { UserAction.Read, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.List }},
+        { UserAction.List, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.List }},
+        { UserAction.ListSubResources, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.List }},
+        { UserAction.ReadContent, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.ReadContent }},
+        { UserAction.Preview, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.Preview }},
+        { UserAction.ReadProperties, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.ReadProperties }},
+        { UserAction.ReadMeta, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.ReadProperties }},
+        { UserAction.ReadACL, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.ReadACL }},
+        { UserAction.Write, new HashSet<Privilege>{ Privileges.All, Privileges.Write }},
+        { UserAction.WriteContent, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteContent }},
+        { UserAction.ReplaceContent, new HashSet<Privilege>{ Privileges.All, Privileges.Add, Privileges.Write, Privileges.WriteContent }},
+        { UserAction.WriteProperties, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteProperties }},
+        { UserAction.WriteMeta, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteProperties }},
+        { UserAction.EditMetadata, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteProperties }},
+        { UserAction.SetOwner, new HashSet<Privilege>{ Privileges.All, Privileges.WriteACL }},
+        { UserAction.WriteAcl, new HashSet<Privilege>{ Privileges.All, Privileges.WriteACL }},
+        { UserAction.WriteAccessControlList, new HashSet<Privilege>{ Privileges.All, Privileges.WriteACL }},
+        { UserAction.CreateCollection, new HashSet<Privilege>{ Privileges.All, Privileges.Add, Privileges.Write }},
+        { UserAction.CreateFolder, new HashSet<Privilege>{ Privileges.All, Privileges.Add, Privileges.Write }},
+        { UserAction.CreateFile, new HashSet<Privilege>{ Privileges.All, Privileges.Add, Privileges.Write }},
+        { UserAction.ModifyClass, new HashSet<Privilege>{ Privileges.All, Privileges.Add, Privileges.Write }},
+        { UserAction.AddEntryVersion, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteContent, Privileges.Add }},
+        { UserAction.AgreeEntryVersionContent, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteContent, Privileges.Add }},
+        { UserAction.RenameFile, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteProperties }},
+        { UserAction.RenameFolder, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteProperties }}
     };
     public static DecisionType GetAccessType(IAccessControlElement ace, UserAction userAction)
     {

@@ -14,18 +14,18 @@ namespace Obroren.Library
     [Serializable]
     public class CutOffPropertyDef : IResourcePropertyDef
     {
-        public PropertyName Name { get; }
+        public Types.PropertyName Name { get; }
 
         /// <summary>
         /// The three privileges are left out of JSON output, while the name and the required
         /// features are still written.
         /// </summary>
         [JsonIgnore]
-        public Privilege RequiredPrivilegeForGet { get; }
+        public UserAction RequiredPrivilegeForGet { get; }
         [JsonIgnore]
-        public Privilege RequiredPrivilegeForSet { get; }
+        public UserAction RequiredPrivilegeForSet { get; }
         [JsonIgnore]
-        public Privilege RequiredPrivilegeForRemove { get; }
+        public UserAction RequiredPrivilegeForRemove { get; }
         public RepositoryFeature RequiredRepositoryFeatureForGet { get; }
         public RepositoryFeature RequiredRepositoryFeatureForSet { get; }
         public RepositoryFeature RequiredRepositoryFeatureForRemove { get; }
@@ -40,9 +40,9 @@ namespace Obroren.Library
         public CutOffPropertyDef()
         {
             Name = PropertyNames.CutOff;
-            RequiredPrivilegeForGet = Privileges.ReadProperties;
-            RequiredPrivilegeForSet = Privileges.WriteProperties;
-            RequiredPrivilegeForRemove = Privileges.WriteProperties;
+            RequiredPrivilegeForGet = UserAction.ReadProperties;
+            RequiredPrivilegeForSet = UserAction.WriteProperties;
+            RequiredPrivilegeForRemove = UserAction.WriteProperties;
             RequiredRepositoryFeatureForGet = RepositoryFeature.CutOffPropertyGet;
             RequiredRepositoryFeatureForSet = RepositoryFeature.CutOffPropertySet;
             RequiredRepositoryFeatureForRemove = RepositoryFeature.CutOffPropertyDelete;

@@ -2,19 +2,10 @@ using LicenseInfo;
 using Microsoft.Extensions.Logging;
 using Obroren.Abstractions;
 using Obroren.Base;
-using Obroren.Base.CommonIdFormat;
-using Obroren.Base.Exceptions;
 using Obroren.Common;
 using Obroren.HelperLibrary;
-using Obroren.HelperLibrary.CliCommandHelper;
-using Obroren.HelperLibrary.Security;
-using Obroren.HelperLibrary.Security.WindowsNames;
-using Obroren.Library.DataLayer.MetaData;
 using Obroren.Library.DataLayer.Operations;
-using Obroren.Library.DataLayer.Queries;
-using Obroren.Library.Models;
 using Obroren.NotificationService.Abstractions;
-using Obroren.NotificationService.Abstractions.Models;
 using Obroren.SearchService.Abstractions;
 using Obroren.Storage.Abstractions;
 using Obroren.Types;
@@ -68,9 +59,14 @@ public sealed class LibraryService : OperationService
         // Lock info needs only the existence check, not authorization or the access list.
         IGetLockInfoOperation getLockInfoOperation =
             new GetLockInfoOperation(serviceLogger, storageServiceContainer, resourceExistsOperation);
+        IGetResourceInfoOperation getResourceInfoOperation =
+            new GetResourceInfoOperation(serviceLogger, storageServiceContainer, authorizationService, getTitleOperation, readAccessControlList);
+        // Cut-off must exist before lock and put-version, which check it.
+        ICutOffOperations cutOffOperations = new CutoffOperations(serviceLogger, storageServiceContainer, getSubResourcesOperation,
+            getResourceInfoOperation, authorizationService, readAccessControlList, getLockInfoOperation);
         ILockOperation lockOperation =
             new LockOperation(serviceLogger, storageServiceContainer, authorizationService, getLockInfoOperation, getSubResourcesOperation,
-                readAccessControlList, getResourceOperation, getOwnerOperation);
+                readAccessControlList, getResourceOperation, getOwnerOperation, cutOffOperations);
         // Unlock takes the security service instead of the authorization service.
         IUnlockOperation unlockOperation =
             new UnlockOperation(serviceLogger, storageServiceContainer, getLockInfoOperation, getResourceOperation,
@@ -100,7 +96,7 @@ public sealed class LibraryService : OperationService
             new CheckOutOperation(serviceLogger, storageServiceContainer, getLockInfoOperation, lockOperation);
         IPutVersionOperation putVersionOperation =
             new PutVersionOperation(serviceLogger, storageServiceContainer, getVersionsOperation, getLockInfoOperation,
-                getResourceOperation, authorizationService, readAccessControlList, getOwnerOperation);
+                getResourceOperation, authorizationService, readAccessControlList, getOwnerOperation, cutOffOperations);
 
         IGetContentOperation getContentOperation =
             new GetContentOperation(serviceLogger, storageServiceContainer, authorizationService, resourceExistsOperation, readAccessControlList);
@@ -211,6 +207,9 @@ public sealed class LibraryService : OperationService
             enableVersionControlOperation, actionQue, getResourceOperation);
         SearchOperation = new SearchWrapper(serviceLogger, activityListener, searchOperation, actionQue,
             getResourceOperation);
+        GetResourceInfoOperation = getResourceInfoOperation;
+        CutOffOperations = new CutOffOperationsWrapper(serviceLogger, activityListener, cutOffOperations, actionQue,
+            getResourceOperation);
     }
 
     /// <summary>
@@ -234,7 +233,7 @@ public sealed class LibraryService : OperationService
                 // Only direct sub-containers of the root are listed. Plain entries at the root are
                 // not managed paths.
                 await foreach (ContainerPath? repo in GetSubResourcesOperation.GetSubContainersAsync(ui,
-                                   new ContainerPath("/")))
+                                   new ContainerPath("/"), CancellationToken.None))
                 {
                     // Null items are skipped rather than added.
                     if (repo != null)

@@ -29,6 +29,54 @@ namespace Obroren.HttpHandlers
         }
 
         /// <summary>
+        /// Children are listed only for Depth 1 (and 1,noroot); they are streamed. Other depths
+        /// answer the requested resource alone from memory.
+        /// </summary>
+        public async Task<IFuncResponse> RunAsync(HttpContext context, CancellationToken cancellationToken)
+        {
+            try
+            {
+                IDavResourcePath resourcePath = DavResourcePath.Create(WebDavHelper.GetRelativePath(context));
+                // A folder addressed without its trailing slash is answered as the folder.
+                if (!resourcePath.IsCollectionPath && await implementor.ResourceExistsAsync(context.User, resourcePath) == ExistResult.Container)
+                {
+                    resourcePath = new DavCollectionPath(resourcePath.Value + "/");
+                }
+
+                IPropFindRequest pfr;
+                try
+                {
+                    pfr = new PropFindRequest(context.Request.PathBase.Value ?? string.Empty, resourcePath, WebDavHelper.GetRequestContentType(context),
+                        WebDavHelper.GetAcceptType(context), WebDavHelper.GetRequestDepth(context), await WebDavHelper.GetRequestBodyAsync(context));
+                }
+                catch (Exception ex)
+                {
+                    return new FuncResponse(HttpStatusCode.BadRequest, ex.Message, string.Empty, string.Empty);
+                }
+
+                var infoResult = await implementor.GetResourceInfoAsync(context.User, resourcePath);
+                if (!infoResult.IsSuccess)
+                {
+                    return FuncResponse.FromException(infoResult.Error);
+                }
+
+                var adminRoleURI = implementor.BuildInAdminRole ?? string.Empty;
+                var resource = await ResourceSerilizationModelPreparer.GetResourcePropsAsync(implementor, context.User, pfr, infoResult.ValueOrThrow(), implementor.MimeLookUp);
+                if (resourcePath.IsCollectionPath && (pfr.Depth == DepthType.ResourceChildren || pfr.Depth == DepthType.ResourceChildrenNoRoot))
+                {
+                    var children = implementor.GetSubResourceInfosAsync(context.User, new DavCollectionPath(resourcePath.Value), cancellationToken);
+                    return await PropFindStreamingResponseAsync(context, context.User, implementor, implementor.MimeLookUp, pfr, resource, children, adminRoleURI);
+                }
+
+                return await PropFindResponseAsync(pfr, resource, new List<ResourceSerilizationModel>(), adminRoleURI);
+            }
+            catch (Exception ex)
+            {
+                return FuncResponse.FromException(ex);
+            }
+        }
+
+        /// <summary>
         /// Writes directly to the response body, so the caller has nothing left to send and gets no
         /// FuncResponse back.
         /// </summary>
@@ -39,16 +87,16 @@ namespace Obroren.HttpHandlers
             httpContext.Response.StatusCode = (int)HttpStatusCode.MultiStatus;
             httpContext.Response.ContentType = WebDavHelper.AcceptTypeAsString(pfr.AcceptType);
 
-            var stream = new StreamWriter(httpContext.Response.Body, encoding: Encoding.UTF8);
+            var stream = new StreamWriter(httpContext.Response.Body, encoding: new UTF8Encoding(false));
             await using (stream.ConfigureAwait(false))
             {
                 using (var ww = WebWriters.GetWriter(stream, pfr.AcceptType))
                 {
                     await WritePropfindResposeStartSectionAsync(ww);
 
-                    // The requested resource itself is written only when depth is neither None nor
-                    // NoRootDepth. Children are written either way.
-                    if (pfr.Depth != DepthType.None && pfr.Depth != DepthType.NoRootDepth)
+                    // The requested resource itself is written unless the depth is one of the
+                    // noroot depths. Children are written either way.
+                    if (pfr.Depth != DepthType.ResourceChildrenNoRoot && pfr.Depth != DepthType.InfinityNoRoot)
                     {
                         await Serialization.SerializeAsync(ww, pfr, requestedResource, adminRoleURI);
                     }
@@ -92,7 +140,7 @@ namespace Obroren.HttpHandlers
                     {
                         await WritePropfindResposeStartSectionAsync(ww);
 
-                        if (pfr.Depth != DepthType.None && pfr.Depth != DepthType.NoRootDepth)
+                        if (pfr.Depth != DepthType.ResourceChildrenNoRoot && pfr.Depth != DepthType.InfinityNoRoot)
                         {
                             await Serialization.SerializeAsync(ww, pfr, r, adminRoleURI);
                         }
@@ -123,6 +171,7 @@ namespace Obroren.HttpHandlers
         {
             // Every resource becomes one element of the "response" array inside a DAV: multistatus
             // root with prefix D. The end section must close these in reverse order.
+            await ww.WriteStartDocumentAsync("/res/propfind.xslt");
             await ww.WriteStartObjectAsync("multistatus", false, "D", "DAV:", true);
 
             await ww.WriteStartArrayAsync("response");

@@ -14,7 +14,7 @@ namespace Obroren.HttpHandlers
         private readonly EnumContentType _contentType;
         private readonly EnumAcceptType _acceptType;
         private readonly DepthType _depth;
-        private PropertyRqType _propertyRqType = PropertyRqType.AllInclusive;
+        private PropertyRqType _propertyRqType = PropertyRqType.AllProperties;
         private readonly IList<string> _propertyNameList;
 
         public string VirtualDirectory { get { return _virtualDirectory; } }
@@ -59,7 +59,7 @@ namespace Obroren.HttpHandlers
                 // With an empty body the request type stays AllInclusive.
                 if (!string.IsNullOrEmpty(requestBody))
                 {
-                    if (_contentType == EnumContentType.json)
+                    if (_contentType == EnumContentType.JSON)
                     {
                         // JSON is turned into XML so both content types share ParseXml. With no
                         // root name given, the JSON needs a single top-level property to form the
@@ -101,7 +101,7 @@ namespace Obroren.HttpHandlers
 
             if (prop != null)
             {
-                _propertyRqType = PropertyRqType.Named;
+                _propertyRqType = PropertyRqType.NamedProperties;
 
                 foreach (var el in prop.Elements())
                 {
@@ -120,7 +120,7 @@ namespace Obroren.HttpHandlers
 
             if (xDoc.Root.Elements().FirstOrDefault(e => e.Name.LocalName == "allprop") != null)
             {
-                _propertyRqType = PropertyRqType.AllInclusive;
+                _propertyRqType = PropertyRqType.AllProperties;
                 return;
             }
         }
@@ -132,7 +132,7 @@ namespace Obroren.HttpHandlers
         /// </summary>
         public bool IsPropRequested(string localName, bool needSpesific)
         {
-            if (_propertyRqType == PropertyRqType.AllInclusive && !needSpesific)
+            if (_propertyRqType == PropertyRqType.AllProperties && !needSpesific)
             {
                 return true;
             }

@@ -50,6 +50,11 @@ public class FuncResponse : IFuncResponse
         }
     }
     
+    public FuncResponse(HttpStatusCode httpStatusCode, string message = "", string content = "")
+        : this(httpStatusCode, message, content, string.Empty)
+    {
+    }
+
     public FuncResponse(HttpStatusCode httpStatusCode, int subStatusCode, string message, string content, string contentType)
     {
         _statusCode = httpStatusCode;

@@ -15,6 +15,8 @@ namespace Obroren.WebDAV.Base;
  */
 public static class WebDavHelper
 {
+    public static GetRequestParameters GetRequest(HttpContext context) => new GetRequestParameters(context);
+
     /**
      * Returns the passed resource path trim N end path tokens 
      * 
@@ -99,7 +101,7 @@ public static class WebDavHelper
      * @param context - System request context
      * @return request body
      */
-    public static async Task<string> GetRequestBodyAsync(HttpContext context) 
+    public static async Task<string> GetRequestBodyAsync(this HttpContext context) 
     {
         // Non-empty body content takes priority over any X-INPUT value.
         var result = await GetListOfStringsFromStream(context.Request.Body);
@@ -204,26 +206,26 @@ public static class WebDavHelper
         {
             if (result.Equals("1", StringComparison.Ordinal))
             {
-                return DepthType.OnlyCurrentLevel;
+                return DepthType.ResourceChildren;
             }
 
-            if (result.IsStringInArray(new string[] { "2", "infinite" }, StringComparison.OrdinalIgnoreCase))
+            if (result.IsStringInArray(new string[] { "2", "infinite", "infinity" }, StringComparison.OrdinalIgnoreCase))
             {
-                return DepthType.AllLevels;
+                return DepthType.Infinity;
             }
             
             if (result.Equals("1,noroot", StringComparison.Ordinal))
             {
-                return DepthType.OnlyCurrentLevelExcludeRoot;
+                return DepthType.ResourceChildrenNoRoot;
             }
             
-            if (result.IsStringInArray(new string[] { "2,noroot", "infinite,noroot" }, StringComparison.OrdinalIgnoreCase))
+            if (result.IsStringInArray(new string[] { "2,noroot", "infinite,noroot", "infinity,noroot" }, StringComparison.OrdinalIgnoreCase))
             {
-                return DepthType.AllLevelsExcludeRoot;
+                return DepthType.InfinityNoRoot;
             }
         }
 
-        return DepthType.None;
+        return DepthType.ResourceOnly;
     }
 
     /**
@@ -432,7 +434,7 @@ public static class WebDavHelper
     /**
      * Get the resource path from the URI address
      */
-    public static string GetRelativePath(HttpContext context)
+    public static string GetRelativePath(this HttpContext context)
     {
         // The display URL includes scheme, host, path and query. The overload below reduces it to
         // a decoded path relative to PathBase.
@@ -534,14 +536,14 @@ public static class WebDavHelper
     /**
      * Return the acceptType enum value from the Accept header
      */
-    public static EnumAcceptType GetAcceptType(HttpContext context)
+    public static EnumAcceptType GetAcceptType(this HttpContext context)
     {
         // Only an exact "application/json", ignoring case, gives JSon. "application/json;
         // charset=utf-8" and all other values give XML.
         string acceptType = GetAcceptTypeAsString(context);
         if (acceptType.Equals("application/json", StringComparison.OrdinalIgnoreCase))
         {
-            return EnumAcceptType.JSon;
+            return EnumAcceptType.JSON;
         }
 
         if (acceptType.Equals("text/xml", StringComparison.OrdinalIgnoreCase))
@@ -577,7 +579,7 @@ public static class WebDavHelper
         var contentType = GetRequestContentTypeAsString(context);
         if (contentType.Equals("application/json", StringComparison.OrdinalIgnoreCase))
         {
-            return EnumContentType.JSon;
+            return EnumContentType.JSON;
         }
 
         if (contentType.Equals("text/xml", StringComparison.OrdinalIgnoreCase))
@@ -620,7 +622,7 @@ public static class WebDavHelper
         string contentType = (string)context.Request.Headers["Content-Type"];
         if (contentType != null && contentType.Equals("application/json", StringComparison.OrdinalIgnoreCase))
         {
-            return EnumContentType.JSon;
+            return EnumContentType.JSON;
         }
         return EnumContentType.XML;
     }
@@ -689,7 +691,7 @@ public static class WebDavHelper
      * Default is GET|POST
      * Supports X-HTTP-Method from the request header, query string or form.
      */
-    public static string GetHttpMethod(HttpContext context)
+    public static string GetHttpMethod(this HttpContext context)
     {
         // Only GET and POST can be overridden, in this order of precedence: header, then query
         // (including "preview"), then form for POST only. Other methods are returned upper-cased.
@@ -796,9 +798,9 @@ public static class WebDavHelper
     /**
      * Returns the parameter value of the passed enumeration type structure
      */
-    public static string AcceptTypeAsString(EnumAcceptType acceptType)
+    public static string AcceptTypeAsString(this EnumAcceptType acceptType)
     {
-        if (acceptType == EnumAcceptType.JSon)
+        if (acceptType == EnumAcceptType.JSON)
         {
             return "application/json";
         }

@@ -21,8 +21,11 @@ namespace Microsoft.Extensions.DependencyInjection
             services.AddOptions();
             // Handlers created through ActivatorUtilities get their constructor arguments from the
             // container, so they may need services that are not registered themselves.
+            // OfficeDavHandler and BrowserAndOfficeDavHandler are declared nowhere; kept out of the build.
+#if OFFICE_DAV_HANDLERS
             services.AddSingleton<IDavHandler>((serviceProvider) => ActivatorUtilities.CreateInstance<OfficeDavHandler>(serviceProvider));
             services.AddSingleton<IDavHandler>((serviceProvider) => ActivatorUtilities.CreateInstance<BrowserAndOfficeDavHandler>(serviceProvider));
+#endif
             services.AddSingleton<IDavHandler, PropFindHandler>();
             services.AddSingleton<IDavHandler, OptionsHandler>();
             services.AddSingleton<IDavHandler, MkColHandler>();
@@ -43,6 +46,9 @@ namespace Microsoft.Extensions.DependencyInjection
             services.AddSingleton<IDavHandler, PostHandler>();
             services.AddSingleton<IDavHandler, RestoreHandler>();
             services.AddSingleton<IDavHandler, PreviewHandler>();
+            services.AddSingleton<IDavHandler, UnCheckoutHandler>();
+            services.AddSingleton<IDavHandler>((serviceProvider) => new CheckInHandler(serviceProvider.GetRequiredService<IDAVImplementor>().CheckInResource));
+            services.AddSingleton<IDavHandler>((serviceProvider) => new AccessListHandler(serviceProvider.GetRequiredService<IDAVImplementor>().SetAccessControlListAsync));
             // Maps each handler's HttpMethod to the handler. Handlers added by the builder
             // callback below are included too, because the map is filled on first resolution.
             services.AddSingleton((serviceProvider) =>

@@ -139,7 +139,7 @@ namespace Obroren.Indexer.LuceneCore
                 booleanQuery.Add(pathTermQuery, Occur.MUST);
                 booleanQuery.Add(nameTermQuery, Occur.MUST);
 
-                _ = writer.DeleteDocuments(booleanQuery);
+                writer.DeleteDocuments(booleanQuery);
             }
             catch (Exception ex)
             {
@@ -174,7 +174,7 @@ namespace Obroren.Indexer.LuceneCore
                 TermQuery pathTermQuery = new(new Term(LuceneServiceCommon.FIELD_PATH_UPPERCASE, itemPath.ToUpperInvariant()));
                 booleanQuery.Add(pathTermQuery, Occur.MUST);
 
-                _ = writer.DeleteDocuments(booleanQuery);
+                writer.DeleteDocuments(booleanQuery);
             }
             catch (Exception ex)
             {
@@ -198,10 +198,10 @@ namespace Obroren.Indexer.LuceneCore
                 string? parentPath = ResourcePathHelper.GetParentPath(res.Path);
 
                 // path field
-                _ = luceneDoc.Add(new StoredField(LuceneServiceCommon.FULL_PATH, res.Path));
+                luceneDoc.Add(new StoredField(LuceneServiceCommon.FULL_PATH, res.Path));
 
                 // parent field
-                _ = luceneDoc.Add(new StringField(LuceneServiceCommon.FIELD_PATH_UPPERCASE, parentPath == null ? string.Empty : parentPath.ToUpperIndexable(), Field.Store.YES));
+                luceneDoc.Add(new StringField(LuceneServiceCommon.FIELD_PATH_UPPERCASE, parentPath == null ? string.Empty : parentPath.ToUpperIndexable(), Field.Store.YES));
 
                 // name 
                 bool isCollection = ResourcePathHelper.IsCollectionPath(res.Path);
@@ -210,47 +210,47 @@ namespace Obroren.Indexer.LuceneCore
                 string itemName = ResourcePathHelper.GetResourceName(res.Path).ToUpperIndexable();
                 // A StringField is not tokenized, so the name matches only as a whole term. The
                 // tokenized name goes into the content field below.
-                _ = luceneDoc.Add(new StringField(LuceneServiceCommon.FIELD_NAME_UPPERCASE, itemName, Field.Store.YES));
+                luceneDoc.Add(new StringField(LuceneServiceCommon.FIELD_NAME_UPPERCASE, itemName, Field.Store.YES));
 
                 // reverse name, for wild card search and others.
-                _ = luceneDoc.Add(new StringField(LuceneServiceCommon.FIELD_NAME_UPPERCASE_REVERSE, new string(itemName.ToCharArray().Reverse().ToArray()), Field.Store.YES));
+                luceneDoc.Add(new StringField(LuceneServiceCommon.FIELD_NAME_UPPERCASE_REVERSE, new string(itemName.ToCharArray().Reverse().ToArray()), Field.Store.YES));
 
                 // type
-                _ = luceneDoc.Add(new StringField(LuceneServiceCommon.FIELD_TYPE, isCollection ? "F" : "D", Field.Store.NO));
+                luceneDoc.Add(new StringField(LuceneServiceCommon.FIELD_TYPE, isCollection ? "F" : "D", Field.Store.YES));
 
                 // content type
-                _ = luceneDoc.Add(new StringField(LuceneServiceCommon.FIELD_CONTENTTYPE, res.MimeType.ToUpperIndexable(), Field.Store.NO));
+                luceneDoc.Add(new StringField(LuceneServiceCommon.FIELD_CONTENTTYPE, res.MimeType.ToUpperIndexable(), Field.Store.NO));
 
                 // creation time
                 long time = long.Parse(res.CreationDate.ToString(LuceneServiceCommon.DATEFORMAT_CONVERTABLE, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
                 // The format must yield only digits, or long.Parse throws and fails the batch.
                 // Numeric range queries on this field follow time order only if the format puts
                 // larger units first.
-                _ = luceneDoc.Add(new Int64Field(LuceneServiceCommon.FIELD_CREATION_TIME, time, Field.Store.NO));
+                luceneDoc.Add(new Int64Field(LuceneServiceCommon.FIELD_CREATION_TIME, time, Field.Store.NO));
 
                 // last write time
                 long time1 = long.Parse(res.LastWriteDate.ToString(LuceneServiceCommon.DATEFORMAT_CONVERTABLE, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
                 // Uses the same format as creation time, so the two fields compare directly.
-                _ = luceneDoc.Add(new Int64Field(LuceneServiceCommon.FIELD_LAST_WRITE_TIME, time1, Field.Store.NO));
+                luceneDoc.Add(new Int64Field(LuceneServiceCommon.FIELD_LAST_WRITE_TIME, time1, Field.Store.NO));
 
                 // content length
-                _ = luceneDoc.Add(new Int64Field(LuceneServiceCommon.FIELD_ContentSize, isCollection ? 0 : res.ContentLength, Field.Store.YES));
+                luceneDoc.Add(new Int64Field(LuceneServiceCommon.FIELD_ContentSize, isCollection ? 0 : res.ContentLength, Field.Store.YES));
 
                 // Title
                 string title = (res.Title ?? string.Empty).ToUpperIndexable();
                 // Not stored and not tokenized, so a title matches only as a whole. Its tokens
                 // also go into the content field.
-                _ = luceneDoc.Add(new StringField(LuceneServiceCommon.FIELD_TITLE, title, Field.Store.NO));
+                luceneDoc.Add(new StringField(LuceneServiceCommon.FIELD_TITLE, title, Field.Store.NO));
 
                 // Owner
                 string owner = (res.Owner ?? string.Empty).ToUpperIndexable();
-                _ = luceneDoc.Add(new StringField(LuceneServiceCommon.FIELD_OWNER, owner, Field.Store.NO));
+                luceneDoc.Add(new StringField(LuceneServiceCommon.FIELD_OWNER, owner, Field.Store.NO));
 
                 // Description.
                 string description = (res.Description ?? string.Empty).ToUpperIndexable();
                 // A TextField is analyzed, so single description words are searchable. It is also
                 // stored so it can be shown in results.
-                _ = luceneDoc.Add(new TextField(LuceneServiceCommon.FIELD_DESC, description, Field.Store.YES));
+                luceneDoc.Add(new TextField(LuceneServiceCommon.FIELD_DESC, description, Field.Store.YES));
 
                 // meta data fields
 
@@ -277,22 +277,22 @@ namespace Obroren.Indexer.LuceneCore
                             {
                                 // Numeric fields are found by numeric range queries, not by term
                                 // queries on their text.
-                                _ = luceneDoc.Add(new DoubleField(schemaName + "." + propName, numericValue, Field.Store.YES));
+                                luceneDoc.Add(new DoubleField(schemaName + "." + propName, numericValue, Field.Store.YES));
                             }
                             else if (DateTime.TryParse(propValue, out DateTime dateValue))
                             {
                                 long time3 = long.Parse(dateValue.ToString(LuceneServiceCommon.DATEFORMAT_CONVERTABLE, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
-                                _ = luceneDoc.Add(new Int64Field(schemaName + "." + propName, time3, Field.Store.YES));
+                                luceneDoc.Add(new Int64Field(schemaName + "." + propName, time3, Field.Store.YES));
                             }
                             else if (bool.TryParse(propValue, out bool boolValue))
                             {
                                 // bool.ToString gives "True" or "False" before the transform, so
                                 // "true" and "TRUE" index alike.
-                                _ = luceneDoc.Add(new StringField(schemaName + "." + propName, boolValue.ToString().ToUpperIndexable(), Field.Store.YES));
+                                luceneDoc.Add(new StringField(schemaName + "." + propName, boolValue.ToString().ToUpperIndexable(), Field.Store.YES));
                             }
                             else
                             {
-                                _ = luceneDoc.Add(new StringField(schemaName + "." + propName, propValue.ToUpperIndexable(), Field.Store.YES));
+                                luceneDoc.Add(new StringField(schemaName + "." + propName, propValue.ToUpperIndexable(), Field.Store.YES));
                             }
                         }
                     }
@@ -343,10 +343,10 @@ namespace Obroren.Indexer.LuceneCore
                 }
 
                 // Stored, so the full content is kept in the index and grows it accordingly.
-                _ = luceneDoc.Add(new TextField(LuceneServiceCommon.FIELD_CONTENT, temp.ToString(), Field.Store.YES));
+                luceneDoc.Add(new TextField(LuceneServiceCommon.FIELD_CONTENT, temp.ToString(), Field.Store.YES));
 
                 // etag
-                _ = luceneDoc.Add(new StringField(LuceneServiceCommon.FIELD_ETAG, (res.ETag ?? string.Empty).ToUpperInvariant(), Field.Store.NO));
+                luceneDoc.Add(new StringField(LuceneServiceCommon.FIELD_ETAG, res.ETag ?? string.Empty, Field.Store.YES));
 
                 return luceneDoc;
             }

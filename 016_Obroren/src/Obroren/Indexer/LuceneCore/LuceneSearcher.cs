@@ -51,10 +51,11 @@ namespace Obroren.Indexer.LuceneCore
                 var hits = indexSearcher.Search(query, 1000);
                 cancelToken.ThrowIfCancellationRequested();
 
-                // SearchIterator is lazy. Documents are loaded, and cancellation is checked, only
-                // while the caller enumerates. Exceptions raised then bypass the catch blocks
-                // below.
-                return SearchIterator(indexSearcher, hits, cancelToken);
+                // SearchIterator is lazy: it is read here, while the searcher and its directory
+                // are open, and the searcher is then released.
+                var results = SearchIterator(indexSearcher, hits, cancelToken).ToList();
+                searchManager.Release(indexSearcher);
+                return results;
             }
             catch (ThreadAbortException)
             {
@@ -109,10 +110,17 @@ namespace Obroren.Indexer.LuceneCore
                 var res = searcher.Search(booleanQuery, 1);
                 var scoreDocs = res.ScoreDocs;
 
-                foreach (var scoreDoc in scoreDocs)
+                try
                 {
-                    var doc = searcher.Doc(scoreDoc.Doc);
-                    return GetResourcePath(doc);
+                    foreach (var scoreDoc in scoreDocs)
+                    {
+                        var doc = searcher.Doc(scoreDoc.Doc);
+                        return GetResourcePath(doc);
+                    }
+                }
+                finally
+                {
+                    searchManager.Release(searcher);
                 }
 
                 return null;
@@ -406,13 +414,13 @@ namespace Obroren.Indexer.LuceneCore
                         break;
                     }
 
-                case ComparisonOperator.GreaterOrEqual:
+                case ComparisonOperator.GreaterOrEqualTo:
                     booleanQuery.Add(TermRangeQuery.NewStringRange(fieldName, null, fieldvalue, false, false), occur);
                     break;
                 case ComparisonOperator.GreaterThan:
                     booleanQuery.Add(TermRangeQuery.NewStringRange(fieldName, fieldvalue, null, false, false), occur);
                     break;
-                case ComparisonOperator.LessOrEqual:
+                case ComparisonOperator.LessOrEqualTo:
                     booleanQuery.Add(TermRangeQuery.NewStringRange(fieldName, null, fieldvalue, false, true), occur);
                     break;
                 case ComparisonOperator.LessThan:
@@ -446,13 +454,13 @@ namespace Obroren.Indexer.LuceneCore
                     booleanQuery.Add(NumericRangeQuery.NewInt64Range(fieldName, fieldvalue, fieldvalue, true, true), occur);
                     break;
 
-                case ComparisonOperator.GreaterOrEqual:
+                case ComparisonOperator.GreaterOrEqualTo:
                     booleanQuery.Add(NumericRangeQuery.NewInt64Range(fieldName, null, fieldvalue, false, false), occur);
                     break;
                 case ComparisonOperator.GreaterThan:
                     booleanQuery.Add(NumericRangeQuery.NewInt64Range(fieldName, fieldvalue, null, false, false), occur);
                     break;
-                case ComparisonOperator.LessOrEqual:
+                case ComparisonOperator.LessOrEqualTo:
                     booleanQuery.Add(NumericRangeQuery.NewInt64Range(fieldName, null, fieldvalue, false, true), occur);
                     break;
                 case ComparisonOperator.LessThan:
@@ -475,13 +483,13 @@ namespace Obroren.Indexer.LuceneCore
                     booleanQuery.Add(NumericRangeQuery.NewDoubleRange(fieldName, fieldvalue, fieldvalue, true, true), occur);
                     break;
 
-                case ComparisonOperator.GreaterOrEqual:
+                case ComparisonOperator.GreaterOrEqualTo:
                     booleanQuery.Add(NumericRangeQuery.NewDoubleRange(fieldName, null, fieldvalue, false, false), occur);
                     break;
                 case ComparisonOperator.GreaterThan:
                     booleanQuery.Add(NumericRangeQuery.NewDoubleRange(fieldName, fieldvalue, null, false, false), occur);
                     break;
-                case ComparisonOperator.LessOrEqual:
+                case ComparisonOperator.LessOrEqualTo:
                     booleanQuery.Add(NumericRangeQuery.NewDoubleRange(fieldName, null, fieldvalue, false, true), occur);
                     break;
                 case ComparisonOperator.LessThan:
@@ -495,9 +503,8 @@ namespace Obroren.Indexer.LuceneCore
 
         /// <summary>
         /// Without '*', Equal or Like gives an exact name term and range operators give string
-        /// ranges; other operators add nothing. With '*', the text up to and including the first
-        /// '*' becomes a prefix pattern. Any text after the last '*' is reversed and matched
-        /// against the reversed-name field.
+        /// ranges; other operators add nothing. With '*', the value is a wildcard pattern on the
+        /// name field.
         /// </summary>
         private static void DisplayNameQuery(BooleanQuery booleanQuery, Occur occur, ComparisonOperator comparisonOperator, string fieldValue)
         {
@@ -510,7 +517,7 @@ namespace Obroren.Indexer.LuceneCore
                     Query tempQuery = new Lucene.Net.Search.TermQuery(new Term(LuceneServiceCommon.FIELD_NAME_UPPERCASE, fieldValue));
                     booleanQuery.Add(tempQuery, occur);
                 }
-                else if (comparisonOperator == ComparisonOperator.GreaterOrEqual)
+                else if (comparisonOperator == ComparisonOperator.GreaterOrEqualTo)
                 {
                     booleanQuery.Add(TermRangeQuery.NewStringRange(LuceneServiceCommon.FIELD_NAME_UPPERCASE, null, fieldValue, false, false), occur);
                 }
@@ -518,7 +525,7 @@ namespace Obroren.Indexer.LuceneCore
                 {
                     booleanQuery.Add(TermRangeQuery.NewStringRange(LuceneServiceCommon.FIELD_NAME_UPPERCASE, fieldValue, null, false, false), occur);
                 }
-                else if (comparisonOperator == ComparisonOperator.LessOrEqual)
+                else if (comparisonOperator == ComparisonOperator.LessOrEqualTo)
                 {
                     booleanQuery.Add(TermRangeQuery.NewStringRange(LuceneServiceCommon.FIELD_NAME_UPPERCASE, null, fieldValue, false, true), occur);
                 }
@@ -530,17 +537,10 @@ namespace Obroren.Indexer.LuceneCore
                 return;
             }
 
-            // Example: "REP*RT.TXT" gives "REP*" on the name field and "TXT.TR*" on the reversed
-            // name. In "A*B*C" the middle "B" forms no clause. "*ABC" gives "*" plus "CBA*".
-            Query wildCardQuery = new WildcardQuery(new Term(LuceneServiceCommon.FIELD_NAME_UPPERCASE, fieldValue.Substring(0, indexOfStartWildCardCharacter + 1)));
+            // The whole pattern is matched on the name field: a bare prefix part such as the "*"
+            // of "*REPORT*" would otherwise match every name.
+            Query wildCardQuery = new WildcardQuery(new Term(LuceneServiceCommon.FIELD_NAME_UPPERCASE, fieldValue));
             booleanQuery.Add(wildCardQuery, occur);
-            var indexOfLastWildCardCharacter = fieldValue.LastIndexOf("*");
-            if (indexOfLastWildCardCharacter < fieldValue.Length - 1)
-            {
-                var reversedFieldValue = new string(fieldValue.Substring(indexOfLastWildCardCharacter).ToCharArray().Reverse().ToArray());
-                Query toFiQuery = new WildcardQuery(new Term(LuceneServiceCommon.FIELD_NAME_UPPERCASE_REVERSE, reversedFieldValue));
-                booleanQuery.Add(toFiQuery, occur);
-            }
         }
 
         /// <summary>

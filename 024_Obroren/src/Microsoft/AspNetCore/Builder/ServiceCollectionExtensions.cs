@@ -41,7 +41,7 @@ namespace Microsoft.AspNetCore.Builder
 
             switch (principalServiceConfiguration.AuthenticationType)
             {
-                case AuthenticationType.Windows:
+                case AuthenticationType.Ntlm:
                     return services.AddAuthentication("Negotiate")
                         .AddNegotiate();
 

@@ -43,6 +43,7 @@ public class JSONWebWriter : IWebWriter
         if (_memStream is not null)
         {
             ((IWebWriter)this).FlushAsync().GetAwaiter().GetResult();
+            _memStream.Position = 0;
 
             return StringOperations.MemoryStreamtoString (_memStream);
         }

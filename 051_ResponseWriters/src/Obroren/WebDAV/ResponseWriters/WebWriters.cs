@@ -9,11 +9,11 @@ public static class WebWriters
     /// to the caller's writer.
     /// </summary>
     public static IWebWriter GetWriter(TextWriter textWriter, EnumAcceptType acceptType) =>
-        acceptType == EnumAcceptType.json ? new JSONWebWriter(textWriter) : new XMLWebWriter(textWriter);
+        acceptType == EnumAcceptType.JSON ? new JSONWebWriter(textWriter) : new XMLWebWriter(textWriter);
 
     /// <summary>
     /// Buffers in memory; read the result back with ToString.
     /// </summary>
     public static IWebWriter GetWriter(EnumAcceptType acceptType) =>
-        acceptType == EnumAcceptType.json ? new JSONWebWriter() : new XMLWebWriter();
+        acceptType == EnumAcceptType.JSON ? new JSONWebWriter() : new XMLWebWriter();
 }

@@ -321,6 +321,24 @@ namespace Obroren.WebDAV.Base.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Cutoff date successfully set..
+        /// </summary>
+        public static string CutoffSetSuccees {
+            get {
+                return ResourceManager.GetString("CutoffSetSuccees", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cutoff successfully removed..
+        /// </summary>
+        public static string CuttoffStatusRemoved {
+            get {
+                return ResourceManager.GetString("CuttoffStatusRemoved", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Create folder operation successful..
         /// </summary>
         public static string CreateFolderSuccess {

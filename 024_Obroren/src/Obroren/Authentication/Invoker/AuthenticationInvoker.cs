@@ -1,0 +1,47 @@
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Http;
+
+namespace Obroren.Authentication.Invoker
+{
+    /// <summary>
+    /// The default scheme is the JWT cookie, so the challenge scheme (Basic or Digest) is invoked here:
+    /// it reads the Authorization header of a not yet signed-in request, and it adds its challenge to
+    /// every 401 answer.
+    /// </summary>
+    public class AuthenticationInvoker
+    {
+        private readonly RequestDelegate _next;
+
+        public AuthenticationInvoker(RequestDelegate next) => _next = next;
+
+        public async Task InvokeAsync(HttpContext context, IAuthenticationSchemeProvider schemes)
+        {
+            var challengeScheme = await schemes.GetDefaultChallengeSchemeAsync();
+            if (challengeScheme == null)
+            {
+                await _next(context);
+                return;
+            }
+
+            if (context.User?.Identity?.IsAuthenticated != true && context.Request.Headers.ContainsKey("Authorization"))
+            {
+                var result = await context.AuthenticateAsync(challengeScheme.Name);
+                if (result.Succeeded)
+                {
+                    context.User = result.Principal;
+                }
+            }
+
+            context.Response.OnStarting(async () =>
+            {
+                if (context.Response.StatusCode == StatusCodes.Status401Unauthorized && !context.Response.Headers.ContainsKey("WWW-Authenticate"))
+                {
+                    await context.ChallengeAsync(challengeScheme.Name);
+                }
+            });
+
+            await _next(context);
+        }
+    }
+}

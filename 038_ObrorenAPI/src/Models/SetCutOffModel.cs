@@ -1,0 +1,7 @@
+namespace Obroren.API.Models
+{
+    public class SetCutOffModel
+    {
+        public DateTime CutOffDate { get; set; }
+    }
+}
