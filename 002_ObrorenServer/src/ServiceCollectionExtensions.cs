@@ -58,11 +58,13 @@ namespace Obroren.Server
             // IStorageService
             services.AddSingleton<Microsoft.Extensions.Logging.ILogger<StorageServiceContainer>>(serviceProvider => serviceProvider.GetService<ILoggerFactory>() is ILoggerFactory factory ? factory.CreateLogger<StorageServiceContainer>() : throw new Exception("ILoggerFactory implementation not found in DI."));
             services.AddSingleton<Storage.Abstractions.IStorageService, Storage.ServiceContainer.StorageServiceContainer>();
+            services.AddMemoryCache();
 
             // Stuff support
             services.AddSingleton<Obroren.Base.IAuthorizationSettings>(serviceProvider => serviceProvider.GetService(typeof(IStartupSettings)) is IStartupSettings settings ? settings.AuthorizationSettings : throw new Exception("IStartupSettings implementation not found in DI."));
             services.AddSingleton<Obroren.Base.ISecurity, Obroren.LibraryServices.Authorization.LibraryAuthorization>();
             RegisterLicense(services);
+            services.AddSingleton<Obroren.NotificationService.Abstractions.INotificationService, TelveLin.NotificationServiceContainer>();
 
             // IContentConversionService
 

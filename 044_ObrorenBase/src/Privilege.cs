@@ -105,6 +105,7 @@ public class Privilege : IPrivilege
             "read" => Privileges.Read,
             "read-content" => Privileges.ReadContent,
             "read-acl" => Privileges.ReadACL,
+            "read-properties" => Privileges.ReadProperties,
             "write" => Privileges.Write,
             "add" => Privileges.Add,
             "write-acl" => Privileges.WriteACL,
