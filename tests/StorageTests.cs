@@ -1,7 +1,9 @@
 using System.Text;
+using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Obroren.Abstractions;
 using Obroren.Base;
+using Obroren.Common;
 using Obroren.Storage.Abstractions;
 using Obroren.Storage.ServiceContainer;
 using Obroren.Types;
@@ -10,85 +12,61 @@ using Xunit;
 
 namespace Obroren.Tests;
 
-/// <summary>
-/// The storage container as 002 registers it (singleton over IStartupSettings, IMemoryCache, ILogger), with the
-/// file-system engine loaded as a plug-in from the default PlugInsLocation below the test's output folder.
-/// </summary>
-public class StorageTests : IDisposable
+/// <summary>The running program's storage container (035) with the file-system engine (023) loaded as a plug-in.</summary>
+[Collection("Server")]
+public class StorageTests(ServerFixture server)
 {
-    private class Settings : IStartupSettings
-    {
-        public string WebRoot { get; set; } = string.Empty;
-        public string DataLocation { get; set; } = string.Empty;
-        public string IndexLocation { get; set; } = string.Empty;
-        public string ConfigLocation { get; set; } = string.Empty;
-        public string LogsLocation { get; set; } = string.Empty;
-        public string PlugInsLocation { get; set; } = Path.Combine(AppContext.BaseDirectory, "wwwroot", "app_data", ".obroren", "plugins");
-        public string CacheLocation { get; set; } = string.Empty;
-        public string TempLocation { get; set; } = string.Empty;
-        public IAuthorizationSettings AuthorizationSettings { get; set; } = null!;
-    }
+    private IServiceProvider Provider => ((WebApplicationFactory<Program>)server).Services;
+    private IStorageService Storage => Provider.GetRequiredService<IStorageService>();
+    private string Temp => Provider.GetRequiredService<IStartupSettings>().TempLocation;
 
-    private readonly string _root = Path.Combine(Path.GetTempPath(), "obroren-storage-" + Guid.NewGuid().ToString("N"));
-    private readonly Settings _settings = new();
-
-    public StorageTests()
-    {
-        _settings.DataLocation = Directory.CreateDirectory(Path.Combine(_root, "repos")).FullName;
-        _settings.TempLocation = Directory.CreateDirectory(Path.Combine(_root, "temp")).FullName;
-    }
-
-    public void Dispose() => Directory.Delete(_root, true);
-
-    private IStorageService Build() => new ServiceCollection()
-        .AddLogging()
-        .AddMemoryCache()
-        .AddSingleton<IStartupSettings>(_settings)
-        .AddSingleton<IStorageService, StorageServiceContainer>()
-        .BuildServiceProvider()
-        .GetRequiredService<IStorageService>();
-
-    private static async Task<string> ReadAsync(IStorageService storage, string path, VersionNumber? version = null)
-        => Encoding.UTF8.GetString(await storage.ReadResourceContentAsync(new EntryPath(path), version, null, null));
+    private async Task<string> ReadAsync(string path, VersionNumber? version = null)
+        => Encoding.UTF8.GetString(await Storage.ReadResourceContentAsync(new EntryPath(path), version, null, null));
 
     [Fact]
     public async Task Repository_collection_and_documents_are_created_listed_copied_moved_and_deleted()
     {
-        var storage = Build();
-        await storage.CreateCollectionAsync(new ContainerPath("/repo1/"));
-        Assert.True(File.Exists(Path.Combine(_settings.DataLocation, "repo1", ".obroren", "store.json")));
-        Assert.True(await storage.IsCollectionExistsAsync(new ContainerPath("/repo1/")));
+        var storage = Storage;
+        await storage.CreateCollectionAsync(new ContainerPath("/storage1/"));
+        Assert.True(File.Exists(server.Path("repos/storage1/.obroren/store.json")));
+        Assert.True(await storage.IsCollectionExistsAsync(new ContainerPath("/storage1/")));
 
-        await storage.CreateCollectionAsync(new ContainerPath("/repo1/docs/"));
-        await storage.CreateFileAsync(new EntryPath("/repo1/docs/a.txt"), Encoding.UTF8.GetBytes("hello"));
-        Assert.Equal("hello", await ReadAsync(storage, "/repo1/docs/a.txt"));
-        Assert.Equal(new[] { "/repo1/docs/" }, (await storage.GetSubItemsAsync(new ContainerPath("/repo1/"))).Select(p => p.Value));
-        Assert.Equal(new[] { "/repo1/docs/a.txt" }, (await storage.GetSubEntriesAsync(new ContainerPath("/repo1/docs/"))).Select(p => p.Value));
-        var info = (await storage.GetResourceInfoAsync(new EntryPath("/repo1/docs/a.txt"))).ValueOrThrow();
-        Assert.Equal(5, info.ContentLength);
-        Assert.Equal("/repo1/docs/a.txt", info.Path.Value);
+        await storage.CreateCollectionAsync(new ContainerPath("/storage1/docs/"));
+        await storage.CreateFileAsync(new EntryPath("/storage1/docs/a.txt"), Encoding.UTF8.GetBytes("hello"));
+        Assert.Equal("hello", await ReadAsync("/storage1/docs/a.txt"));
+        Assert.Equal(new[] { "/storage1/docs/" }, (await storage.GetSubItemsAsync(new ContainerPath("/storage1/"))).Select(p => p.Value));
+        Assert.Equal(new[] { "/storage1/docs/a.txt" }, (await storage.GetSubEntriesAsync(new ContainerPath("/storage1/docs/"))).Select(p => p.Value));
+        File.SetLastWriteTimeUtc(server.Path("repos/storage1/docs/a.txt"), new DateTime(2099, 1, 1, 0, 0, 0, DateTimeKind.Utc));
+        var info = (await storage.GetResourceInfoAsync(new EntryPath("/storage1/docs/a.txt"))).ValueOrThrow();
+        Assert.Equal((5L, "/storage1/docs/a.txt", 2099), (info.ContentLength, info.Path.Value, info.LastWriteDate.Year));
+        Assert.NotEqual(2099, info.CreationDate.Year);
 
-        await storage.CopyAsync(new EntryPath("/repo1/docs/a.txt"), new ContainerPath("/repo1/"), "b.txt", new CopyOptions(), _settings.TempLocation);
-        Assert.Equal("hello", await ReadAsync(storage, "/repo1/b.txt"));
-        await storage.MoveAsync(new EntryPath("/repo1/b.txt"), new ContainerPath("/repo1/docs/"), "c.txt", _settings.TempLocation);
-        Assert.False(await storage.IsEntryExistsAsync(new EntryPath("/repo1/b.txt")));
-        Assert.Equal("hello", await ReadAsync(storage, "/repo1/docs/c.txt"));
+        await storage.CopyAsync(new EntryPath("/storage1/docs/a.txt"), new ContainerPath("/storage1/"), "b.txt", new CopyOptions(), Temp);
+        Assert.Equal("hello", await ReadAsync("/storage1/b.txt"));
+        await storage.MoveAsync(new EntryPath("/storage1/b.txt"), new ContainerPath("/storage1/docs/"), "c.txt", Temp);
+        Assert.False(await storage.IsEntryExistsAsync(new EntryPath("/storage1/b.txt")));
+        Assert.Equal("hello", await ReadAsync("/storage1/docs/c.txt"));
 
-        await storage.DeleteFileAsync(new EntryPath("/repo1/docs/c.txt"));
-        Assert.False(await storage.IsEntryExistsAsync(new EntryPath("/repo1/docs/c.txt")));
-        await storage.DeleteCollectionAsync(new ContainerPath("/repo1/docs/"), true);
-        Assert.False(await storage.IsCollectionExistsAsync(new ContainerPath("/repo1/docs/")));
+        await storage.DeleteFileAsync(new EntryPath("/storage1/docs/c.txt"));
+        Assert.False(await storage.IsEntryExistsAsync(new EntryPath("/storage1/docs/c.txt")));
+        await storage.DeleteCollectionAsync(new ContainerPath("/storage1/docs/"), true);
+        Assert.False(await storage.IsCollectionExistsAsync(new ContainerPath("/storage1/docs/")));
 
-        // A new container over the same data folder mounts the repository again.
-        Assert.True(await Build().IsCollectionExistsAsync(new ContainerPath("/repo1/")));
+        // The root holds no properties: a write there fails instead of reporting success.
+        await Assert.ThrowsAsync<ObrorenException>(() => storage.SetPropertyValueAsync(new ContainerPath("/"), PropertyName.Title, "x"));
+        // A new container over the same data folder mounts the repository again, with the workspace and cut-off features.
+        IStorageService reloaded = ActivatorUtilities.CreateInstance<StorageServiceContainer>(Provider);
+        Assert.True(await reloaded.IsCollectionExistsAsync(new ContainerPath("/storage1/")));
+        Assert.All(new[] { RepositoryFeature.Workspace, RepositoryFeature.CutOffPropertySet, RepositoryFeature.VersionControl },
+            f => Assert.True(reloaded.IsRepositorySupport(new ContainerPath("/storage1/"), f)));
     }
 
     [Fact]
     public async Task Versions_properties_meta_and_lock_are_stored_and_read_back()
     {
-        var storage = Build();
-        await storage.CreateCollectionAsync(new ContainerPath("/repo2/"));
-        var doc = new EntryPath("/repo2/a.txt");
+        var storage = Storage;
+        await storage.CreateCollectionAsync(new ContainerPath("/storage2/"));
+        var doc = new EntryPath("/storage2/a.txt");
         await storage.CreateFileAsync(doc, Encoding.UTF8.GetBytes("first"));
 
         await storage.WriteWorkspaceCopyAsync(doc, Encoding.UTF8.GetBytes("second"));
@@ -96,8 +74,8 @@ public class StorageTests : IDisposable
         var versions = await storage.GetAllVersionsAsync(doc);
         Assert.Equal(new[] { VersionNumber.First, VersionNumber.First.IncrementRevision() }, versions.Keys);
         Assert.Equal("tester", versions.Values[1].CreatorDisplayName);
-        Assert.Equal("second", await ReadAsync(storage, doc.Value));
-        Assert.Equal("first", await ReadAsync(storage, doc.Value, VersionNumber.First));
+        Assert.Equal("second", await ReadAsync(doc.Value));
+        Assert.Equal("first", await ReadAsync(doc.Value, VersionNumber.First));
 
         await storage.SetPropertyValueAsync(doc, PropertyName.Title, "The title");
         Assert.Equal("The title", await storage.GetPropertyValueAsync(doc, PropertyName.Title));

@@ -125,6 +125,7 @@ namespace Obroren.Library.Indexing
                         // the pass and nothing batched is sent.
                         case IndexStatus.IndexedChanged:
                             removalList.Add((resource.Value.path, false));
+                            addingList.RemoveAll(d => resource.Value.path == d.Path);
                             var addingDocument = await getIndexingContent.Invoke(resource.Value.path, resource.Value.etag);
                             if (addingDocument != null)
                             {

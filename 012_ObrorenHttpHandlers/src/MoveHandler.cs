@@ -39,16 +39,17 @@ public class MoveHandler : IDavHandler
                 requestPath = new DavCollectionPath(requestPath.Value + "/");
             }
 
-            var destinationPath = DavResourcePath.Create(GetDestinationParameter(context));
+            var destination = GetDestinationParameter(context);
             var overWrite = GetOverWriteParameter(context);
 
             // A blank destination is rejected with 412, and so is one without a parent, which is
             // the root.
-            if(string.IsNullOrWhiteSpace(destinationPath.Value))
+            if(string.IsNullOrWhiteSpace(destination))
             {
                 return FuncResponse.MessageOnly(System.Net.HttpStatusCode.PreconditionFailed,
                                                 Properties.Resources.TargetPathCannotbeBlank);
             }
+            var destinationPath = DavResourcePath.Create(destination);
 
             var newParent = destinationPath.ParentPath();
             if(newParent==null)

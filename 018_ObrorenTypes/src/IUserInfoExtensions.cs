@@ -5,8 +5,8 @@ using System.Security.Claims;
 
 namespace Obroren.Types {
 	/// <summary>
-	/// Profile readers return an empty string when a key is missing. Key spellings differ per
-	/// reader: 'givenName' is camel-cased, 'surname' and 'emailaddress' are lowercase.
+	/// Profile readers return an empty string when a key is missing. Keys are
+	/// lowercase: 'givenname', 'surname', 'emailaddress'.
 	/// </summary>
 	public static class IUserInfoExtensions {
 		public static bool IsNameEquals(this IUserInfo userInfo, UserId other) {
@@ -43,10 +43,10 @@ namespace Obroren.Types {
 		}
 
 		public static string GivenName(this IUserInfo userInfo) {
-			if(!userInfo.GetProperties().ContainsKey("givenName")) {
+			if(!userInfo.GetProperties().ContainsKey("givenname")) {
 				return string.Empty;
 			}
-			return userInfo.GetProperties()["givenName"];
+			return userInfo.GetProperties()["givenname"];
 		}
 
 		public static string SurName(this IUserInfo userInfo) {

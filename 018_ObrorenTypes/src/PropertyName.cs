@@ -10,7 +10,7 @@ namespace Obroren.Types {
 	/// The format is principaltype/principalname, eg. /roles/accountants,/users/jane or account-code
 	/// </summary>
 	[Serializable]
-	[System.Text.Json.Serialization.JsonConverter(typeof(Dotnet_StringJsonConverter))]
+	[System.Text.Json.Serialization.JsonConverter(typeof(Dotnet_StringJsonConverter<PropertyName>))]
 	[Newtonsoft.Json.JsonConverter(typeof(NewtonSoft_StringJsonConverter<PropertyName>))]
 	public class PropertyName {
 		/// <summary>

@@ -11,7 +11,7 @@ namespace Obroren.Types {
     ///     the roleid will be stored within X509Certificate via OU field.
     /// </summary>
     [Serializable]
-    [System.Text.Json.Serialization.JsonConverter(typeof(Dotnet_StringJsonConverter))]
+    [System.Text.Json.Serialization.JsonConverter(typeof(Dotnet_StringJsonConverter<RoleId>))]
     [Newtonsoft.Json.JsonConverter(typeof(NewtonSoft_StringJsonConverter<RoleId>))]
     public struct RoleId : IEquatable<string>, ISerializable {
         private readonly string _value;

@@ -11,7 +11,7 @@ namespace Obroren.Types {
 	/// reduce the number of params in various methods.
 	/// </summary>
 	[Serializable]
-	[System.Text.Json.Serialization.JsonConverter(typeof(Dotnet_StringJsonConverter))]
+	[System.Text.Json.Serialization.JsonConverter(typeof(Dotnet_StringJsonConverter<UserId>))]
 	[Newtonsoft.Json.JsonConverter(typeof(NewtonSoft_StringJsonConverter<UserId>))]
     public partial struct UserId : IEquatable<string>, ISerializable {
 		private readonly string _value;

@@ -39,7 +39,7 @@ internal static class UserOperations
 
             if (userPrincipal.GivenName != null)
             {
-                claims.Add("givenName", userPrincipal.GivenName);
+                claims.Add("givenname", userPrincipal.GivenName);
             }
 
             if (userPrincipal.Description != null)

@@ -88,7 +88,7 @@ public sealed class WriteAccessControlList : ResourceOperation, IWriteAccessCont
         // Admin-role entries are filtered out the same way as in RunAsync.
         var currentACL = (await _readAccessControlList.ReadResourceAclAsync(resourcePath))
             .Where(ace => ace.PrincipalName != _securityService.BuiltInRole.AdminRoleURI)
-            .Where(ace => resourcePath != ace.ResourcePath);
+            .Where(ace => resourcePath == ace.ResourcePath);
         var updated = false;
         var aceStrings = new List<string>();
         foreach (AccessControlElement ace in currentACL)
@@ -148,7 +148,7 @@ public sealed class WriteAccessControlList : ResourceOperation, IWriteAccessCont
         {
             // Setting Path replaces any path on the server URL, so the link always reads
             // "<server>/users/<resource path>".
-            var linkURL = new UriBuilder(serverURI) {Path = "users/" + resourcePath.Value};
+            var linkURL = new UriBuilder(serverURI) {Path = "users" + resourcePath.Value};
             // Privileges are joined with commas and no spaces: two privileges "a" and "b" give
             // "a,b".
             var permissions = string.Join(',', ace.Privileges.Select(p => p.Value.ToString()));
@@ -179,7 +179,8 @@ public sealed class WriteAccessControlList : ResourceOperation, IWriteAccessCont
                 {"email", emailTo}
             };
 
-            await _notificationService.NotifyAsync(receiverDetail, "EMAIL", subjectLine, bodyHTML);
+            var result = await _notificationService.NotifyAsync(receiverDetail, "EMAIL", subjectLine, bodyHTML);
+            if (!result.IsSuccess) throw result.Error;
         }
         catch (Exception ex)
         {

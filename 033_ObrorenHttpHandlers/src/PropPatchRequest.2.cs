@@ -86,7 +86,7 @@ namespace Obroren.HttpHandlers
                             // Lowercasing makes "Owner" and "owner" the same key. If both appear
                             // in one block, Add throws and the request becomes 400.
                             string paramName = element.Name.LocalName.ToLowerInvariant();
-                            if (paramName.StartsWith("meta.", StringComparison.OrdinalIgnoreCase))
+                            if (paramName.StartsWith("meta.", StringComparison.OrdinalIgnoreCase) || paramName == "cutoff")
                             {
                                 // tato vlastnost je tvorena jako slovnik hodnot..
                                 Dictionary<string, object> metaValues = new Dictionary<string, object>();

@@ -108,8 +108,9 @@ namespace Obroren.Storage.ServiceContainer
     {
       try
       {
-        // The collection must exist before any meta or property can be set on it.
-        await store.CreateCollectionAsync(targetContainerPath);
+        // The collection must exist before any meta or property can be set on it. A storage's "/" always exists.
+        if (targetContainerPath.Value != "/")
+          await store.CreateCollectionAsync(targetContainerPath);
         foreach (var metaData in package.AllMeta)
         {
           await store.SetMetaAsync(targetContainerPath, metaData.Key, metaData.Value);

@@ -220,19 +220,19 @@ internal class RootStorage : IStorageService
         => Task.FromResult((string?)null);
 
     Task IStorageService.RemovePropertyAsync(ResourcePath resourcePath, string propertyName)
-        => Task.FromResult(new ObrorenException(HttpStatusCode.PreconditionFailed, Resources.UnsupportedOperationOnRoot));
+        => Task.FromException(new ObrorenException(HttpStatusCode.PreconditionFailed, Resources.UnsupportedOperationOnRoot));
 
     Task IStorageService.SetPropertyValueAsync(ResourcePath resourcePath, string propertyName, string value)
-        => Task.FromResult(new ObrorenException(HttpStatusCode.PreconditionFailed, Resources.UnsupportedOperationOnRoot));
+        => Task.FromException(new ObrorenException(HttpStatusCode.PreconditionFailed, Resources.UnsupportedOperationOnRoot));
 
     Task IStorageService.SetPropertyValuesAsync(ResourcePath resourcePath, string propertyName, IList<string> values)
-        => Task.FromResult(new ObrorenException(HttpStatusCode.PreconditionFailed, Resources.UnsupportedOperationOnRoot));
+        => Task.FromException(new ObrorenException(HttpStatusCode.PreconditionFailed, Resources.UnsupportedOperationOnRoot));
 
     Task IStorageService.SetPropertyKeyValueCollectionAsync(ResourcePath resourcePath, string propertyName, Dictionary<string, object> values)
-        => Task.FromResult(new ObrorenException(HttpStatusCode.PreconditionFailed, Resources.UnsupportedOperationOnRoot));
+        => Task.FromException(new ObrorenException(HttpStatusCode.PreconditionFailed, Resources.UnsupportedOperationOnRoot));
 
     Task IStorageService.SetMetaAsync(ResourcePath resourcePath, string metaName, Dictionary<string, object>? metaValues)
-        => Task.FromResult(new ObrorenException(HttpStatusCode.PreconditionFailed, Resources.UnsupportedOperationOnRoot));
+        => Task.FromException(new ObrorenException(HttpStatusCode.PreconditionFailed, Resources.UnsupportedOperationOnRoot));
 
     Task IStorageService.WriteWorkspaceCopyAsync(EntryPath resourcePath, byte[] fileContent)
     => Task.FromException(new ObrorenException(HttpStatusCode.PreconditionFailed, Resources.ChildDocumentCannotBeCreatedInThisResourceType));
@@ -268,20 +268,20 @@ internal class RootStorage : IStorageService
         => Task.FromException(new ObrorenException(HttpStatusCode.PreconditionFailed, Resources.ChildDocumentCannotBeCreatedInThisResourceType));
 
     Task IStorageService.DeleteFileAsync(EntryPath resourcePath)
-        => Task.FromResult(new ObrorenException(HttpStatusCode.PreconditionFailed, Resources.RootFolderCannotbeDeleted));
+        => Task.FromException(new ObrorenException(HttpStatusCode.PreconditionFailed, Resources.RootFolderCannotbeDeleted));
 
     Task IStorageService.SetCreationDateAsync(ResourcePath resourcePath, DateTime creationDate)
-        => Task.FromResult(new ObrorenException(HttpStatusCode.PreconditionFailed, Resources.AttributesCannotbeChangeOnThisResourceType));
+        => Task.FromException(new ObrorenException(HttpStatusCode.PreconditionFailed, Resources.AttributesCannotbeChangeOnThisResourceType));
 
     Task IStorageService.SetReadOnlyAsync(ResourcePath resourcePath, bool value)
-        => Task.FromResult(new ObrorenException(HttpStatusCode.PreconditionFailed, Resources.AttributesCannotbeChangeOnThisResourceType));
+        => Task.FromException(new ObrorenException(HttpStatusCode.PreconditionFailed, Resources.AttributesCannotbeChangeOnThisResourceType));
 
     Task IStorageService.SetHiddenAsync(ResourcePath resourcePath, bool value)
-        => Task.FromResult(new ObrorenException(HttpStatusCode.PreconditionFailed, Resources.AttributesCannotbeChangeOnThisResourceType));
+        => Task.FromException(new ObrorenException(HttpStatusCode.PreconditionFailed, Resources.AttributesCannotbeChangeOnThisResourceType));
 
     Task<SortedList<VersionNumber, IVersionInfo>> IStorageService.GetAllVersionsAsync(EntryPath resourcePath)
         => Task.FromException<SortedList<VersionNumber, IVersionInfo>>(new ObrorenException(HttpStatusCode.PreconditionFailed, Resources.VersionControlOnlySupportedForDocuments));
 
     Task IStorageService.DeleteWorkspaceCopyAsync(EntryPath resourcePath)
-        => Task.FromResult(new ObrorenException(HttpStatusCode.PreconditionFailed, Resources.UnsupportedOperationOnRoot));
+        => Task.FromException(new ObrorenException(HttpStatusCode.PreconditionFailed, Resources.UnsupportedOperationOnRoot));
 }

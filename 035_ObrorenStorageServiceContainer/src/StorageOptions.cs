@@ -38,8 +38,8 @@ public class StorageOptions
         this.defaultPath = string.Empty;
         this.factoryName = "Obroren.Storage.FileSystem.FileSystemStorageService";
         this.defaultStorageDir = "";
-        // This gives the string "1,2,3,...,30".
-        this.storageFeatures = string.Join(",", new[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25, 26, 27, 28, 29, 30 });
+        // This gives the string "1,2,3,...,30,32,34,35,36" (Workspace and the cut-off property features).
+        this.storageFeatures = string.Join(",", new[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25, 26, 27, 28, 29, 30, 32, 34, 35, 36 });
         // It is assigned to the field, so unlike a value passed through the Path setter it is not
         // lowercased.
         this.path = this.defaultPath;
@@ -130,13 +130,13 @@ public class StorageOptions
     /// <returns>A valid StorageOptions.</returns>
     public static StorageOptions GetDefaultRepoConfiguration(DirectoryInfo repoRoot, string repoName)
     {
-        // This uses features 1 to 30, the same list as the parameterless constructor, and the
+        // This uses the same feature list as the parameterless constructor, and the
         // repository is indexed and not public.
         StorageOptions options = new StorageOptions("/" + repoName + "/", "Obroren.Storage.FileSystem.FileSystemStorageService", "", string.Join(",", new[]
         {
             1, 2, 3, 4, 5, 6, 7, 8, 9, 10,
             11, 12, 13, 14, 15, 16, 17, 18, 19, 20,
-            21, 22, 23, 24, 25, 26, 27, 28, 29, 30
+            21, 22, 23, 24, 25, 26, 27, 28, 29, 30, 32, 34, 35, 36
         }), new Dictionary<string, object>
         {
             { "index", "true" },

@@ -104,6 +104,17 @@ namespace Obroren.Storage.ServiceContainer
         {
             try
             {
+                if (targetRootPath.Value == "/")
+                {
+                    // When the target root is "/", the folder is created there as a new repository
+                    // and from here on treated as a storage root of its own, with "/" as the path
+                    // inside it, so the folder's properties and every later
+                    // GetStorageService(targetRootPath) call for files and subfolders go to it.
+                    await GetStorageService(targetRootPath).CreateCollectionAsync(relativeTargetPath);
+                    targetRootPath = relativeTargetPath;
+                    relativeTargetPath = new ContainerPath("/");
+                }
+
                 // Copy folder.
                 await CrossStorageFolderCopyAsync(
                     sourceRootPath,
@@ -111,18 +122,6 @@ namespace Obroren.Storage.ServiceContainer
                     targetRootPath,
                     relativeTargetPath,
                     copyOptions);
-
-
-                if (targetRootPath.Value == "/")
-                {
-                    // When the target root is "/", the folder just created is from here on treated
-                    // as a storage root of its own, with "/" as the path inside it. Every later
-                    // GetStorageService(targetRootPath) call for files and subfolders then looks
-                    // up a storage registered under that folder's path, and throws NotFound if
-                    // none is registered there.
-                    targetRootPath = relativeTargetPath;
-                    relativeTargetPath = new ContainerPath("/");
-                }
                 // copy Entries.
                 var subEntries = await GetStorageService(sourceRootPath).GetSubEntriesAsync(relativeSourcePath);
 
@@ -806,6 +805,20 @@ namespace Obroren.Storage.ServiceContainer
             foreach (var storage in storageList)
             {
                 MountStorage(storage);
+            }
+
+            // The well-known repositories (trash, res, schemas) are made with their own options
+            // when missing, the same way as CreateRepoWithFileSystem makes a new one.
+            foreach (var options in new[] { StorageOptions.GetTrashRepoConfiguration(), StorageOptions.GetResRepoConfiguration(), StorageOptions.GetSchemaRepoConfiguration() }
+                         .Where(o => !_storageServices.ContainsKey(o.Path)))
+            {
+                var repoName = options.Path.Trim('/');
+                options.Storage.Settings["[DefaultStorePath]"] = Path.Combine(_rootRepoPath.FullName, repoName);
+                if (MountStorage(options).IsSuccess)
+                {
+                    _rootRepoPath.CreateSubdirectory(repoName);
+                    StorageHelper.WriteStoreOptions(_rootRepoPath, repoName, options);
+                }
             }
 
         }

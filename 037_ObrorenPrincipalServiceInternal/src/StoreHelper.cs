@@ -14,7 +14,7 @@ internal class StoreHelper
         if (objectPath.IndexOf('\\') > -1)
             objectPath = objectPath.Replace('\\', '/');
 
-        objectPath = objectPath.TrimStart(objectBasePath.ToCharArray());
+        objectPath = objectPath.TrimStart(objectBasePath);
         if (objectPath.EndsWith("/") || objectPath.EndsWith("\\"))
             objectPath = objectPath[..^1];
 

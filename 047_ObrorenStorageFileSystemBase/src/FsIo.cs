@@ -735,7 +735,7 @@ namespace Obroren.Storage.FileSystemBase
 
                     var startOffset = !startByte.HasValue ? 0 : (int)startByte.Value;
 
-                    var finishOffset = !endByte.HasValue ? (int)originalFileStream.Length : (int)endByte.Value;
+                    var finishOffset = !endByte.HasValue ? (int)originalFileStream.Length : (int)endByte.Value + 1;
 
                     originalFileStream.Seek(startOffset, SeekOrigin.Begin);
                     int bytesRead;

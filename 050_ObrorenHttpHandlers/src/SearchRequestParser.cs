@@ -73,18 +73,18 @@ namespace Obroren.HttpHandlers
                 WhereElements = new List<DavWhereElement> {
                     new() {
                         LogicalOperator = "OR",
-                        ComparisonOperator = "CONTAINS",
+                        ComparisonOperator = "contains",
                         Literal = queryString
                     },
                     new () {
                         LogicalOperator = "OR",
-                        ComparisonOperator = "LIKE",
+                        ComparisonOperator = "like",
                         PropertyName = "displayname",
                         Literal = $"*{queryString}*",
                     },
                     new () {
                         LogicalOperator = "OR",
-                        ComparisonOperator = "CONTAINS",
+                        ComparisonOperator = "contains",
                         PropertyName = "description",
                         Literal = queryString
                     }

@@ -32,7 +32,7 @@ namespace Obroren.Indexer.LuceneCore
             }
             // Only files directly in the folder count; a folder holding only subfolders is treated
             // as having no index.
-            if (!indexLocationDirInfo.EnumerateFiles().Any()) // no index.
+            if (!indexLocationDirInfo.EnumerateFiles("segments*").Any()) // no index (a first writer may hold only write.lock).
             {
                 return null;
             }
@@ -54,7 +54,7 @@ namespace Obroren.Indexer.LuceneCore
             {
                 return Task.FromResult< IEnumerable<ISearchResult>>(new List<ISearchResult>());
             }
-            if (!luceneIndexLocationDirInfo.EnumerateFiles().Any()) // no index.
+            if (!luceneIndexLocationDirInfo.EnumerateFiles("segments*").Any()) // no index.
             {
                 return Task.FromResult<IEnumerable<ISearchResult>>(new List<ISearchResult>());
             }

@@ -415,7 +415,7 @@ namespace Obroren.Indexer.LuceneCore
                     }
 
                 case ComparisonOperator.GreaterOrEqualTo:
-                    booleanQuery.Add(TermRangeQuery.NewStringRange(fieldName, null, fieldvalue, false, false), occur);
+                    booleanQuery.Add(TermRangeQuery.NewStringRange(fieldName, fieldvalue, null, true, false), occur);
                     break;
                 case ComparisonOperator.GreaterThan:
                     booleanQuery.Add(TermRangeQuery.NewStringRange(fieldName, fieldvalue, null, false, false), occur);
@@ -424,7 +424,7 @@ namespace Obroren.Indexer.LuceneCore
                     booleanQuery.Add(TermRangeQuery.NewStringRange(fieldName, null, fieldvalue, false, true), occur);
                     break;
                 case ComparisonOperator.LessThan:
-                    booleanQuery.Add(TermRangeQuery.NewStringRange(fieldName, fieldvalue, null, true, false), occur);
+                    booleanQuery.Add(TermRangeQuery.NewStringRange(fieldName, null, fieldvalue, false, false), occur);
                     break;
 
                 // Operators other than those listed add no clause.
@@ -455,7 +455,7 @@ namespace Obroren.Indexer.LuceneCore
                     break;
 
                 case ComparisonOperator.GreaterOrEqualTo:
-                    booleanQuery.Add(NumericRangeQuery.NewInt64Range(fieldName, null, fieldvalue, false, false), occur);
+                    booleanQuery.Add(NumericRangeQuery.NewInt64Range(fieldName, fieldvalue, null, true, false), occur);
                     break;
                 case ComparisonOperator.GreaterThan:
                     booleanQuery.Add(NumericRangeQuery.NewInt64Range(fieldName, fieldvalue, null, false, false), occur);
@@ -464,7 +464,7 @@ namespace Obroren.Indexer.LuceneCore
                     booleanQuery.Add(NumericRangeQuery.NewInt64Range(fieldName, null, fieldvalue, false, true), occur);
                     break;
                 case ComparisonOperator.LessThan:
-                    booleanQuery.Add(NumericRangeQuery.NewInt64Range(fieldName, fieldvalue, null, true, false), occur);
+                    booleanQuery.Add(NumericRangeQuery.NewInt64Range(fieldName, null, fieldvalue, false, false), occur);
                     break;
 
                 default:
@@ -484,7 +484,7 @@ namespace Obroren.Indexer.LuceneCore
                     break;
 
                 case ComparisonOperator.GreaterOrEqualTo:
-                    booleanQuery.Add(NumericRangeQuery.NewDoubleRange(fieldName, null, fieldvalue, false, false), occur);
+                    booleanQuery.Add(NumericRangeQuery.NewDoubleRange(fieldName, fieldvalue, null, true, false), occur);
                     break;
                 case ComparisonOperator.GreaterThan:
                     booleanQuery.Add(NumericRangeQuery.NewDoubleRange(fieldName, fieldvalue, null, false, false), occur);
@@ -493,7 +493,7 @@ namespace Obroren.Indexer.LuceneCore
                     booleanQuery.Add(NumericRangeQuery.NewDoubleRange(fieldName, null, fieldvalue, false, true), occur);
                     break;
                 case ComparisonOperator.LessThan:
-                    booleanQuery.Add(NumericRangeQuery.NewDoubleRange(fieldName, fieldvalue, null, true, false), occur);
+                    booleanQuery.Add(NumericRangeQuery.NewDoubleRange(fieldName, null, fieldvalue, false, false), occur);
                     break;
 
                 default:
@@ -519,7 +519,7 @@ namespace Obroren.Indexer.LuceneCore
                 }
                 else if (comparisonOperator == ComparisonOperator.GreaterOrEqualTo)
                 {
-                    booleanQuery.Add(TermRangeQuery.NewStringRange(LuceneServiceCommon.FIELD_NAME_UPPERCASE, null, fieldValue, false, false), occur);
+                    booleanQuery.Add(TermRangeQuery.NewStringRange(LuceneServiceCommon.FIELD_NAME_UPPERCASE, fieldValue, null, true, false), occur);
                 }
                 else if (comparisonOperator == ComparisonOperator.GreaterThan)
                 {
@@ -531,7 +531,7 @@ namespace Obroren.Indexer.LuceneCore
                 }
                 else if (comparisonOperator == ComparisonOperator.LessThan)
                 {
-                    booleanQuery.Add(TermRangeQuery.NewStringRange(LuceneServiceCommon.FIELD_NAME_UPPERCASE, fieldValue, null, true, false), occur);
+                    booleanQuery.Add(TermRangeQuery.NewStringRange(LuceneServiceCommon.FIELD_NAME_UPPERCASE, null, fieldValue, false, false), occur);
                 }
 
                 return;

@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Http;
+using Obroren.PrincipalService.Abstractions;
 
 namespace Obroren.Authentication.Invoker
 {
@@ -41,7 +42,9 @@ namespace Obroren.Authentication.Invoker
                 }
             });
 
-            await _next(context);
+            // Store refusals thrown while a listing is enumerated (after the action returned) keep their status.
+            try { await _next(context); }
+            catch (PrincipalServiceException pex) when (!context.Response.HasStarted) { context.Response.StatusCode = (int)pex.HttpStatusCode; }
         }
     }
 }
