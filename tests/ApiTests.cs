@@ -59,7 +59,7 @@ public class ApiTests(ServerFixture server)
         Assert.Contains("2020-01-02", await Expect(HttpStatusCode.OK, admin.GetAsync("/dapi/CutOff/apirepo/")));
         await Expect(HttpStatusCode.OK, admin.DeleteAsync("/dapi/Repos/CutOffInfo/apirepo/"));
         await Expect(HttpStatusCode.NoContent, admin.GetAsync("/dapi/Repos/CutOffInfo/apirepo/"));
-        await Expect(HttpStatusCode.OK, admin.GetAsync("/dapi/Repos/GetLogs/apirepo/?actionType=*"));
+        await Expect(HttpStatusCode.OK, admin.GetAsync("/dapi/Repos/GetLogs/apirepo/api.txt"));
         await Expect(HttpStatusCode.BadRequest, admin.GetAsync("/dapi/Repos/GetLogs/apirepo/?actionType=NoSuchAction"));
         await Expect(HttpStatusCode.Created, admin.PutAsync("/dapi/Repos/apirepo2", Json("{\"templateFolder\":\"/apirepo/\"}")));
         Assert.Contains("api.txt", await Expect(HttpStatusCode.OK, admin.GetAsync("/dapi/Repos/List/apirepo2/")));

@@ -64,7 +64,7 @@ public class IndexingController : ControllerBase
             ResourcePath path = ResourcePath.Create(Uri.UnescapeDataString(resourcePath));
             // The path is only queued here. A 200 means it was accepted, not that it has been
             // indexed.
-            _crawlerQueue.CrawlerQue.Enqueue(path.Value);
+            lock (_crawlerQueue.CrawlerQue) _crawlerQueue.CrawlerQue.Enqueue(path.Value);
             return new OkResult();
         }
         catch (ObrorenException dex)

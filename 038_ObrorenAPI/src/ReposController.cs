@@ -251,7 +251,7 @@ public class ReposController : DapiController {
     /// <param name="resourcePath"> The path to the resource whose log we want to get </param>
     /// <param name="actionType"> The type of action to list </param>
     /// <returns> The information about a resource at a certain path in some repository </returns>
-    public async Task<ActionResult> GetLogs([FromRoute] string resourcePath, [FromQuery] string actionType) {
+    public async Task<ActionResult> GetLogs([FromRoute] string resourcePath, [FromQuery] string? actionType) {
         try {
             // This is parsed before any path or repository work. If parsing throws, the catches
             // below turn it into an error response.

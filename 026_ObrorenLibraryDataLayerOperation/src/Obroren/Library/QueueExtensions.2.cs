@@ -38,9 +38,13 @@ public static class QueueExtensions
     /// </summary>
     public static void AddtoQueue(this Queue<string> queue, string queItem)
     {
-        if (queue.Contains(queItem))
-            return;
+        // The crawler takes items out under the same lock.
+        lock (queue)
+        {
+            if (queue.Contains(queItem))
+                return;
 
-        queue.Enqueue(queItem);
+            queue.Enqueue(queItem);
+        }
     }
 }
