@@ -71,10 +71,9 @@ public class BackgroundTests(ServerFixture server)
     [Fact]
     public async Task Image_gets_a_thumbnail_served_by_PREVIEW()
     {
-        // 1x1 PNG; the thumbnail converter draws it over /res/arrow1.png, a file the installation puts in the res repository.
+        // 1x1 PNG; the thumbnail converter draws it over the shipped /res/arrow1.png.
         var png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==");
         var admin = await server.AdminAsync();
-        File.WriteAllBytes(Path.Combine(server.Path("repos"), "res", "arrow1.png"), png);
         await server.CreateRepoAsync("bgprev");
         await server.Services.PutNewOperation.RunAsync(ServerFixture.Admin, new ContainerPath("/bgprev/"), png, "pic.png", true, string.Empty, string.Empty);
 

@@ -23,6 +23,7 @@ public sealed class ServerFixture : WebApplicationFactory<Program>
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
         CopyDirectory(System.IO.Path.Combine(AppContext.BaseDirectory, "wwwroot/app_data/.obroren/config"), Path("config"));
+        CopyDirectory(System.IO.Path.Combine(AppContext.BaseDirectory, "wwwroot/app_data/repos/res"), Path("repos/res"));
         foreach (var (key, dir) in new[] { ("DataLocation", "repos"), ("IndexLocation", "index"), ("ConfigLocation", "config"), ("LogsLocation", "logs"), ("CacheLocation", "cache"), ("TempLocation", "temp") })
             builder.UseSetting("Obroren:AppSettings:" + key, Path(dir));
         builder.UseSetting("PrincipalServiceConfiguration:TicketCacheLocation", Path("tickets"));
