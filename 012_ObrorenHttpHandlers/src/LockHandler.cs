@@ -1,5 +1,6 @@
 using System.Net;
 using System.Security.Claims;
+using Obroren.Web.DAV.Server;
 using Obroren.WebDAV.Abstractions;
 using Obroren.WebDAV.Base;
 using Obroren.WebDAV.Base.Properties;

@@ -1,4 +1,5 @@
 using System.Net;
+using Obroren.Web.DAV.Server;
 using Obroren.WebDAV.Abstractions;
 using Obroren.WebDAV.Base;
 using Obroren.WebDAV.Base.Properties;

@@ -1,4 +1,4 @@
-using Obroren.Abstractions;
+using Obroren.WebDAV.Abstractions;
 using Newtonsoft.Json;
 using System;
 using System.ComponentModel;
@@ -10,7 +10,7 @@ namespace Obroren.Web.DAV.Server
 {
     /// <summary>
     /// Holds one parsed LOCK request body. Until Deserialize runs, the properties read an empty
-    /// LockInfo, so Depth is Zero and ParsedTimeOut is 3600.
+    /// LockInfo, so Depth is ResourceOnly and ParsedTimeOut is 3600.
     /// </summary>
     public class LockRequest
     {
@@ -70,17 +70,17 @@ namespace Obroren.Web.DAV.Server
             get
             {
                 // Only "1" and "2" are recognised. Anything else, including "infinity", a missing
-                // value or null, maps to Zero.
+                // value or null, maps to ResourceOnly.
                 switch (this.lockRequestData.depth)
                 {
                     case ("1"):
-                        return DepthType.First;
+                        return DepthType.ResourceChildren;
 
                     case ("2"):
-                        return DepthType.Second;
+                        return DepthType.Infinity;
 
                     default:
-                        return DepthType.Zero;
+                        return DepthType.ResourceOnly;
                 }
             }
         }
@@ -172,8 +172,8 @@ namespace Obroren.Web.DAV.Server
         }
 
         /// <summary>
-        /// Strips the angle brackets and a case-insensitive "opaquelocktoken:" prefix, so
-        /// "&lt;opaquelocktoken:abc&gt;" gives "abc". A bare "abc" comes back unchanged. Null or
+        /// Strips the brackets of an If list and the angle brackets and a case-insensitive
+        /// "opaquelocktoken:" prefix, so "(&lt;opaquelocktoken:abc&gt;)" gives "abc". A bare "abc" comes back unchanged. Null or
         /// blank input gives an empty string.
         /// </summary>
         public static string ParseOpaqueLockToken(string inputString)
@@ -183,10 +183,10 @@ namespace Obroren.Web.DAV.Server
                 return String.Empty;
             }
 
-            // TrimStart and TrimEnd remove every leading '<' and every trailing '>', not just one
-            // of each.
-            inputString = inputString.TrimStart("<".ToCharArray());
-            inputString = inputString.TrimEnd(">".ToCharArray());
+            // TrimStart and TrimEnd remove every leading '(' or '<' and every trailing '>' or ')',
+            // not just one of each.
+            inputString = inputString.TrimStart("(<".ToCharArray());
+            inputString = inputString.TrimEnd(">)".ToCharArray());
             string opaleLockToken = "opaquelocktoken:";
             if (inputString.StartsWith(opaleLockToken, StringComparison.OrdinalIgnoreCase))
             {

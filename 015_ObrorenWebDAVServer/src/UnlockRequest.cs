@@ -1,3 +1,4 @@
+using Obroren.WebDAV.Abstractions;
 using Newtonsoft.Json;
 using System.ComponentModel;
 using System.IO;
