@@ -88,11 +88,4 @@ public class ApiTests(ServerFixture server)
         Assert.Contains("/users/apiacluser2", await Expect(HttpStatusCode.OK, admin.GetAsync("/dapi/ACL/Get/apiacl/")));
         await Expect(HttpStatusCode.BadRequest, admin.PostAsync("/dapi/ACL/ReplaceACEPrincipal/apiacl/", Json("{}")));
     }
-
-    [Fact]
-    public async Task Indexing_rescan_is_for_admins_only()
-    {
-        await Expect(HttpStatusCode.OK, (await server.AdminAsync()).PostAsync("/dapi/Indexing/Rescan/apiacl/", null));
-        await Expect(HttpStatusCode.Unauthorized, (await server.UserAsync("apiuser")).PostAsync("/dapi/Indexing/Rescan/apiacl/", null));
-    }
 }

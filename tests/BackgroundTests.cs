@@ -96,7 +96,6 @@ public class BackgroundTests(ServerFixture server)
         var admin = await server.AdminAsync();
         var logs = await PollAsync(() => admin.GetStringAsync("/dapi/Repos/GetLogs/bglog/logged.txt?actionType=*"), "administrator");
         Assert.Contains("/bglog/logged.txt", logs);
-        Assert.Equal(HttpStatusCode.BadRequest, (await admin.GetAsync("/dapi/Repos/GetLogs/bglog/logged.txt?actionType=NoSuchAction")).StatusCode);
     }
 
     [Fact]

@@ -86,10 +86,9 @@ public class OperationsTests(ServerFixture server)
     {
         var folder = await FolderAsync("restore");
         var doc = new EntryPath((await server.SeedAsync(folder.Value, "r.txt", "keep")).Path.Value);
-        // What a delete-to-trash would leave: the item in /trash/<user>/ marked with its origin
-        // (nothing mounts /trash/ at start, see FAULTS.txt, so the repository is made here).
+        // What a delete-to-trash would leave: the item in /trash/<user>/ marked with its origin.
         var storage = ((WebApplicationFactory<Program>)server).Services.GetRequiredService<IStorageService>();
-        var userTrash = (await RepoAsync("trash")).AppendCollectionName("administrator");
+        var userTrash = new ContainerPath("/trash/").AppendCollectionName("administrator");
         if (!await storage.IsCollectionExistsAsync(userTrash)) await storage.CreateCollectionAsync(userTrash);
         await storage.MoveAsync(doc, userTrash, "r.txt.x1.trash", server.Path("temp"));
         var trashed = userTrash.AppendEntryName("r.txt.x1.trash");

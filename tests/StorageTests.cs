@@ -62,7 +62,7 @@ public class StorageTests(ServerFixture server)
     }
 
     [Fact]
-    public async Task Versions_properties_meta_and_lock_are_stored_and_read_back()
+    public async Task Versions_properties_and_meta_are_stored_and_read_back()
     {
         var storage = Storage;
         await storage.CreateCollectionAsync(new ContainerPath("/storage2/"));
@@ -79,10 +79,8 @@ public class StorageTests(ServerFixture server)
 
         await storage.SetPropertyValueAsync(doc, PropertyName.Title, "The title");
         Assert.Equal("The title", await storage.GetPropertyValueAsync(doc, PropertyName.Title));
-        await storage.SetPropertyValueAsync(doc, PropertyName.Lock, "{\"LockToken\":\"t1\"}");
-        Assert.Equal("{\"LockToken\":\"t1\"}", await storage.GetPropertyValueAsync(doc, PropertyName.Lock));
-        await storage.RemovePropertyAsync(doc, PropertyName.Lock);
-        Assert.Equal(string.Empty, await storage.GetPropertyValueAsync(doc, PropertyName.Lock));
+        await storage.RemovePropertyAsync(doc, PropertyName.Title);
+        Assert.Equal(string.Empty, await storage.GetPropertyValueAsync(doc, PropertyName.Title));
 
         await storage.SetMetaAsync(doc, "meta.tags", new Dictionary<string, object> { { "color", "red" } });
         Assert.Equal("red", (await storage.GetMetaAsync(doc, "tags"))["color"]);

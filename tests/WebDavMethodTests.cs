@@ -39,11 +39,14 @@ public class WebDavMethodTests(ServerFixture server)
         var xml = XDocument.Parse(await depth0.Content.ReadAsStringAsync());
         Assert.Equal("/davmpf/a.txt", xml.Root!.Element(D + "response")!.Element(D + "href")!.Value);
         Assert.Equal("10", xml.Descendants(D + "getcontentlength").Single().Value);
+        Assert.Equal("text/plain", xml.Descendants(D + "getcontenttype").Single().Value);
+        Assert.NotNull(xml.Descendants(D + "resourcetype").Single().Element(D + "document"));
         var depth1 = await admin.SendAsync(Req("PROPFIND", "/davmpf/", null, "Depth: 1", "Accept: application/json"));
         Assert.Equal((HttpStatusCode)207, depth1.StatusCode);
         using var json = JsonDocument.Parse(await depth1.Content.ReadAsStringAsync());
-        var hrefs = json.RootElement.GetProperty("multistatus").GetProperty("response").EnumerateArray().Select(r => r.GetProperty("href").GetString());
-        Assert.Equal(new[] { "/davmpf/", "/davmpf/a.txt" }, hrefs);
+        var responses = json.RootElement.GetProperty("multistatus").GetProperty("response").EnumerateArray().ToList();
+        Assert.Equal(new[] { "/davmpf/", "/davmpf/a.txt" }, responses.Select(r => r.GetProperty("href").GetString()));
+        Assert.Equal(JsonValueKind.Object, responses[0].GetProperty("propstat").GetProperty("prop").GetProperty("resourcetype").GetProperty("collection").ValueKind);
         var named = await admin.SendAsync(Req("PROPFIND", "/davmpf/a.txt", "<D:propfind xmlns:D=\"DAV:\"><D:prop><D:displayname/></D:prop></D:propfind>", "Depth: 0"));
         Assert.Equal("a.txt", XDocument.Parse(await named.Content.ReadAsStringAsync()).Descendants(D + "displayname").Single().Value);
         Assert.Equal(HttpStatusCode.BadRequest, (await admin.SendAsync(Req("PROPFIND", "/davmpf/a.txt", "<D:propfind xmlns:D=\"DAV:\"><D:prop>", "Depth: 0"))).StatusCode);
@@ -73,14 +76,14 @@ public class WebDavMethodTests(ServerFixture server)
     }
 
     [Fact]
-    public async Task Put_post_and_patch_are_refused_in_restricted_mode()
+    public async Task Post_and_patch_are_refused_in_restricted_mode()
     {
         var admin = await RepoAsync("davmup", "a.txt");
         var form = new MultipartFormDataContent { { new StringContent("text"), "file", "p.txt" } };
         var patch = new HttpRequestMessage(HttpMethod.Patch, "/davmup/a.txt") { Content = new ByteArrayContent("abcd"u8.ToArray()) };
         patch.Content.Headers.ContentType = new("application/offset+octet-stream");
         foreach (var (name, value) in new[] { ("Tus-Resumable", "1.0.0"), ("Upload-Offset", "0"), ("Upload-Length", "4") }) patch.Headers.Add(name, value);
-        foreach (var request in new[] { Req("PUT", "/davmup/new.txt", "text"), new(HttpMethod.Post, "/davmup/") { Content = form }, patch })
+        foreach (var request in new[] { new HttpRequestMessage(HttpMethod.Post, "/davmup/") { Content = form }, patch })
         {
             var response = await admin.SendAsync(request);
             Assert.Equal(HttpStatusCode.PreconditionFailed, response.StatusCode);

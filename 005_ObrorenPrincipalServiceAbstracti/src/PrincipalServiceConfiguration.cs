@@ -99,15 +99,13 @@ public class PrincipalServiceConfiguration : ICloneable
     }
 
     /// <summary>
-    /// Copies the same set as Clone plus Languages and AuthenticationAuthority. The options
-    /// objects become shared with other.
+    /// Copies the same set as Clone plus AuthenticationAuthority. This instance keeps its own
+    /// Languages, and the options objects become shared with other.
     /// </summary>
     public void OverrideValuesWith(PrincipalServiceConfiguration other)
     {
         SecretKey = other.SecretKey;
         AuthenticationAuthority = other.AuthenticationAuthority;
-        Languages.Clear();
-        Languages.AddRange(other.Languages);
         Issuer = other.Issuer;
         Realm = other.Realm;
         NonceSalt = other.NonceSalt;

@@ -114,7 +114,7 @@ public class GetHandler : IDavHandler
 
 
 
-        // For a range, EndByte defaults to the content length, and Content-Length is EndByte minus
+        // For a range, the end defaults to the content length, and Content-Length is the end minus
         // StartByte. E.g. StartByte=100 on a 1000-byte file gives length 900 and "bytes 100 - 999
         // / 1000". Ranged responses carry no ETag.
         if(getRequest.GetParams.ContainsKey("StartByte"))

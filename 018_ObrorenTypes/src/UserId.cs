@@ -13,7 +13,7 @@ namespace Obroren.Types {
 	[Serializable]
 	[System.Text.Json.Serialization.JsonConverter(typeof(Dotnet_StringJsonConverter<UserId>))]
 	[Newtonsoft.Json.JsonConverter(typeof(NewtonSoft_StringJsonConverter<UserId>))]
-    public partial struct UserId : IEquatable<string>, ISerializable {
+    public struct UserId : IEquatable<string>, ISerializable {
 		private readonly string _value;
 
         /// <summary>
@@ -120,6 +120,11 @@ namespace Obroren.Types {
 		public static implicit operator string(UserId userId) {
 			return userId.ToString();
 		}
+
+		/// <summary>
+		/// This guest id is also what UserInfo assigns to a user with no name.
+		/// </summary>
+		public static UserId Guest() => (UserId)"guest";
 
 		// ISerializable
 		void ISerializable.GetObjectData(SerializationInfo info, StreamingContext context) {

@@ -89,7 +89,7 @@ public sealed class ActivityListener : ResourceOperation, IActivityListener
             UserAction.Unkock,
             // the names the operation wrappers write
             UserAction.New, UserAction.NewVersion, UserAction.CreateFolder, UserAction.CopyFile, UserAction.MoveEntry, UserAction.MoveContainer,
-            UserAction.CheckInFile, UserAction.CheckOutFile, UserAction.UnCheckOut, UserAction.Unlock, UserAction.RefreshLock,
+            UserAction.CheckInFile, UserAction.CheckOutFile, UserAction.UnCheckOut, UserAction.RefreshLock,
             UserAction.SetAttributes, UserAction.DeleteAttribute, UserAction.SetOwner, UserAction.SetDescription, UserAction.SetCreationDate,
             UserAction.SetHiddenAttribute, UserAction.SetReadOnlyAttribute, UserAction.MoveToCutOff, UserAction.RemoveCutOff,
             UserAction.GetAccessControlInformation, UserAction.ReplaceAccessControlInformation

@@ -45,8 +45,8 @@ public sealed class MoveWrapper : OperationWrapper, IMoveOperation
         
         // action
         ActionQue.Enqueue(UserAction.ResourceMoved, new ResourceInfo(sourcePath));
-        // This follows the Delete for the old path. That Delete is built from the path alone,
-        // since nothing exists there any more. A folder move queues its target as Changed.
+        // This follows the ResourceMoved for the old path. That entry is built from the path alone,
+        // since nothing exists there any more. A folder move queues its target as ResourceModified.
         ActionQue.Enqueue(UserAction.ResourceModified, targetInfo);
         
         // crawler
@@ -72,7 +72,7 @@ public sealed class MoveWrapper : OperationWrapper, IMoveOperation
         
         // action
         ActionQue.Enqueue(UserAction.ResourceMoved, new ResourceInfo(sourcePath));
-        // Unlike a folder move, a moved entry is queued as New, and nothing goes to the crawler
+        // Unlike a folder move, a moved entry is queued as ResourceCreated, and nothing goes to the crawler
         // queue.
         ActionQue.Enqueue(UserAction.ResourceCreated, targetInfo);
         

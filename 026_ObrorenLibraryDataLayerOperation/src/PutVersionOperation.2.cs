@@ -89,7 +89,7 @@ namespace Obroren.Library.DataLayer.Operations
             if (entryPath == null)
                 throw new ArgumentNullException(nameof(entryPath));
 
-            // All three features are required together, combined into one flag check.
+            // All three features are required together.
             if (!Storage.IsRepositorySupport(entryPath.GetRoot(), RepositoryFeature.VersionControl) || !Storage.IsRepositorySupport(entryPath.GetRoot(), RepositoryFeature.Lock) || !Storage.IsRepositorySupport(entryPath.GetRoot(), RepositoryFeature.Workspace))
                 throw new ObrorenException(
                     HttpStatusCode.PreconditionFailed,

@@ -33,7 +33,7 @@ public sealed class RestoreWrapper : OperationWrapper, IRestoreOperation
         ActionQue.Enqueue(UserAction.ResourceCreated, resourceInfo);
         
         // The activity is logged as Restore with empty details, but the restored resource is
-        // queued as New, the same action used for added documents.
+        // queued as ResourceCreated, the same action used for added documents.
         return resourceInfo;
     }
 }

@@ -31,8 +31,8 @@ public sealed class SetOwnerOperation : ResourceOperation, ISetOwnerOperation
     async Task<IResourceInfo> ISetOwnerOperation.RunAsync(IUserInfo currentUser, ResourcePath resourcePath,
         string newOwner)
     {
-        // The support check comes before the rights check, so on a repository without writable
-        // properties every caller gets 412, even one who lacks the right.
+        // The support check comes before the rights check, so on a repository without owner
+        // support every caller gets 412, even one who lacks the right.
         if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.SetOwner))
         {
             var errorMessage = Properties.Resources.OwnerInfoNotAvaible;

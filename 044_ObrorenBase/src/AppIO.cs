@@ -76,15 +76,7 @@ public class AppIO
         }
     }
 
-    /// <summary>
-    /// SafeDeleteFile without blocking the thread: polls every 10 ms, at most 21 checks.
-    /// </summary>
-    public static async Task SafeDeleteFileAsync(string filePath)
-    {
-        File.Delete(filePath);
-        for (var c = 0; c <= 20 && File.Exists(filePath); c++)
-            await Task.Delay(10);
-    }
+    public static Task SafeDeleteFileAsync(string filePath) => Task.Run(() => SafeDeleteFile(filePath));
 
     /// <summary>
     /// Appends the separator only when it is missing, so calling this twice gives the same result.

@@ -117,12 +117,7 @@ namespace Obroren.Base
       public const string Password = "password";
       public const string Folder = "folder";
     }
-
-    public static class PrimaryAccountName
-    {
-      public const string Guest = PrincipalNames.Guest;
-    }
-
+    
     public static class PrincipalNames
     {
       public const string All = "all";

@@ -26,8 +26,6 @@ namespace Obroren.HttpHandlers
 
         public async Task<IFuncResponse> RunAsync(HttpContext context, CancellationToken cancellationToken)
         {
-            var authData = context.User.Claims;
-
             // A missing Accept header falls back to the XML default, so clients that send no
             // Accept still get an XML multistatus.
             var acceptType = WebDavHelper.GetAcceptType(context);

@@ -2,25 +2,16 @@
 // stand-in directory file (see StandInDirectory.cs). Only what 022's NTLM stores call is here.
 namespace System.DirectoryServices.AccountManagement
 {
-    public enum ContextType { Machine = 0, Domain = 1, ApplicationDirectory = 2 }
+    public enum ContextType { Machine = 0, Domain = 1 }
 
-    public enum IdentityType { SamAccountName = 0, Name = 1, UserPrincipalName = 2, DistinguishedName = 3, Sid = 4, Guid = 5 }
+    public enum IdentityType { SamAccountName = 0, Name = 1 }
 
     public class PrincipalContext : IDisposable
     {
         public PrincipalContext(ContextType contextType) : this(contextType, null, null) { }
         public PrincipalContext(ContextType contextType, string? name) : this(contextType, name, null) { }
-        public PrincipalContext(ContextType contextType, string? name, string? container)
-        {
-            ContextType = contextType;
-            Name = name;
-            Container = container;
-            Directory = StandInDirectory.Load();
-        }
+        public PrincipalContext(ContextType contextType, string? name, string? container) => Directory = StandInDirectory.Load();
 
-        public ContextType ContextType { get; }
-        public string? Name { get; }
-        public string? Container { get; }
         internal StandInDirectory Directory { get; }
         public void Dispose() { }
     }

@@ -290,29 +290,9 @@ public sealed class AuthorizationService : IAuthorizationService
     }
 
     /// <summary>
-    /// A granting entry applies if any of its privileges is in the set for the action. Every listed
-    /// action accepts All. Actions that are not keys, such as Restore, make the indexer throw
-    /// KeyNotFoundException.
+    /// The actions the operations check (Read = may see/list the resource); both maps start with them.
     /// </summary>
-    internal static readonly Dictionary<UserAction, HashSet<Privilege>> GrantedPrivilegeMap = new(){
-        { UserAction.Login, new HashSet<Privilege>{ Privileges.All }},
-        { UserAction.Checkin, new HashSet<Privilege>{ Privileges.All, Privileges.List, Privileges.Preview, Privileges.Read, Privileges.ReadACL, Privileges.ReadCurrentUserPrivilegeSet, Privileges.Write, Privileges.WriteACL, Privileges.WriteProperties, Privileges.WriteContent, Privileges.UnLock }},
-        { UserAction.GetDownloadToken, new HashSet<Privilege>{ Privileges.All, Privileges.Preview, Privileges.Read }},
-        { UserAction.GetInfo, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.ReadProperties }},
-        { UserAction.Download, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.ReadContent }},
-        { UserAction.GetACL, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.ReadACL }},
-        { UserAction.Upload, new HashSet<Privilege>{ Privileges.All, Privileges.Add,  Privileges.Write }},
-        { UserAction.Create, new HashSet<Privilege>{ Privileges.All, Privileges.Add,  Privileges.Write }},
-        { UserAction.Collect, new HashSet<Privilege>{ Privileges.All }},
-        { UserAction.Delete, new HashSet<Privilege>{ Privileges.All }},
-        { UserAction.Purge, new HashSet<Privilege>{ Privileges.All }},
-        { UserAction.Checkout, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteContent, Privileges.WriteProperties }},
-        { UserAction.Copy, new HashSet<Privilege>{ Privileges.All, Privileges.Add, Privileges.Write, Privileges.WriteContent, Privileges.WriteProperties }},
-        { UserAction.Lock, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteACL }},
-        { UserAction.Move, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteProperties }},
-        { UserAction.NewVersion, new HashSet<Privilege>{ Privileges.All,  Privileges.Write, Privileges.WriteContent, Privileges.Add }},
-        { UserAction.Unkock, new HashSet<Privilege>{ Privileges.All,  Privileges.Write, Privileges.WriteContent }},
-        // the actions the operations check (Read = may see/list the resource)
+    private static readonly Dictionary<UserAction, HashSet<Privilege>> OperationPrivilegeMap = new(){
         { UserAction.Read, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.List }},
         { UserAction.List, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.List }},
         { UserAction.ListSubResources, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.List }},
@@ -340,10 +320,34 @@ public sealed class AuthorizationService : IAuthorizationService
         { UserAction.RenameFolder, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteProperties }}
     };
     /// <summary>
+    /// A granting entry applies if any of its privileges is in the set for the action. Every listed
+    /// action accepts All. Actions that are not keys, such as Restore, make the indexer throw
+    /// KeyNotFoundException.
+    /// </summary>
+    internal static readonly Dictionary<UserAction, HashSet<Privilege>> GrantedPrivilegeMap = new(OperationPrivilegeMap){
+        { UserAction.Login, new HashSet<Privilege>{ Privileges.All }},
+        { UserAction.Checkin, new HashSet<Privilege>{ Privileges.All, Privileges.List, Privileges.Preview, Privileges.Read, Privileges.ReadACL, Privileges.ReadCurrentUserPrivilegeSet, Privileges.Write, Privileges.WriteACL, Privileges.WriteProperties, Privileges.WriteContent, Privileges.UnLock }},
+        { UserAction.GetDownloadToken, new HashSet<Privilege>{ Privileges.All, Privileges.Preview, Privileges.Read }},
+        { UserAction.GetInfo, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.ReadProperties }},
+        { UserAction.Download, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.ReadContent }},
+        { UserAction.GetACL, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.ReadACL }},
+        { UserAction.Upload, new HashSet<Privilege>{ Privileges.All, Privileges.Add,  Privileges.Write }},
+        { UserAction.Create, new HashSet<Privilege>{ Privileges.All, Privileges.Add,  Privileges.Write }},
+        { UserAction.Collect, new HashSet<Privilege>{ Privileges.All }},
+        { UserAction.Delete, new HashSet<Privilege>{ Privileges.All }},
+        { UserAction.Purge, new HashSet<Privilege>{ Privileges.All }},
+        { UserAction.Checkout, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteContent, Privileges.WriteProperties }},
+        { UserAction.Copy, new HashSet<Privilege>{ Privileges.All, Privileges.Add, Privileges.Write, Privileges.WriteContent, Privileges.WriteProperties }},
+        { UserAction.Lock, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteACL }},
+        { UserAction.Move, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteProperties }},
+        { UserAction.NewVersion, new HashSet<Privilege>{ Privileges.All,  Privileges.Write, Privileges.WriteContent, Privileges.Add }},
+        { UserAction.Unkock, new HashSet<Privilege>{ Privileges.All,  Privileges.Write, Privileges.WriteContent }}
+    };
+    /// <summary>
     /// Checked only for denying entries. Checkin is denied only through All or List, though many
     /// more privileges grant it.
     /// </summary>
-    internal static readonly Dictionary<UserAction, HashSet<Privilege>> RejectedPrivilegeMap = new(){
+    internal static readonly Dictionary<UserAction, HashSet<Privilege>> RejectedPrivilegeMap = new(OperationPrivilegeMap){
         { UserAction.Login, new HashSet<Privilege>{ Privileges.All }},
         { UserAction.Checkin, new HashSet<Privilege>{ Privileges.All, Privileges.List }},
         { UserAction.GetDownloadToken, new HashSet<Privilege>{ Privileges.All, Privileges.Preview, Privileges.Read }},
@@ -360,33 +364,7 @@ public sealed class AuthorizationService : IAuthorizationService
         { UserAction.Lock, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteACL }},
         { UserAction.Move, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteProperties }},
         { UserAction.NewVersion, new HashSet<Privilege>{ Privileges.All,  Privileges.Write, Privileges.WriteContent, Privileges.Add }},
-        { UserAction.Unkock, new HashSet<Privilege>{ Privileges.All,  Privileges.Write, Privileges.WriteContent }},
-        // the actions the operations check (Read = may see/list the resource)
-        { UserAction.Read, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.List }},
-        { UserAction.List, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.List }},
-        { UserAction.ListSubResources, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.List }},
-        { UserAction.ReadContent, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.ReadContent }},
-        { UserAction.Preview, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.Preview }},
-        { UserAction.ReadProperties, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.ReadProperties }},
-        { UserAction.ReadMeta, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.ReadProperties }},
-        { UserAction.ReadACL, new HashSet<Privilege>{ Privileges.All, Privileges.Read, Privileges.ReadACL }},
-        { UserAction.Write, new HashSet<Privilege>{ Privileges.All, Privileges.Write }},
-        { UserAction.WriteContent, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteContent }},
-        { UserAction.ReplaceContent, new HashSet<Privilege>{ Privileges.All, Privileges.Add, Privileges.Write, Privileges.WriteContent }},
-        { UserAction.WriteProperties, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteProperties }},
-        { UserAction.WriteMeta, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteProperties }},
-        { UserAction.EditMetadata, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteProperties }},
-        { UserAction.SetOwner, new HashSet<Privilege>{ Privileges.All, Privileges.WriteACL }},
-        { UserAction.WriteAcl, new HashSet<Privilege>{ Privileges.All, Privileges.WriteACL }},
-        { UserAction.WriteAccessControlList, new HashSet<Privilege>{ Privileges.All, Privileges.WriteACL }},
-        { UserAction.CreateCollection, new HashSet<Privilege>{ Privileges.All, Privileges.Add, Privileges.Write }},
-        { UserAction.CreateFolder, new HashSet<Privilege>{ Privileges.All, Privileges.Add, Privileges.Write }},
-        { UserAction.CreateFile, new HashSet<Privilege>{ Privileges.All, Privileges.Add, Privileges.Write }},
-        { UserAction.ModifyClass, new HashSet<Privilege>{ Privileges.All, Privileges.Add, Privileges.Write }},
-        { UserAction.AddEntryVersion, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteContent, Privileges.Add }},
-        { UserAction.AgreeEntryVersionContent, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteContent, Privileges.Add }},
-        { UserAction.RenameFile, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteProperties }},
-        { UserAction.RenameFolder, new HashSet<Privilege>{ Privileges.All, Privileges.Write, Privileges.WriteProperties }}
+        { UserAction.Unkock, new HashSet<Privilege>{ Privileges.All,  Privileges.Write, Privileges.WriteContent }}
     };
     public static DecisionType GetAccessType(IAccessControlElement ace, UserAction userAction)
     {

@@ -56,7 +56,7 @@ namespace Obroren.HttpHandlers
                 _resourcePath = resourcePath;
                 _depth = depth;
 
-                // With an empty body the request type stays AllInclusive.
+                // With an empty body the request type stays AllProperties.
                 if (!string.IsNullOrEmpty(requestBody))
                 {
                     if (_contentType == EnumContentType.JSON)

@@ -199,7 +199,7 @@ public static class WebDavHelper
      */
     public static DepthType GetRequestDepth(HttpContext context)
     {
-        // "0", a missing value and any unknown value all give None. "1" and "1,noroot" must match
+        // "0", a missing value and any unknown value all give ResourceOnly. "1" and "1,noroot" must match
         // exactly, with case. The "infinite" forms ignore case.
         var result = GetParam(context, "Depth", "");
         if (!string.IsNullOrEmpty(result))
@@ -538,7 +538,7 @@ public static class WebDavHelper
      */
     public static EnumAcceptType GetAcceptType(this HttpContext context)
     {
-        // Only an exact "application/json", ignoring case, gives JSon. "application/json;
+        // Only an exact "application/json", ignoring case, gives JSON. "application/json;
         // charset=utf-8" and all other values give XML.
         string acceptType = GetAcceptTypeAsString(context);
         if (acceptType.Equals("application/json", StringComparison.OrdinalIgnoreCase))
@@ -617,7 +617,7 @@ public static class WebDavHelper
      */
     public static EnumContentType GetAPIRequestType(HttpContext context)
     {
-        // Only an exact "application/json" Content-Type, ignoring case, gives JSon. A missing
+        // Only an exact "application/json" Content-Type, ignoring case, gives JSON. A missing
         // header or any other value gives XML.
         string contentType = (string)context.Request.Headers["Content-Type"];
         if (contentType != null && contentType.Equals("application/json", StringComparison.OrdinalIgnoreCase))

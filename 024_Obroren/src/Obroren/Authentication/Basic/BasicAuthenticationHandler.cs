@@ -48,7 +48,7 @@ namespace Obroren.Authentication.Basic
             {
                 var failedContext = new AuthenticationFailedContext(Context, Scheme, Options, ex);
                 await Options.Events.AuthenticationFailed(failedContext);
-                return failedContext.Result ?? AuthenticateResult.Fail(ex);
+                return failedContext.Result ?? AuthenticateResult.NoResult();
             }
         }
 

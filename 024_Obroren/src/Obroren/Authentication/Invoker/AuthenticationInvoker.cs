@@ -19,12 +19,6 @@ namespace Obroren.Authentication.Invoker
         public async Task InvokeAsync(HttpContext context, IAuthenticationSchemeProvider schemes)
         {
             var challengeScheme = await schemes.GetDefaultChallengeSchemeAsync();
-            if (challengeScheme == null)
-            {
-                await _next(context);
-                return;
-            }
-
             if (context.User?.Identity?.IsAuthenticated != true && context.Request.Headers.ContainsKey("Authorization"))
             {
                 var result = await context.AuthenticateAsync(challengeScheme.Name);
