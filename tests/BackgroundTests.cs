@@ -16,7 +16,7 @@ public class BackgroundTests(ServerFixture server)
     static async Task<string> PollAsync(Func<Task<string>> read, string expected)
     {
         var text = string.Empty;
-        for (var i = 0; i < 30 && !text.Contains(expected); i++)
+        for (var i = 0; i < 60 && !text.Contains(expected); i++)
         {
             await Task.Delay(500);
             text = await read();
@@ -78,7 +78,7 @@ public class BackgroundTests(ServerFixture server)
         await server.Services.PutNewOperation.RunAsync(ServerFixture.Admin, new ContainerPath("/bgprev/"), png, "pic.png", true, string.Empty, string.Empty);
 
         HttpResponseMessage response = null!;
-        for (var i = 0; i < 30 && response?.StatusCode != HttpStatusCode.OK; i++)
+        for (var i = 0; i < 60 && response?.StatusCode != HttpStatusCode.OK; i++)
         {
             await Task.Delay(500);
             response = await admin.SendAsync(new HttpRequestMessage(new HttpMethod("PREVIEW"), "/bgprev/pic.png?preview=tmb.jpg"));

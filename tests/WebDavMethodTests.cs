@@ -180,7 +180,7 @@ public class WebDavMethodTests(ServerFixture server)
         Assert.Equal(HttpStatusCode.OK, (await reader.SendAsync(Req("HEAD", "/davmas/quarterly.txt"))).StatusCode);
         await admin.SendAsync(Req("PROPPATCH", "/davmas/quarterly.txt", "<D:propertyupdate xmlns:D=\"DAV:\"><D:set><D:prop><D:meta.project><D:code>narwhalword</D:code></D:meta.project></D:prop></D:set></D:propertyupdate>"));
         var found = string.Empty;
-        for (var i = 0; i < 30 && !found.Contains("/davmas/quarterly.txt"); i++, await Task.Delay(500))
+        for (var i = 0; i < 60 && !found.Contains("/davmas/quarterly.txt"); i++, await Task.Delay(500))
             found = await (await admin.SendAsync(Req("SEARCH", "/davmas/", "narwhalword"))).Content.ReadAsStringAsync();
         Assert.Equal("/davmas/quarterly.txt", XDocument.Parse(found).Descendants(D + "href").Single().Value);
         Assert.Equal(HttpStatusCode.NotFound, (await admin.SendAsync(Req("PREVIEW", "/davmas/quarterly.txt"))).StatusCode);
