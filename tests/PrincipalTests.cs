@@ -3,8 +3,6 @@ using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
-using Microsoft.AspNetCore.Hosting;
-using Microsoft.AspNetCore.Mvc.Testing;
 using netDumbster.smtp;
 using Xunit;
 
@@ -15,17 +13,6 @@ public class PrincipalTests(ServerFixture server)
 {
     static StringContent Json(string json) => new(json, Encoding.UTF8, "application/json");
     static string Md5(string s) => Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(s)));
-
-    /// <summary>A second program instance (own data folders, config shared) with other PrincipalServiceConfiguration keys.</summary>
-    WebApplicationFactory<Program> Other(params (string Key, string Value)[] settings) => server.WithWebHostBuilder(builder =>
-    {
-        var root = Directory.CreateTempSubdirectory("obroren-prn-").FullName;
-        foreach (var key in new[] { "DataLocation", "IndexLocation", "LogsLocation", "CacheLocation", "TempLocation" })
-            builder.UseSetting("Obroren:AppSettings:" + key, Path.Combine(root, key));
-        builder.UseSetting("PrincipalServiceConfiguration:TicketCacheLocation", Path.Combine(root, "tickets"));
-        builder.UseSetting("PrincipalServiceConfiguration:BuiltInPrincipalServiceOptions:StoreLocation", Path.Combine(root, "principals"));
-        foreach (var (key, value) in settings) builder.UseSetting("PrincipalServiceConfiguration:" + key, value);
-    });
 
     [Fact]
     public async Task Admin_password_set_by_reset_code_signs_in_with_cookie_and_adds_user_with_claims()
@@ -55,6 +42,9 @@ public class PrincipalTests(ServerFixture server)
         Assert.Contains("prn_member", await admin.GetStringAsync("/dapi/roles/Members/prn_editors"));
         Assert.Equal(HttpStatusCode.OK, (await admin.GetAsync("/dapi/roles/RemoveMember/prn_editors?userName=prn_member")).StatusCode);
         Assert.DoesNotContain("prn_member", await admin.GetStringAsync("/dapi/roles/Members/prn_editors"));
+        var missing = await admin.GetAsync("/dapi/roles/Members/prn_none");
+        Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
+        Assert.Equal("\"Role cannot be found in the principal store.\"", await missing.Content.ReadAsStringAsync());
 
         Assert.Equal(HttpStatusCode.Forbidden, (await user.PutAsync("/dapi/roles/Add/prn_other", Json("{}"))).StatusCode);
         var anonymous = await server.CreateClient().PutAsync("/dapi/users/Add/prn_anon", Json("{}"));
@@ -63,38 +53,43 @@ public class PrincipalTests(ServerFixture server)
     }
 
     [Fact]
-    public async Task Digest_sign_in_accepts_right_password_and_refuses_wrong_one()
+    public async Task WebDAV_request_is_challenged_and_Digest_sign_in_accepts_right_password_and_refuses_wrong_one()
     {
-        await server.UserAsync("prn_digest", "DigestPw1");
+        await server.CreateRepoAsync("prndav");
+        const string uri = "/prndav/", cnonce = "0a4f113b", nc = "00000001";
         async Task<HttpStatusCode> TryAsync(string password)
         {
             var client = server.CreateClient();
-            var challenge = (await client.GetAsync("/dapi/users/List")).Headers.WwwAuthenticate.First();
+            var refused = await client.SendAsync(new HttpRequestMessage(new HttpMethod("PROPFIND"), uri));
+            Assert.Equal(HttpStatusCode.Unauthorized, refused.StatusCode);
+            var challenge = refused.Headers.WwwAuthenticate.First();
             var realm = Regex.Match(challenge.Parameter!, "realm=\"([^\"]*)\"").Groups[1].Value;
             var nonce = Regex.Match(challenge.Parameter!, "nonce=\"([^\"]*)\"").Groups[1].Value;
-            const string uri = "/dapi/users/List", cnonce = "0a4f113b", nc = "00000001";
-            var response = Md5($"{Md5($"prn_digest:{realm}:{password}")}:{nonce}:{nc}:{cnonce}:auth:{Md5("GET:" + uri)}");
-            var request = new HttpRequestMessage(HttpMethod.Get, uri);
+            var response = Md5($"{Md5($"administrator:{realm}:{password}")}:{nonce}:{nc}:{cnonce}:auth:{Md5("PROPFIND:" + uri)}");
+            var request = new HttpRequestMessage(new HttpMethod("PROPFIND"), uri);
             request.Headers.Authorization = new AuthenticationHeaderValue("Digest",
-                $"username=\"prn_digest\", realm=\"{realm}\", nonce=\"{nonce}\", uri=\"{uri}\", qop=auth, nc={nc}, cnonce=\"{cnonce}\", response=\"{response}\"");
+                $"username=\"administrator\", realm=\"{realm}\", nonce=\"{nonce}\", uri=\"{uri}\", qop=auth, nc={nc}, cnonce=\"{cnonce}\", response=\"{response}\"");
             return (await client.SendAsync(request)).StatusCode;
         }
-        Assert.Equal(HttpStatusCode.OK, await TryAsync("DigestPw1"));
+        Assert.Equal((HttpStatusCode)207, await TryAsync(ServerFixture.AdminPassword));
         Assert.Equal(HttpStatusCode.Unauthorized, await TryAsync("wrong"));
     }
 
     [Fact]
-    public async Task Basic_sign_in_accepts_right_password_and_refuses_wrong_one()
+    public async Task WebDAV_request_is_challenged_and_Basic_sign_in_accepts_right_password_and_refuses_wrong_one()
     {
-        using var basic = Other(("AuthenticationType", "Basic"));
-        await basic.CreateClient().GetAsync($"/dapi/users/SetPasswordUsingResetCode/administrator?resetCode={ServerFixture.ResetCode}&newPassword={ServerFixture.AdminPassword}");
+        using var basic = server.Other(("PrincipalServiceConfiguration:AuthenticationType", "Basic"));
+        await (await server.AdminAsync(basic)).PutAsync("/dapi/Repos/prnbasic", Json("{}"));
+        var anonymous = await basic.CreateClient().SendAsync(new HttpRequestMessage(new HttpMethod("PROPFIND"), "/prnbasic/"));
+        Assert.Equal(HttpStatusCode.Unauthorized, anonymous.StatusCode);
+        Assert.Equal("Basic", anonymous.Headers.WwwAuthenticate.First().Scheme);
         async Task<HttpStatusCode> TryAsync(string password)
         {
-            var request = new HttpRequestMessage(HttpMethod.Get, "/dapi/users/List");
+            var request = new HttpRequestMessage(new HttpMethod("PROPFIND"), "/prnbasic/");
             request.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("administrator:" + password)));
             return (await basic.CreateClient().SendAsync(request)).StatusCode;
         }
-        Assert.Equal(HttpStatusCode.OK, await TryAsync(ServerFixture.AdminPassword));
+        Assert.Equal((HttpStatusCode)207, await TryAsync(ServerFixture.AdminPassword));
         Assert.Equal(HttpStatusCode.Unauthorized, await TryAsync("wrong"));
     }
 
@@ -131,7 +126,8 @@ public class PrincipalTests(ServerFixture server)
               { "SamAccountName": "ntboss", "Password": "BossPw1", "GivenName": "Boss", "Groups": [ "administrators" ] },
               { "SamAccountName": "ntclerk", "Password": "ClerkPw1", "Groups": [ "clerks" ] } ] }
             """);
-        using var ntlm = Other(("AuthenticationAuthority", "Ntlm"), ("AuthenticationType", "Basic"), ("NtlmPrincipalServiceOptions:StandInDirectoryFile", file));
+        using var ntlm = server.Other(("PrincipalServiceConfiguration:AuthenticationAuthority", "Ntlm"), ("PrincipalServiceConfiguration:AuthenticationType", "Basic"),
+            ("PrincipalServiceConfiguration:NtlmPrincipalServiceOptions:StandInDirectoryFile", file));
         var client = ntlm.CreateClient();
         Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("/dapi/users/SignIn/ntboss?password=wrong")).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/dapi/users/SignIn/ntboss?password=BossPw1")).StatusCode);

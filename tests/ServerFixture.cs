@@ -26,6 +26,7 @@ public sealed class ServerFixture : WebApplicationFactory<Program>
         CopyDirectory(System.IO.Path.Combine(AppContext.BaseDirectory, "wwwroot/app_data/repos/res"), Path("repos/res"));
         foreach (var (key, dir) in new[] { ("DataLocation", "repos"), ("IndexLocation", "index"), ("ConfigLocation", "config"), ("LogsLocation", "logs"), ("CacheLocation", "cache"), ("TempLocation", "temp") })
             builder.UseSetting("Obroren:AppSettings:" + key, Path(dir));
+        builder.UseSetting("Obroren:UpdateBaseUri", "http://127.0.0.1:9/"); // no update server: the start goes on
         builder.UseSetting("PrincipalServiceConfiguration:TicketCacheLocation", Path("tickets"));
         builder.UseSetting("PrincipalServiceConfiguration:BuiltInPrincipalServiceOptions:StoreLocation", Path("principals"));
         builder.UseSetting("PrincipalServiceConfiguration:BuiltInPrincipalServiceOptions:AdminPasswordResetCode", ResetCode);
@@ -41,10 +42,21 @@ public sealed class ServerFixture : WebApplicationFactory<Program>
         }
     }
 
-    /// <summary>A client signed in as the built-in administrator (JWT cookie), the password set once with the reset code.</summary>
-    public async Task<HttpClient> AdminAsync()
+    /// <summary>A second program instance (own data folders, config shared) with other settings.</summary>
+    public WebApplicationFactory<Program> Other(params (string Key, string Value)[] settings) => WithWebHostBuilder(builder =>
     {
-        var client = CreateClient();
+        var root = Directory.CreateTempSubdirectory("obroren-other-").FullName;
+        foreach (var key in new[] { "WebRoot", "DataLocation", "IndexLocation", "LogsLocation", "CacheLocation", "TempLocation" })
+            builder.UseSetting("Obroren:AppSettings:" + key, System.IO.Path.Combine(root, key));
+        builder.UseSetting("PrincipalServiceConfiguration:TicketCacheLocation", System.IO.Path.Combine(root, "tickets"));
+        builder.UseSetting("PrincipalServiceConfiguration:BuiltInPrincipalServiceOptions:StoreLocation", System.IO.Path.Combine(root, "principals"));
+        foreach (var (key, value) in settings) builder.UseSetting(key, value);
+    });
+
+    /// <summary>A client signed in as the built-in administrator (JWT cookie), the password set once with the reset code.</summary>
+    public async Task<HttpClient> AdminAsync(WebApplicationFactory<Program>? program = null)
+    {
+        var client = (program ?? this).CreateClient();
         await client.GetAsync($"/dapi/users/SetPasswordUsingResetCode/administrator?resetCode={ResetCode}&newPassword={AdminPassword}");
         var signIn = await client.GetAsync($"/dapi/users/SignIn/administrator?password={AdminPassword}");
         Assert.Equal(HttpStatusCode.OK, signIn.StatusCode);

@@ -58,6 +58,7 @@ public class WebDavMethodTests(ServerFixture server)
     {
         var admin = await RepoAsync("davmrw", "a.txt");
         Assert.Equal(HttpStatusCode.Created, (await admin.SendAsync(Req("MKCOL", "/davmrw/sub/"))).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await admin.SendAsync(Req("MKCOL", "/davmrw/sub/bad."))).StatusCode);
         var get = await admin.GetAsync("/davmrw/a.txt");
         Assert.Equal(HttpStatusCode.OK, get.StatusCode);
         Assert.Equal("0123456789", await get.Content.ReadAsStringAsync());
@@ -127,9 +128,12 @@ public class WebDavMethodTests(ServerFixture server)
         Assert.Equal(HttpStatusCode.PreconditionFailed, (await other.SendAsync(Req("LOCK", "/davmlk/a.txt", LockBody))).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await other.SendAsync(Req("CHECKOUT", "/davmlk/a.txt"))).StatusCode);
         Assert.Equal(HttpStatusCode.PreconditionFailed, (await other.SendAsync(Req("UNLOCK", "/davmlk/a.txt", null, "Lock-Token: " + token))).StatusCode);
-        Assert.Equal(HttpStatusCode.NoContent, (await admin.SendAsync(Req("UNLOCK", "/davmlk/a.txt", null, "Lock-Token: " + token))).StatusCode);
+        Assert.Equal(HttpStatusCode.NoContent, (await admin.SendAsync(Req("UNLOCK", "/davmlk/a.txt", $"<D:unlock xmlns:D=\"DAV:\"><D:href>{token.Trim('<', '>')}</D:href></D:unlock>"))).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, (await admin.SendAsync(Req("LOCK", "/davmlk/a.txt", "<D:lockinfo xmlns:D=\"DAV:\">"))).StatusCode);
-        Assert.Equal(HttpStatusCode.OK, (await other.SendAsync(Req("LOCK", "/davmlk/a.txt", LockBody))).StatusCode);
+        var otherLock = await other.SendAsync(Req("LOCK", "/davmlk/a.txt", LockBody));
+        Assert.Equal(HttpStatusCode.OK, otherLock.StatusCode);
+        var otherToken = otherLock.Headers.GetValues("Lock-Token").Single().Trim('<', '>');
+        Assert.Equal(HttpStatusCode.NoContent, (await other.SendAsync(Req("UNLOCK", "/davmlk/a.txt", $"<D:unlock xmlns:D=\"DAV:\"><D:lock-token>{otherToken}</D:lock-token></D:unlock>"))).StatusCode);
     }
 
     [Fact]

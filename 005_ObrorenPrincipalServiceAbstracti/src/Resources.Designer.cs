@@ -264,7 +264,7 @@ namespace Obroren.PrincipalService.Abstractions {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Role with name x not exist in the system..
+        ///   Looks up a localized string similar to Role cannot be found in the principal store..
         /// </summary>
         public static string RoleNotFound {
             get {

@@ -82,8 +82,12 @@ namespace Obroren.Web.DAV.Server
         /// accepts only "lock-token".
         /// </summary>
         [XmlElement(ElementName = "href")]
-        [XmlElement(ElementName = "lock-token")]
         [JsonProperty("lock-token")]
         public string LockToken { get; set; }
+
+        /// <summary>The XML lock-token element, read into LockToken.</summary>
+        [XmlElement(ElementName = "lock-token")]
+        [JsonIgnore]
+        public string LockTokenElement { get => LockToken; set => LockToken = value; }
     }
 }

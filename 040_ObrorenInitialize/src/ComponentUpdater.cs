@@ -9,7 +9,8 @@ namespace Obroren.Initialize;
 
 public static class ComponentUpdater
 {
-    private static Uri UpdateBaseUri = new("http://www.updates.example/app/");
+    // Set by the start from the setting Obroren:UpdateBaseUri.
+    public static Uri UpdateBaseUri = new("http://www.updates.example/app/");
 
     public static async Task UpdateComponentsAsync(ILogger logger, Version appVersion, IStartupSettings startupSettings)
     {

@@ -82,7 +82,13 @@ namespace TelveLin
         public async Task Invoke(HttpContext context)
         {
             string httpMethod = context.GetHttpMethod();
-            DavResourcePath resourcePath = DavResourcePath.Create(context.GetRelativePath());
+            DavResourcePath resourcePath;
+            try { resourcePath = DavResourcePath.Create(context.GetRelativePath()); }
+            catch (DAVException dex)
+            {
+                await ProduceObrorenErrorResultAsync(context, dex, httpMethod, context.Request.Path);
+                return;
+            }
             string repoRoot = resourcePath.GetRoot().Value.ToLowerInvariant();
             var repoPaths = implementor.ExistingRepos(context.User);
             if (IsIndexHtml(context, repoPaths, repoRoot, httpMethod, resourcePath))
@@ -117,7 +123,7 @@ namespace TelveLin
             }
             catch (DAVException dex)
             {
-                await ProduceObrorenErrorResultAsync(context, dex, davHandler, resourcePath.Value);
+                await ProduceObrorenErrorResultAsync(context, dex, davHandler.HttpMethod, resourcePath.Value);
             }
             catch (Exception ex)
             {
@@ -134,9 +140,9 @@ namespace TelveLin
         }
 
         private async Task ProduceObrorenErrorResultAsync(HttpContext context, DAVException dex,
-    IDavHandler davHandler, string resourcePath)
+    string httpMethod, string resourcePath)
         {
-            _logger.LogDebug((string)(davHandler.HttpMethod + " : " + resourcePath));
+            _logger.LogDebug((string)(httpMethod + " : " + resourcePath));
 
             if (context.Response.HasStarted)
                 return;

@@ -8,7 +8,8 @@ namespace Obroren.Authentication.Invoker
     /// <summary>
     /// The default scheme is the JWT cookie, so the challenge scheme (Basic or Digest) is invoked here:
     /// it reads the Authorization header of a not yet signed-in request, and it adds its challenge to
-    /// every 401 answer.
+    /// every 401 answer. A WebDAV request (not dapi/) of no signed-in user that is refused answers 401,
+    /// so WebDAV clients send their credentials.
     /// </summary>
     public class AuthenticationInvoker
     {
@@ -30,6 +31,8 @@ namespace Obroren.Authentication.Invoker
 
             context.Response.OnStarting(async () =>
             {
+                if (context.Response.StatusCode == StatusCodes.Status403Forbidden && context.User?.Identity?.IsAuthenticated != true && !context.Request.Path.StartsWithSegments("/dapi"))
+                    context.Response.StatusCode = StatusCodes.Status401Unauthorized;
                 if (context.Response.StatusCode == StatusCodes.Status401Unauthorized && !context.Response.Headers.ContainsKey("WWW-Authenticate"))
                 {
                     await context.ChallengeAsync(challengeScheme.Name);
