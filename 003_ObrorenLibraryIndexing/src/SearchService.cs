@@ -42,8 +42,8 @@ namespace Obroren.Library.Indexing
         /// <param name="getResourceOperation">Get resource operation.</param>
         public SearchService(IndexerConfiguration config, ISearchIndexer searchIndexer, List<ICrawlerListener> crawlerListener, Func<EntryPath, string> getContent, ICrawlerQue crawlerQue, IStorageService storage, IGetMetaDataCollectionOperation getMetaDataCollectionOperation, IResourceExistsOperation resourceExistsOperation, IGetResourceOperation getResourceOperation)
         {
-            // Errors during construction are logged and not rethrown, so every field after the
-            // failing step stays null; Dispose checks each one for that reason.
+            // Errors during construction are logged, the parts already built are released and the
+            // error is rethrown; every field after the failing step stays null, so Dispose checks each one.
             try
             {
                 this.indexerConfiguration = config;
@@ -89,6 +89,8 @@ namespace Obroren.Library.Indexing
             catch (Exception error)
             {
                 this.indexerConfiguration.Logger.LogError(error, $"Error occurred while search service initilization. index path : [{config.IndexDir.DirectoryPath}]");
+                this.Dispose(disposing: true);
+                throw;
             }
         }
         #endregion
