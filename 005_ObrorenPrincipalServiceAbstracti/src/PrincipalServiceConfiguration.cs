@@ -74,7 +74,7 @@ public class PrincipalServiceConfiguration : ICloneable
 
     /// <summary>
     /// Both options objects are shared with the source, not copied. Languages come from the
-    /// constructor defaults and AuthenticationAuthority stays at BuiltIn (0).
+    /// constructor defaults and AuthenticationAuthority is copied from the source.
     /// </summary>
     public object Clone()
     {
@@ -92,6 +92,7 @@ public class PrincipalServiceConfiguration : ICloneable
             AdminAccountName = AdminAccountName,
             AdminRoleName = AdminRoleName,
             AuthenticationType = AuthenticationType,
+            AuthenticationAuthority = AuthenticationAuthority,
             TicketCacheLocation = TicketCacheLocation,
             NtlmPrincipalServiceOptions = NtlmPrincipalServiceOptions,
             BuiltInPrincipalServiceOptions = BuiltInPrincipalServiceOptions
@@ -99,8 +100,8 @@ public class PrincipalServiceConfiguration : ICloneable
     }
 
     /// <summary>
-    /// Copies the same set as Clone plus AuthenticationAuthority. This instance keeps its own
-    /// Languages, and the options objects become shared with other.
+    /// Copies the same set as Clone. This instance keeps its own Languages, and the options
+    /// objects become shared with other.
     /// </summary>
     public void OverrideValuesWith(PrincipalServiceConfiguration other)
     {
