@@ -110,9 +110,9 @@ namespace Obroren.WebDAV.Serilizaition
             await WriteStringElementAsync(rw, "displayname", resource.Info.Path.ResourceName);
             if (resource.DescriptionResult != null)
             {
-                resource.DescriptionResult.IfSome(async desc=> {
-                    await WriteStringElementAsync(rw, "description", desc);
-                });
+                Task descriptionTask = Task.CompletedTask;
+                resource.DescriptionResult.IfSome(desc => descriptionTask = WriteStringElementAsync(rw, "description", desc));
+                await descriptionTask;
             }
             await WriteStringElementAsync(rw, "getcontenttype", resource.ContentType??string.Empty);
             await WriteStringElementAsync(rw, "isreadonly", resource.Info.IsReadOnly ? "1" : "0");
@@ -124,7 +124,9 @@ namespace Obroren.WebDAV.Serilizaition
 
             if (resource.OwnerResult != null)
             {
-                resource.OwnerResult.IfSome(async (owner) => await WriteStringElementAsync(rw, "owner", owner));
+                Task ownerTask = Task.CompletedTask;
+                resource.OwnerResult.IfSome(owner => ownerTask = WriteStringElementAsync(rw, "owner", owner));
+                await ownerTask;
             }
 
             if (!resource.Info.IsCollection)
