@@ -19,7 +19,7 @@ namespace Obroren.PrincipalService
         /// <summary>
         /// checkType decides how the path is read. Container adds a trailing "/". Resource trims
         /// every trailing "/". Run(ContainerPath) either returns true or throws, so with the
-        /// default type the container check alone decides the result.
+        /// default type a container that is not found falls back to the entry check.
         /// </summary>
         public bool Run(UserInfo currentUser, IResourcePath resourcePath, ItemType checkType)
         {
@@ -52,7 +52,14 @@ namespace Obroren.PrincipalService
                 case ItemType.Resource:
                     return CheckAsEntry();
                 default:
-                    return (CheckAsContainer() || CheckAsEntry());
+                    try
+                    {
+                        return CheckAsContainer();
+                    }
+                    catch (ObrorenException)
+                    {
+                        return CheckAsEntry();
+                    }
             }
         }
 
