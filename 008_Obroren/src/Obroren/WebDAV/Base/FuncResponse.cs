@@ -226,7 +226,7 @@ public class FuncResponse : IFuncResponse
 
     /// <summary>
     /// A DAVException keeps its status and sub-status and has an empty body. Other exceptions give
-    /// 500 with ex.ToString(), which includes the stack trace, as a plain-text body.
+    /// 500 with the exception message and an empty plain-text body.
     /// </summary>
     public static FuncResponse FromException(Exception ex)
     {
@@ -235,6 +235,6 @@ public class FuncResponse : IFuncResponse
             return new FuncResponse(davException.HttpStatusCode, davException.SubStatusCode, davException.Message, string.Empty, string.Empty);
         }
         
-        return new FuncResponse(HttpStatusCode.InternalServerError, ex.Message, ex.ToString(), "text/plain");
+        return new FuncResponse(HttpStatusCode.InternalServerError, ex.Message, string.Empty, "text/plain");
     }
 }
