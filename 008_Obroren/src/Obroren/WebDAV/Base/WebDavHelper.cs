@@ -123,7 +123,7 @@ public static class WebDavHelper
         }
 
         // Попробуем взять X-INPUT из Форм для POST-запросов:
-        if (context.Request.Method.Equals("POST", StringComparison.OrdinalIgnoreCase))
+        if (context.Request.Method.Equals("POST", StringComparison.OrdinalIgnoreCase) && context.Request.HasFormContentType)
         {
             var postParam = (string)context.Request.Form["X-INPUT"];
             if (postParam != null)
@@ -145,16 +145,18 @@ public static class WebDavHelper
         // The body is decoded as UTF-8 regardless of any request charset.
         StringBuilder builder = new StringBuilder();
         byte[] buffer = ArrayPool<byte>.Shared.Rent(4096);
+        Decoder decoder = Encoding.UTF8.GetDecoder();
                     
         while (true)
         {
             // Rent may return an array larger than 4096 bytes, so each read can fill the whole
             // rented buffer.
             int bytesRead = await requestBody.ReadAsync(new Memory<byte>(buffer));
+            char[] chunk = new char[decoder.GetCharCount(buffer, 0, bytesRead, bytesRead == 0)];
+            decoder.GetChars(buffer, 0, bytesRead, chunk, 0, bytesRead == 0);
+            builder.Append(chunk);
             if (bytesRead == 0)
                 break;
-            string chunk = Encoding.UTF8.GetString(buffer, 0, bytesRead);
-            builder.Append(chunk);
         }
 
         ArrayPool<byte>.Shared.Return(buffer);
@@ -282,7 +284,7 @@ public static class WebDavHelper
     public static string GetDestinationParameter(HttpContext context)
     {
         // The value may be an absolute URL or a path. Slashes are trimmed at both ends and the
-        // value is URL-decoded before being reduced to a server-relative path. A missing value
+        // value is reduced to a URL-decoded server-relative path. A missing value
         // gives "".
         var destinationOne = GetParam(context, "Destination", "");
 
@@ -290,7 +292,6 @@ public static class WebDavHelper
         {
             // strip off / at both ends
             destinationOne = destinationOne.Trim('/');
-            destinationOne = WebUtility.UrlDecode(destinationOne);
 
             return GetRelativePath(context, destinationOne);
         }
@@ -479,7 +480,8 @@ public static class WebDavHelper
         }
         // strip off any query parameters
         var queryIndex = fullPath.IndexOf('?', 0);
-        string relPath = WebUtility.UrlDecode(queryIndex > -1 ? fullPath.Substring(0, queryIndex) : fullPath);
+        // Unescaped as a URI path, so a '+' stays a '+' and does not become a space.
+        string relPath = Uri.UnescapeDataString(queryIndex > -1 ? fullPath.Substring(0, queryIndex) : fullPath);
         // Throws DAVException 400 for invalid names, which callers such as GetRequestParameters
         // pass on.
         CheckPath(relPath);
@@ -856,16 +858,14 @@ public static class WebDavHelper
      */
     static string GetNonPathPart(HttpRequest request)
     {
-        string templatePath = request.QueryString.ToString();
-        // An empty query string gives an empty prefix, so the caller strips nothing.
+        string templatePath = request.GetDisplayUrl();
+        // An empty URL gives an empty prefix, so the caller strips nothing.
         if (string.IsNullOrEmpty(templatePath))
         {
             return string.Empty;
         }
         var uri = new Uri(templatePath);
-        var AbsoluteUri = uri.AbsoluteUri;
-        var AbsolutePath = uri.AbsolutePath;
-        return AbsoluteUri.Substring(0, AbsoluteUri.Length - AbsolutePath.Length);
+        return uri.GetLeftPart(UriPartial.Authority);
     }
 
 }
