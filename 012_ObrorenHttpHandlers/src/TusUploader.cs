@@ -53,7 +53,7 @@ public static class TusUploader
         var contentLenght = context.Request.ContentLength.GetValueOrDefault(); 
         long uploadOffset;
 
-        if(!long.TryParse(context.Request.Headers["Upload-Offset"][0], out uploadOffset))
+        if(!long.TryParse(context.Request.Headers["Upload-Offset"].FirstOrDefault(), out uploadOffset))
         {
             return new FuncResponse(HttpStatusCode.BadRequest,
                                     "in tus protocol Upload-Offset must be non negative integer value", "", "");
@@ -73,7 +73,7 @@ public static class TusUploader
                                     "in tus protocol Upload-leght is different than content length header.", "", "");
         }
 
-        if(!long.TryParse(context.Request.Headers["Upload-Length"][0], out var uploadLength))
+        if(!long.TryParse(context.Request.Headers["Upload-Length"].FirstOrDefault(), out var uploadLength))
         {
             return new FuncResponse(HttpStatusCode.BadRequest,
                                     "in tus protocol Upload-Length must be non negative integer value", "", "");
@@ -84,10 +84,10 @@ public static class TusUploader
         var filename = StringOperations.SetEnding(tempLocation, Path.DirectorySeparatorChar) + lockInfo.Locktoken;
 
         var fileInfo = new FileInfo(filename);
-        // For a nonzero offset, the file must already hold exactly that many bytes. Otherwise the
-        // answer is 409 with the offset to resume from, 0 when no file exists yet. Offset 0 skips
-        // the check and appends.
-        if(uploadOffset>0)
+        // For a nonzero offset, or when the file exists, the file must hold exactly that many bytes.
+        // Otherwise the answer is 409 with the offset to resume from, 0 when no file exists yet.
+        // Offset 0 with no file yet skips the check and appends.
+        if(uploadOffset>0 || fileInfo.Exists)
         {
             if(!fileInfo.Exists)
             {
