@@ -55,7 +55,7 @@ namespace TelveLin
                 return true;
             // repoRoot is lowercased before the check, so repository paths must be listed in
             // lowercase to match.
-            if (repoRoot != "/" && !repoPaths.Contains(repoRoot.ToLowerInvariant()))
+            if (repoRoot != "/" && (repoPaths == null || !repoPaths.Contains(repoRoot.ToLowerInvariant())))
                 return false;
             if (resourcePath.IsCollectionPath)
                 return true;
@@ -148,7 +148,7 @@ namespace TelveLin
                 return;
             context.Response.Headers.Clear();
             context.Response.StatusCode = (int)dex.HttpStatusCode;
-            context.Response.HttpContext.Features.Get<IHttpResponseFeature>().ReasonPhrase = dex.Message;
+            context.Response.HttpContext.Features.Get<IHttpResponseFeature>().ReasonPhrase = GetAsciiEncodedText(dex.Message);
             context.Response.ContentType = "application/json";
             await context.Response.Body.WriteAsync(Encoding.UTF8.GetBytes(ComposeErrorPage(dex.HttpStatusCode, dex.Message)), default(CancellationToken));
             await context.Response.Body.FlushAsync();
