@@ -212,6 +212,11 @@ namespace Obroren.Web.DAV.Server.Handlers
 						"", "", responseHeaders);
                 }
             }
+			else if (fi.Exists)
+			{
+				// a restart from offset zero discards the bytes of an earlier attempt
+				fi.Delete();
+			}
 
 			AppendAllBytes(uploadPath, inputBytes);
 			// FileInfo caches Length, so without Refresh the completion check would see the size
@@ -222,7 +227,7 @@ namespace Obroren.Web.DAV.Server.Handlers
 			// chunk reaches 10000 and triggers the store.
 			if (fi.Length >= uploadLength)
 			{
-				return PUT_Handler.Run(context,
+				FuncResponse putResponse = PUT_Handler.Run(context,
 					serviceList,
 					currentUser,
 					new EntryPath(resourcePath.Value),
@@ -230,6 +235,8 @@ namespace Obroren.Web.DAV.Server.Handlers
 					String.Empty,
 					Encoding.UTF8,
 					true);
+				File.Delete(uploadPath);
+				return putResponse;
 			}
 
 			responseHeaders.Add("Upload-Offset", fi.Length.ToString());
