@@ -42,7 +42,7 @@ namespace Obroren.Web.DAV.Server.Handlers
 					return TusUpload(context, currentUser, serviceList);
 				}
 
-				if (!context.Request.ContentType.Contains("multipart/form-data"))
+				if (context.Request.ContentType == null || !context.Request.ContentType.Contains("multipart/form-data"))
 					return new FuncResponse(HttpStatusCode.BadRequest,
 						"invalid post request",
 						"{\"success\": false, \"error\": \"invalid post request\"}",
@@ -133,6 +133,8 @@ namespace Obroren.Web.DAV.Server.Handlers
 
 			bool onlyIfNotExists = RqHelper.GetBoolParamValue(context, "If-None-Match");
 			ContainerPath containerPath = new ContainerPath(parentUri);
+			// The first file that could not be stored gives the answer; the others are still tried.
+			FuncResponse  failed        = null;
 
 			foreach (RqFile formFile in uploadedFiles)
 			{
@@ -142,11 +144,20 @@ namespace Obroren.Web.DAV.Server.Handlers
 				int       size   = Convert.ToInt32(formFile.Data.Length);
 
 				byte[] bytes = new byte[size];
-				formFile.Data.Read(bytes, 0, size);
+				int read = 0;
+				while (read < size)
+				{
+					int n = formFile.Data.Read(bytes, read, size - read);
+					if (n == 0)
+						break;
+					read += n;
+				}
+				if (read < size)
+					Array.Resize(ref bytes, read);
 
 				string contentType = formFile.ContentType;
 
-				return PUT_Handler.Run(context,
+				FuncResponse stored = PUT_Handler.Run(context,
 					serviceList,
 					currentUser,
 					userId,
@@ -154,9 +165,11 @@ namespace Obroren.Web.DAV.Server.Handlers
 					contentType,
 					null,
 					onlyIfNotExists);
+				if (stored.HttpStatusCode != HttpStatusCode.Created)
+					failed ??= stored;
 			}
 
-			return new FuncResponse(HttpStatusCode.Created, "success", "{\"success\":true}", "text/json");
+			return failed ?? new FuncResponse(HttpStatusCode.Created, "success", "{\"success\":true}", "text/json");
 		}
 	}
 }
