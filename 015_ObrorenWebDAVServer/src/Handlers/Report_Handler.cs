@@ -9,6 +9,7 @@ using Microsoft.AspNetCore.Http;
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Xml;
 using System.Xml.Linq;
 
 namespace Obroren.Web.DAV.Server.Handlers
@@ -56,6 +57,10 @@ namespace Obroren.Web.DAV.Server.Handlers
             catch (ObrorenException de)
             {
                 return FuncResponse.FromException(de);
+            }
+            catch (XmlException xe)
+            {
+                return new FuncResponse(HttpStatusCode.BadRequest, xe.Message, string.Empty, string.Empty, new Dictionary<string, string>());
             }
         }
 
