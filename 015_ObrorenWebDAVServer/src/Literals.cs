@@ -22,7 +22,7 @@ namespace Obroren.Web.DAV.Server
             /// Only names in this array open a patch section. They are matched ordinally, so case
             /// must match exactly.
             /// </summary>
-            public static string[] AllInArray = new string[] { methodSet, methodRemove, ResetPassword, SetPasswordUsingOldPassword, AddRoleMember, RemoveRoleMember }; 
+            public static string[] AllInArray = new string[] { methodSet, methodRemove, ResetPassword, SetPasswordUsingOldPassword, SetPasswordUsingResetCode, AddRoleMember, RemoveRoleMember }; 
         }
         /// <summary>
         /// META_NS_PREFIX equals the "meta." prefix PropPatchRequest uses to treat a property as a
