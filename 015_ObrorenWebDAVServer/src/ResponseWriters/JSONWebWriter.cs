@@ -120,9 +120,12 @@ namespace Obroren.Web.DAV.Server.ResponseWriters
 
         public void WriteObjectWithValue(string elementName, bool partOfArray, string value)
         {
-            WriteStartObject(elementName, partOfArray);
+            if (!partOfArray)
+            {
+                _jw.WritePropertyName(elementName);
+            }
+
             _jw.WriteValue(value);
-            _jw.WriteEndObject();
         }
 
         public void WriteElementString(string elementName, string value, string ns)
