@@ -45,7 +45,7 @@ namespace Obroren.Web.DAV.Server.ResponseWriters
             // JSON writer turns the null into "", and the XML writer writes an empty element.
             if (version.SuccessorVersionNumber.HasValue)
             {
-                ww.WriteElementString("href", "/" + entryPath.Value + "?version=" + version.SuccessorVersionNumber.ToString());
+                ww.WriteElementString("href", entryPath.Value + "?version=" + version.SuccessorVersionNumber.ToString());
             }
             else
             {
