@@ -62,7 +62,7 @@ namespace Obroren.Web.DAV.Server.ResponseWriters
 
                 if (_xmlw != null)
                 {
-                    _ = _memStream;
+                    _xmlw.Dispose();
                 }
             }
 
