@@ -130,7 +130,7 @@ namespace Obroren.Web.DAV.Server
             foreach (XElement el in xElem.Elements())
             {
                 if (el.Name.LocalName.Equals("prop", StringComparison.OrdinalIgnoreCase)
-                    && el.Elements() != null)
+                    && el.HasElements)
                 {
                     orderElement.propertyName = el.Elements().First().Name.LocalName;
                 }
