@@ -138,7 +138,8 @@ namespace Obroren.Web.DAV.Server
         public static string GetRelativePath(HttpContext context)
         {
             string path = context.Request.Path.Value;
-            return GetRelativePath(context, path);
+            // Request.Path is already decoded; escape '%' so the later unescape restores it as is.
+            return GetRelativePath(context, path.Replace("%", "%25"));
         }
 
         #endregion Public Methods
@@ -197,8 +198,8 @@ namespace Obroren.Web.DAV.Server
                 subString = relativePath;
             }
 
-            // WebUtility.UrlDecode also turns '+' into a space, so "a+b.txt" becomes "a b.txt".
-            var retValue = System.Net.WebUtility.UrlDecode(subString);
+            // Uri.UnescapeDataString keeps '+' as is, so "a+b.txt" stays "a+b.txt".
+            var retValue = Uri.UnescapeDataString(subString);
             CheckPath(retValue);
             return retValue;
         }
@@ -211,7 +212,7 @@ namespace Obroren.Web.DAV.Server
                 return string.Empty;
             }
 
-            Uri uri = new Uri(queryString);
+            Uri uri = new Uri(request.Scheme + "://" + request.Host.ToUriComponent());
             var absoluteUri = uri.AbsoluteUri;
             var absolutePath = uri.AbsolutePath;
 
