@@ -86,7 +86,7 @@ namespace Obroren.Web.DAV.Server
                     return x_input;
             }
 
-            if (context.Request.Method.Equals("POST", StringComparison.OrdinalIgnoreCase))
+            if (context.Request.Method.Equals("POST", StringComparison.OrdinalIgnoreCase) && context.Request.HasFormContentType)
             {
                 string x_input = (string)context.Request.Form["X-INPUT"];
                 if (x_input != null)
@@ -105,13 +105,15 @@ namespace Obroren.Web.DAV.Server
             var sb = new StringBuilder();
 
             byte[] bytes = ArrayPool<byte>.Shared.Rent(4096);
+            var decoder = Encoding.UTF8.GetDecoder();
             while (true)
             {
                 var numOfBytesRead = await requestBody.ReadAsync(bytes, 0, bytes.Length);
                 if (numOfBytesRead == 0)
                     break;
-                var bytesToString = Encoding.UTF8.GetString(bytes, 0, numOfBytesRead);
-                sb.Append(bytesToString);
+                var chars = new char[decoder.GetCharCount(bytes, 0, numOfBytesRead)];
+                var charCount = decoder.GetChars(bytes, 0, numOfBytesRead, chars, 0);
+                sb.Append(chars, 0, charCount);
             }
 
             ArrayPool<byte>.Shared.Return(bytes);
@@ -217,7 +219,7 @@ namespace Obroren.Web.DAV.Server
             var destination = GetParam(context, "Destination", "");
             if (!string.IsNullOrEmpty(destination))
             {
-                destination = WebUtility.UrlDecode(destination.Trim('/'));
+                destination = destination.Trim('/');
                 return GetRelativePath(context, destination);
             }
 
@@ -381,7 +383,7 @@ namespace Obroren.Web.DAV.Server
 
             // Decoding comes after the query is cut, so an encoded "%3F" becomes a literal "?" in
             // the name instead of ending the path.
-            var finalPath = WebUtility.UrlDecode(finalBrowseString);
+            var finalPath = Uri.UnescapeDataString(finalBrowseString);
             CheckPath(finalPath);
 
             return finalPath;
