@@ -60,8 +60,11 @@ namespace Obroren.Indexer.LuceneCore
                     return;
                 // For example, "/a/b.txt" gives the folder "/a/" and the name "b.txt". Backslashes
                 // from the platform separator are turned back into '/'.
-                string folderPath = (Path.GetDirectoryName(itemPath) ?? "/").Replace(Path.DirectorySeparatorChar, '/') + "/";
-                string resourceName = Path.GetFileName(itemPath);
+                string trimmedPath = itemPath.TrimEnd('/');
+                string folderPath = (Path.GetDirectoryName(trimmedPath) ?? "/").Replace(Path.DirectorySeparatorChar, '/');
+                if (!folderPath.EndsWith("/", StringComparison.Ordinal))
+                    folderPath += "/";
+                string resourceName = Path.GetFileName(trimmedPath);
                 BooleanQuery bq = new BooleanQuery();
                 // Both terms are exact, unanalysed matches on uppercased values and both must
                 // match. Only the item with this name directly in this folder is deleted.
