@@ -77,8 +77,12 @@ namespace Obroren.Indexer.LuceneCore
             // Step 2: index the lucene documents.
             foreach (Lucene.Net.Documents.Document luceneDoc in luceneDocuments)
             {
-                // A cancel here throws before the Commit below.
-                cancelToken.ThrowIfCancellationRequested();
+                // A cancel here drops the added documents and throws before the Commit below.
+                if (cancelToken.IsCancellationRequested)
+                {
+                    indexWriter.Rollback();
+                    cancelToken.ThrowIfCancellationRequested();
+                }
                 indexWriter.AddDocument(luceneDoc);
             }
 
@@ -171,7 +175,7 @@ namespace Obroren.Indexer.LuceneCore
                 }
                 itemPath += "*";
                 BooleanQuery booleanQuery = new();
-                TermQuery pathTermQuery = new(new Term(LuceneServiceCommon.FIELD_PATH_UPPERCASE, itemPath.ToUpperInvariant()));
+                WildcardQuery pathTermQuery = new(new Term(LuceneServiceCommon.FIELD_PATH_UPPERCASE, itemPath.ToUpperInvariant()));
                 booleanQuery.Add(pathTermQuery, Occur.MUST);
 
                 writer.DeleteDocuments(booleanQuery);
