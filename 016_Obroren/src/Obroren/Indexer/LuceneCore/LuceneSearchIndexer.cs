@@ -74,6 +74,13 @@ namespace Obroren.Indexer.LuceneCore
         {
             if (!disposedValue)
             {
+                if (disposing)
+                {
+                    ((object)_searcher as IDisposable)?.Dispose();
+                    _indexer?.Dispose();
+                    _analyzer?.Dispose();
+                    _luceneIndexDirectory?.Dispose();
+                }
                 disposedValue = true;
             }
         }
