@@ -34,7 +34,7 @@ namespace TelveLin
                     {
                         // Example: input "DOCX" with output "PDF" gives the key "docx>pdf". Trim
                         // only strips the ends of the whole key, not spaces around the '>'.
-                        var key = (inputPart + ">" + plugIn.OutputType).ToLower().Trim();
+                        var key = (inputPart + ">" + plugIn.OutputType).ToLowerInvariant().Trim();
                         // When two plug-ins claim the same pair, the first one listed keeps it and
                         // later ones are ignored without a log entry.
                         if (!_assemblyLookUp.ContainsKey(key))
