@@ -53,7 +53,7 @@ namespace TelveLin
             {
                 assemblyList.Add(item.Value);
             }
-            var config = new ContainerConfiguration().WithAssemblies(assemblyList);
+            var config = new ContainerConfiguration().WithAssemblies(assemblyList, rule);
 
 
             return config;
