@@ -61,8 +61,9 @@ namespace TelveLin
             }
             catch (Exception ex)
             {
-                // If discovery itself throws, PlugIns stays null, and derived services still
+                // If discovery itself throws, PlugIns is left empty, and derived services still
                 // finish constructing.
+                this.PlugIns = this.PlugIns ?? new List<T>();
                 logger.LogError(ex, "Error occured while loading content convertors." + ex.ToString());
             }
         }
