@@ -124,8 +124,8 @@ namespace Obroren.Types {
 		/// </summary>
 		/// <returns>Hashcode as int</returns>
 		public override int GetHashCode() {
-			// A default instance holds null, so this throws.
-			return _value.GetHashCode();
+			// Hashed case-insensitively through ToString, matching ==, so a default instance hashes as empty.
+			return StringComparer.OrdinalIgnoreCase.GetHashCode(ToString());
 		}
 
 		/// <summary>
