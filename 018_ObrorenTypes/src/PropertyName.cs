@@ -113,7 +113,13 @@ namespace Obroren.Types {
 		/// <param name="y">right path </param>
 		/// <returns>True if equal else false.</returns>
 		public static bool operator ==(PropertyName x, PropertyName y) {
-			// ToString is called on both sides, so a null operand throws.
+			// Two nulls are equal; a single null operand is not equal to anything.
+			if(ReferenceEquals(x, y)) {
+				return true;
+			}
+			if((object)x == null || (object)y == null) {
+				return false;
+			}
 			return x.ToString().Equals(y.ToString(), StringComparison.OrdinalIgnoreCase);
 		}
 
