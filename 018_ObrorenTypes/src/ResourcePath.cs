@@ -245,7 +245,7 @@ namespace Obroren.Types {
 		/// </summary>
 		/// <returns>Hashcode as int</returns>
 		public override int GetHashCode() {
-			return Value.GetHashCode();
+			return StringComparer.CurrentCultureIgnoreCase.GetHashCode(Value);
 		}
 
         /// <summary>
@@ -254,8 +254,8 @@ namespace Obroren.Types {
         /// <param name="path">The path</param>
         /// <returns>Created resource path - EntryPath or ContainerPath /></returns>
         public static ResourcePath Create(string path) {
-			// The type is chosen from the raw string before regulation. A null path throws here.
-			if(!path.EndsWith("/", StringComparison.Ordinal)) {
+			// The type is chosen from the regulated string. A null path throws here.
+			if(!RegulatePath(path).EndsWith("/", StringComparison.Ordinal)) {
 				return new EntryPath(path);
 			}
 			return new ContainerPath(path);
