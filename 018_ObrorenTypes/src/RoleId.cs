@@ -78,8 +78,8 @@ namespace Obroren.Types {
 		/// </summary>
 		/// <returns>The hash code.</returns>
 		public override int GetHashCode() {
-			// A default instance holds null, so this throws.
-			return _value.GetHashCode();
+			// A default instance holds null. ToString maps it to empty, and case is ignored as in ==.
+			return StringComparer.OrdinalIgnoreCase.GetHashCode(ToString());
 		}	
 
 
