@@ -155,7 +155,7 @@ namespace Obroren.Types {
 		/// </summary>
 		/// <returns>Hashcode of this object</returns>
 		public override int GetHashCode() {
-			return _value.GetHashCode();
+			return StringComparer.CurrentCultureIgnoreCase.GetHashCode(_value);
 		}
 
 		public int CompareTo(string other){
