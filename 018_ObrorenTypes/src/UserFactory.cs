@@ -35,7 +35,15 @@ namespace Obroren.Types
                     {
                         foreach (var sid in groupSids)
                         {
-                            string translatedSid = new SecurityIdentifier(sid).Translate(typeof(NTAccount)).ToString();
+                            string translatedSid;
+                            try
+                            {
+                                translatedSid = new SecurityIdentifier(sid).Translate(typeof(NTAccount)).ToString();
+                            }
+                            catch (IdentityNotMappedException)
+                            {
+                                continue;
+                            }
                             var splitTranslatedSidString = translatedSid.Split('\\');
                             // Translated names usually read "DOMAIN\Group". The prefix is dropped
                             // so the role is just "Group". A name without a backslash is kept
