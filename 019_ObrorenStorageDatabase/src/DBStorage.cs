@@ -270,7 +270,15 @@ namespace Obroren.Storage.Database
             if (resource == null)
                 throw new ObrorenException(HttpStatusCode.NotFound, "resource not found.");
 
-            var fileContent = await ContentOperations.ReadBlopAsync(resource.CheckSum);
+            var versionCheckSum = resource.CheckSum;
+            if (!string.IsNullOrEmpty(version) && version != resource.VersionLabel)
+            {
+                var storedVersion = await dbContext.ResourceVersions.AsAsyncEnumerable().FirstOrDefaultAsync(v => v.FullPath == resourcePath && v.VersionLabel == version);
+                if (storedVersion != null)
+                    versionCheckSum = storedVersion.CheckSum;
+            }
+
+            var fileContent = await ContentOperations.ReadBlopAsync(versionCheckSum);
 
             var start = 0L;
             long length = fileContent.Length;
@@ -442,7 +450,8 @@ namespace Obroren.Storage.Database
                 throw new ObrorenException(HttpStatusCode.PreconditionFailed, "workspace copy not found.");
 
             // With keepOld the current content becomes an archived version that names the new
-            // label as its successor. Otherwise the current blob is dropped after the save.
+            // label as its successor. Otherwise the current blob is dropped after the save, unless
+            // the working copy uses the same blob.
             if (keepOld)
             {
                 resource.Versions.Add(new ResourceVersion
@@ -457,7 +466,7 @@ namespace Obroren.Storage.Database
                     SuccessorVersionLabel = versionLabel
                 });
             }
-            else
+            else if (resource.CheckSum != copy.CheckSum)
             {
                 deleteBlopCheckSum = resource.CheckSum;
             }
@@ -609,6 +618,9 @@ namespace Obroren.Storage.Database
             if (oldContainer == null)
                 throw new ObrorenException(HttpStatusCode.NotFound, "Source Container not found.");
 
+            await dbContext.Entry(oldContainer).Collection(r => r.Properties).LoadAsync();
+            await dbContext.Entry(oldContainer).Collection(r => r.Logs).LoadAsync();
+
             dbContext.Resources.Add(new Resource
             {
                 FullPath = targetContainerPath,
@@ -653,6 +665,10 @@ namespace Obroren.Storage.Database
             var oldEntry = await dbContext.Resources.AsAsyncEnumerable().FirstOrDefaultAsync(r => r.FullPath == sourcePath && !r.IsCollection);
             if (oldEntry == null)
                 throw new ObrorenException(HttpStatusCode.NotFound, "Source Entry not found.");
+
+            await dbContext.Entry(oldEntry).Collection(r => r.Versions).LoadAsync();
+            await dbContext.Entry(oldEntry).Collection(r => r.Properties).LoadAsync();
+            await dbContext.Entry(oldEntry).Collection(r => r.Logs).LoadAsync();
 
             var targetEntryPath = targetCollectionPath + "/" + targetName;
             // Any row at the target path, file or collection, blocks the move.
