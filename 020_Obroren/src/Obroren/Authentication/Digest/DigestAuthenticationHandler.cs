@@ -102,6 +102,11 @@ namespace Obroren.Authentication.Digest
 
                 if (validateCredentialsContext.Result != null)
                 {
+                    if (!validateCredentialsContext.Result.Succeeded)
+                    {
+                        return validateCredentialsContext.Result;
+                    }
+
                     return AuthenticateResult.Success(new AuthenticationTicket(validateCredentialsContext.Principal, Scheme.Name));
                 }
 
