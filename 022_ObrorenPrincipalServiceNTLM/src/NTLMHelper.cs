@@ -87,7 +87,7 @@ namespace Obroren.PrincipalService.NTLM
         public static bool IsUserExistsFromMachine(UserId userId, string machineName)
         {
             var accountName = userId.ToString().Split('@');
-            using (var context = new PrincipalContext(ContextType.Machine))
+            using (var context = new PrincipalContext(ContextType.Machine, machineName))
             {
                 return UserPrincipal.FindByIdentity(context, System.DirectoryServices.AccountManagement.IdentityType.SamAccountName, accountName[0]) != null;
             }
