@@ -37,6 +37,7 @@ public static class FileSystem
         {
             throw new ObrorenException(HttpStatusCode.NotFound, AppErrorCode.DocumentNotFound, Resources.DocumentNotFound);
         }
+        FsIo.CheckResourceName(targetName);
         string directoryPath = FsIo.GetFilePath(mappedFileSystemPath, targetCollectionPath);
         string targetPath = IOHelper.JoinFileSystemPaths(directoryPath, targetName);
         FsIo.CheckPathsAreSame(sourceFileSystemPath, targetPath);
