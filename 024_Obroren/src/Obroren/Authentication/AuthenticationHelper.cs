@@ -52,9 +52,9 @@ namespace Obroren.Authentication
         {
             var option = new CookieOptions
             {
-                HttpOnly = false,
+                HttpOnly = true,
                 SameSite = SameSiteMode.Lax,
-                Secure = false
+                Secure = httpResponse.HttpContext.Request.IsHttps
             };
 
             httpResponse.Cookies.Append(principalServiceConfiguration.CookieName, jwt, option);
