@@ -121,10 +121,10 @@ namespace Obroren.Library.PreviewRendererService
                                     continue;
                                 }
                                 conversionCount++;
-                                (await Preview.PreviewRender.RenderAsync(_operationUser,
+                                await (await Preview.PreviewRender.RenderAsync(_operationUser,
                                         _contentConversionService, _repoServiceContainer.GetRepoService(currentItem.Path).GetContentOperation,
                                         (EntryPath)currentItem.Path, outputType))
-                                    .Match(async content =>
+                                    .MatchAsync(async content =>
                                         {
                                             await _previewCacheStorage.WriteAsync(currentItem.Id,
                                                 currentItem.VersionNumber, outputType, content);
@@ -143,6 +143,7 @@ namespace Obroren.Library.PreviewRendererService
                                                     );
                                                     break;
                                             }
+                                            return Task.CompletedTask;
                                         }
                                     );
 
