@@ -33,7 +33,7 @@ namespace Obroren.Library.DataLayer.Operations
 			(await GetResourceOperation.InternalRunAsync(entryPath)).Match(
 				resourceInfo =>
 				{
-					ActivityListener.WriteActivity(currentUser, resourceInfo.Id, entryPath, UserAction.UndoCheckOut, DateTime.UtcNow, string.Empty);
+					ActivityListener.WriteActivity(currentUser, resourceInfo.Id, entryPath, UserAction.CheckOut, DateTime.UtcNow, string.Empty);
 				},
 				exception => { throw exception; });
 			return result;
