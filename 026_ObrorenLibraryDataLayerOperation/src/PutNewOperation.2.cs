@@ -118,7 +118,7 @@ namespace Obroren.Library.DataLayer.Operations
                 await storageJob(entryPath);
 
                 // update properties
-                if (desc.Length > 0)
+                if (!string.IsNullOrEmpty(desc))
                     await Storage.SetPropertyValueAsync(entryPath, PropertyNames.Description, desc);
 
                 // The owner is always set to the caller, even when an existing document was
