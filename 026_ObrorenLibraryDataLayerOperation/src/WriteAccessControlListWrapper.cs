@@ -60,7 +60,7 @@ public sealed class WriteAccessControlListWrapper : OperationWrapper,
       ActivityListener.WriteActivity(currentUser,
                                      resourceInfo.Id,
                                      resourceInfo.Path,
-                                     UserAction.GetAccessControlInformation,
+                                     UserAction.ReplaceAccessControlInformation,
                                      DateTime.UtcNow,
                                      payload);
       return resourceInfo;
