@@ -112,7 +112,7 @@ namespace Obroren.HttpHandlers
                 return;
             }
 
-            if (xDoc.Root.Elements().FirstOrDefault(e => e.Name.LocalName == "propnames") != null)
+            if (xDoc.Root.Elements().FirstOrDefault(e => e.Name.LocalName == "propname" || e.Name.LocalName == "propnames") != null)
             {
                 _propertyRqType = PropertyRqType.PropertyNames;
                 return;
