@@ -69,7 +69,7 @@ namespace PlugInHelper
             List<Assembly> assemblies = new();
             foreach (KeyValuePair<Type, Assembly> kv in types)
             {
-                assemblies.Add(kv.Value);
+                if (!assemblies.Contains(kv.Value)) assemblies.Add(kv.Value);
             }
 
             var configuration = new ContainerConfiguration();
