@@ -1133,9 +1133,9 @@ namespace Obroren.Storage.ServiceContainer
                 }
 
                 // The directory is removed before the storage is unmounted. The unmount key is the
-                // name wrapped in slashes.
+                // lowercased name wrapped in slashes.
                 directoryRepo.Delete(true);
-                this.UnMountStorage("/" + repoName + "/");
+                this.UnMountStorage("/" + repoName.ToLowerInvariant() + "/");
 
                 return Task.FromResult<bool>(true);
             }
