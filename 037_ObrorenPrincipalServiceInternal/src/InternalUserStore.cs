@@ -3,6 +3,7 @@ using Obroren.Types;
 using System.Linq;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net;
 using Obroren.HelperLibrary;
 using System.Threading;
@@ -157,7 +158,7 @@ namespace Obroren.PrincipalService.Internal
                     userClaims.Remove(clainmName);
                 }
             }
-            userClaims.Add(clainmName, v);
+            userClaims[clainmName] = v;
         }
 
         Task IUserStore.DeleteAsync(IUserInfo currentUser, UserId userId)
@@ -471,7 +472,7 @@ namespace Obroren.PrincipalService.Internal
 
                 return false;
             }
-            var expirationDateValid = DateTime.TryParse(resetInfo["ExpirationDate"], out DateTime expirationDate);
+            var expirationDateValid = DateTime.TryParse(resetInfo["ExpirationDate"], CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out DateTime expirationDate);
             if (!expirationDateValid)
             {
                 await _storage.RemovePropertyAsync(userName, _propertyPasswordResetCode);
