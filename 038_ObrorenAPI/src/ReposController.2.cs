@@ -72,11 +72,11 @@ namespace Obroren.API
             }
             catch (ObrorenException dex)
             {
-                return Task.FromResult(this.RenderError(dex));
+                return Task.FromResult<IActionResult>(this.RenderError(dex));
             }
             catch (Exception ex)
             {
-                return Task.FromResult(this.RenderError(ex));
+                return Task.FromResult<IActionResult>(this.RenderError(ex));
             }
         }
 
@@ -89,11 +89,11 @@ namespace Obroren.API
             }
             catch (ObrorenException dex)
             {
-                return Task.FromResult(this.RenderError(dex));
+                return Task.FromResult<IActionResult>(this.RenderError(dex));
             }
             catch (Exception ex)
             {
-                return Task.FromResult(this.RenderError(ex));
+                return Task.FromResult<IActionResult>(this.RenderError(ex));
             }
         }
 
@@ -181,7 +181,7 @@ namespace Obroren.API
 
                 await _repoServiceContainer.GetRepoService(containerPath).DeleteOperation.RunAsync(user, resourcePath, CancellationToken.None);
 
-                return StatusCode(StatusCodes.Status204NoContent, "deleted");
+                return StatusCode(StatusCodes.Status204NoContent);
 
             }
             catch (ObrorenException dex)
