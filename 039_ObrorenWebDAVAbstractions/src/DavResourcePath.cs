@@ -47,7 +47,7 @@ public abstract class DavResourcePath : IDavResourcePath, IEquatable<string>
     string IDavResourcePath.Value
     {
         get => _path ?? string.Empty;
-        set => RegulatePath(value);
+        set => _path = RegulatePath(value);
     }
 
     bool IDavResourcePath.IsCollectionPath => IsCollectionPath;
@@ -142,13 +142,13 @@ public abstract class DavResourcePath : IDavResourcePath, IEquatable<string>
 
     public override int GetHashCode()
     {
-        return Value.GetHashCode();
+        return StringComparer.CurrentCultureIgnoreCase.GetHashCode(Value);
     }
 
     public static DavResourcePath Create(string path)
     {
-        // The type is picked on the raw string, before normalization.
-        if (!path.EndsWith("/", StringComparison.Ordinal))
+        // The type is picked on the normalized string.
+        if (!RegulatePath(path).EndsWith("/", StringComparison.Ordinal))
         {
             return new DavEntryPath(path);
         }
