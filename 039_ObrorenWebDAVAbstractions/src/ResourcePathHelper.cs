@@ -11,7 +11,7 @@ internal static class ResourcePathHelper
     {
         // The extension keeps its dot: "/a/b.txt" gives ".txt".
         var pos = resourceName.LastIndexOf('.');
-        if (pos > -1)
+        if (pos > -1 && pos > resourceName.LastIndexOf('/'))
         {
             return resourceName[pos..];
         }
@@ -22,7 +22,7 @@ internal static class ResourcePathHelper
         var pos = resourceName.LastIndexOf('/');
         if (pos > -1)
         {
-            return resourceName[pos..];
+            return resourceName[(pos + 1)..];
         }
         return resourceName;
     }
