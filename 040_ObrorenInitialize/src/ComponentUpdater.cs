@@ -67,7 +67,7 @@ public static class ComponentUpdater
             return;
         }
 
-        var repoUri = new Uri(UpdateBaseUri, $"/repo/{componentInfo.Name}/{componentInfo.Version}.zip");
+        var repoUri = new Uri(UpdateBaseUri, $"repo/{componentInfo.Name}/{componentInfo.Version}.zip");
         var componentZip = await ComponentHelper.GetFileContentFromWebSiteAsync(logger, repoUri);
         if (componentZip.Length == 0)
         {
