@@ -49,7 +49,7 @@ public readonly struct UserId(string value) : IEquatable<string>
     {
         // Uses the same ignore-case rule as ==, so ids that differ only in case hash alike and
         // match as dictionary keys.
-        return StringComparer.OrdinalIgnoreCase.GetHashCode(_value);
+        return StringComparer.OrdinalIgnoreCase.GetHashCode(ToString());
     }
 
     public static bool operator ==(UserId x, UserId y)
@@ -206,7 +206,7 @@ public readonly struct RoleId(string value) : IEquatable<string>, ISerializable
 
     public override int GetHashCode()
     {
-        return StringComparer.OrdinalIgnoreCase.GetHashCode(_value);
+        return StringComparer.OrdinalIgnoreCase.GetHashCode(ToString());
     }
 
     public static bool operator ==(RoleId x, RoleId y)
