@@ -53,6 +53,7 @@ namespace Obroren.Library.Preview
 
 				versions.TryGetValue(versionNumber, out var version);
 				entVersion = version?.CheckSum ?? string.Empty;
+				checkSum = entVersion;
 				var len = version?.ContentLength ?? 0;
 			}
 			else
