@@ -139,15 +139,22 @@ namespace Obroren.Web.DAV.Server
             // Items are stored as "path|checkSum". An identical pair already waiting is not queued
             // twice.
             var que = path +"|" + (checkSum ?? string.Empty);
-            if (!_previewCreateQue.Contains(que))
+            lock (_previewCreateQue)
             {
-                _previewCreateQue.Enqueue(que);
+                if (!_previewCreateQue.Contains(que))
+                {
+                    _previewCreateQue.Enqueue(que);
+                }
             }
         }
 
         private (string path,  string checkSum) DequeItemFromPreviewQue()
         {
-            string item = _previewCreateQue.Dequeue();
+            string item;
+            lock (_previewCreateQue)
+            {
+                item = _previewCreateQue.Dequeue();
+            }
             // The first part is the path and the second the checksum, matching the format built in
             // AddPathToQueue.
             var parts = item.Split('|');
