@@ -40,14 +40,21 @@ namespace Obroren.SettingStoreService
         }
 
         /// <summary>
-        /// Unlike the entry overload, this one does not catch. Forbidden and NotFound propagate as
-        /// exceptions.
+        /// Like the entry overload, this one catches, so Forbidden and NotFound come back as
+        /// Left.
         /// </summary>
         public Either<ObrorenException, IContainer> GetResource(UserInfo currentUser, ContainerPath resourcePath)
         {
-            if (_securityService.HasAdministrativeRole(currentUser) == false)
-                throw new ObrorenException(HttpStatusCode.Forbidden, Resources.AccessForbiddenForReadOnSource);
-            return Either<ObrorenException, IContainer>.Right(Run(resourcePath));
+            try
+            {
+                if (_securityService.HasAdministrativeRole(currentUser) == false)
+                    throw new ObrorenException(HttpStatusCode.Forbidden, Resources.AccessForbiddenForReadOnSource);
+                return Either<ObrorenException, IContainer>.Right(Run(resourcePath));
+            }
+            catch (ObrorenException exception)
+            {
+                return exception;
+            }
         }
 
         public IEntry Run(UserInfo currentUser, EntryPath entryPath)
