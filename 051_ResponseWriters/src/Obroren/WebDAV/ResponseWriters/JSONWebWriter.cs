@@ -86,9 +86,11 @@ public class JSONWebWriter : IWebWriter
 
     async Task IWebWriter.WriteObjectWithValueAsync(string elementName, bool partOfArray, string value)
     {
-        await ((IWebWriter)this).WriteStartObjectAsync(elementName, partOfArray);
+        if (!partOfArray)
+        {
+            await _jw.WritePropertyNameAsync(elementName);
+        }
         await _jw.WriteValueAsync(value);
-        await _jw.WriteEndObjectAsync();
     }
 
     Task IWebWriter.WriteElementStringAsync(string elementName, string value, string? ns)
