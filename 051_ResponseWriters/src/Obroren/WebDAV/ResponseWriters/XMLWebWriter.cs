@@ -51,6 +51,8 @@ public class XMLWebWriter : IWebWriter
     {
         if (disposing)
         {
+            _xmlw.FlushAsync().GetAwaiter().GetResult();
+            _xmlw.Dispose();
             if (_memStream is not null)
             {
                 _memStream.Flush();
