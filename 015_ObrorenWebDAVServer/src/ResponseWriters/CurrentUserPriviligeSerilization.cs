@@ -8,8 +8,8 @@ namespace Obroren.Web.DAV.Server.ResponseWriters
         #region Public Methods
 
         /// <summary>
-        /// A null set writes nothing. Each privilege becomes its own element directly in the array,
-        /// with no privilege wrapper around each one as in the ACL output.
+        /// A null set writes nothing. Each privilege is written inside its own privilege wrapper
+        /// in the array, as in the ACL output.
         /// </summary>
         public static void Serialize(IWebWriter rw, IEnumerable<Privilege> privileges)
         {
@@ -22,7 +22,9 @@ namespace Obroren.Web.DAV.Server.ResponseWriters
             rw.WriteStartArray("privilege");
             foreach (var privilege in privileges)
             {
-                rw.WriteStartObject((string)privilege, true);
+                rw.WriteStartObject("privilege", true);
+                rw.WriteStartObject((string)privilege);
+                rw.WriteEndObject();
                 rw.WriteEndObject();
             }
 
