@@ -40,9 +40,9 @@ namespace Obroren.Library.DataLayer.Operations
                     Properties.Resources.ResourceTypeHasNoVersionInformation
                 );
 
-            // List rights are enough to read the history. The feature check runs before this one,
+            // Read rights are required to read the history. The feature check runs before this one,
             // so unsupported repositories report PreconditionFailed even to users without access.
-            if (!await _authorizationService.HasRightAsync(currentUser, entryPath, GetOwnerAsync, _readAccessControlList.ReadResourceAclAsync, Privileges.List))
+            if (!await _authorizationService.HasRightAsync(currentUser, entryPath, GetOwnerAsync, _readAccessControlList.ReadResourceAclAsync, Privileges.Read))
                 throw new ObrorenException(System.Net.HttpStatusCode.Forbidden, Properties.Resources.AccessForbiddenForReadVersions);
 
             return await Storage.GetAllVersionsAsync(entryPath);
