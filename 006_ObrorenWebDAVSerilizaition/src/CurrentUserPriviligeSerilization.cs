@@ -8,8 +8,8 @@ namespace Obroren.WebDAV.Serilizaition
     public static class CurrentUserPriviligeSerilization
     {
         /// <summary>
-        /// Each privilege becomes an empty element named after it; a failed lookup writes a status
-        /// entry inside the set instead.
+        /// Each privilege becomes an empty element named after it inside its own privilege wrapper,
+        /// as in the ACL output; a failed lookup writes a status entry inside the set instead.
         /// </summary>
         public static async Task SerializeAsync(IWebWriter rw, Result<IEnumerable<string>> result)
         {
@@ -20,7 +20,9 @@ namespace Obroren.WebDAV.Serilizaition
                     await rw.WriteStartArrayAsync("privilege");
                     foreach (var privilege in privileges)
                     {
-                        await rw.WriteStartObjectAsync(privilege, true);
+                        await rw.WriteStartObjectAsync("privilege", true);
+                        await rw.WriteStartObjectAsync(privilege, false);
+                        await rw.WriteEndObjectAsync();
                         await rw.WriteEndObjectAsync();
                     }
                     await rw.WriteEndArrayAsync();
