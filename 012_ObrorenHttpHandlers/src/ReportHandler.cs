@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Xml;
 using System.Xml.Linq;
 using Obroren.HelperLibrary;
 using Obroren.WebDAV.Abstractions;
@@ -51,7 +52,7 @@ namespace Obroren.HttpHandlers
                 };
 
                 // Parsing happens before versions are fetched. A body that is not well-formed XML
-                // throws, and the catch turns it into the error response.
+                // throws, and the catch turns it into a 400 response.
                 string rqType = ParseRequestBody(requestBody);
 
 
@@ -82,6 +83,10 @@ namespace Obroren.HttpHandlers
                     resultBody = ww.ToString();
                 }
                 return new FuncResponse(HttpStatusCode.MultiStatus, Resources.ReportCreatedSuccessfully, resultBody, WebDavHelper.AcceptTypeAsString(acceptType), headers);
+            }
+            catch (XmlException xe)
+            {
+                return new FuncResponse(HttpStatusCode.BadRequest, xe.Message, string.Empty, string.Empty);
             }
             catch (Exception e)
             {
