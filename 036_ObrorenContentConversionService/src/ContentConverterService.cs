@@ -63,7 +63,7 @@ namespace Obroren.ContentConversionService
                         // Keys take the form "input>output", lower-cased and trimmed, so "DOCX" to
                         // " PDF" becomes "docx>pdf". The first plug-in registered for a key wins;
                         // later plug-ins with the same pair are ignored.
-                        var conversionLookupKey = (inputType + ">" + loadedPlugin.OutputType).ToLower().Trim();
+                        var conversionLookupKey = (inputType + ">" + loadedPlugin.OutputType).ToLowerInvariant().Trim();
                         if (!_assemblyLookUp.ContainsKey(conversionLookupKey))
                         {
                             _assemblyLookUp[conversionLookupKey] = loadedPlugin;
