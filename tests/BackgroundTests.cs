@@ -96,6 +96,8 @@ public class BackgroundTests(ServerFixture server)
         var admin = await server.AdminAsync();
         var logs = await PollAsync(() => admin.GetStringAsync("/dapi/Repos/GetLogs/bglog/logged.txt?actionType=*"), "administrator");
         Assert.Contains("/bglog/logged.txt", logs);
+        await admin.SendAsync(new HttpRequestMessage(new HttpMethod("ACL"), "/bglog/logged.txt") { Content = new StringContent("<D:acl xmlns:D=\"DAV:\"><D:ace><D:principal><D:href>bgloguser</D:href></D:principal><D:grant><D:privilege><D:read/></D:privilege></D:grant></D:ace></D:acl>", Encoding.UTF8, "text/xml") });
+        Assert.Contains("bgloguser", await PollAsync(() => admin.GetStringAsync("/dapi/Repos/GetLogs/bglog/logged.txt?actionType=ReplaceAccessControlInformation"), "bgloguser"));
     }
 
     [Fact]

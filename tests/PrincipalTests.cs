@@ -29,6 +29,7 @@ public class PrincipalTests(ServerFixture server)
         var info = await client.GetStringAsync("/dapi/users/Info/prn_alice");
         Assert.Contains("Alicia", info);
         Assert.Contains("Smith", info);
+        Assert.Equal(HttpStatusCode.OK, (await client.PutAsync("/dapi/users/Claims/prn_alice", Json("{\"givenname\":\"\",\"surname\":\"Smith\"}"))).StatusCode);
         Assert.Contains("prn_alice", await client.GetStringAsync("/dapi/users/List"));
     }
 

@@ -47,6 +47,10 @@ public class WebDavMethodTests(ServerFixture server)
         var responses = json.RootElement.GetProperty("multistatus").GetProperty("response").EnumerateArray().ToList();
         Assert.Equal(new[] { "/davmpf/", "/davmpf/a.txt" }, responses.Select(r => r.GetProperty("href").GetString()));
         Assert.Equal(JsonValueKind.Object, responses[0].GetProperty("propstat").GetProperty("prop").GetProperty("resourcetype").GetProperty("collection").ValueKind);
+        var privileges = await admin.SendAsync(Req("PROPFIND", "/davmpf/", "<D:propfind xmlns:D=\"DAV:\"><D:prop><D:current-user-privilege-set/></D:prop></D:propfind>", "Depth: 0", "Accept: application/json"));
+        using var privilegeJson = JsonDocument.Parse(await privileges.Content.ReadAsStringAsync());
+        var privilegeSet = privilegeJson.RootElement.GetProperty("multistatus").GetProperty("response")[0].GetProperty("propstat").GetProperty("prop").GetProperty("current-user-privilege-set");
+        Assert.Equal(JsonValueKind.Object, privilegeSet.GetProperty("privilege")[0].GetProperty("all").ValueKind);
         var named = await admin.SendAsync(Req("PROPFIND", "/davmpf/a.txt", "<D:propfind xmlns:D=\"DAV:\"><D:prop><D:displayname/></D:prop></D:propfind>", "Depth: 0"));
         Assert.Equal("a.txt", XDocument.Parse(await named.Content.ReadAsStringAsync()).Descendants(D + "displayname").Single().Value);
         Assert.Equal(HttpStatusCode.BadRequest, (await admin.SendAsync(Req("PROPFIND", "/davmpf/a.txt", "<D:propfind xmlns:D=\"DAV:\"><D:prop>", "Depth: 0"))).StatusCode);
@@ -98,6 +102,9 @@ public class WebDavMethodTests(ServerFixture server)
     {
         var admin = await RepoAsync("davmcm", "a.txt");
         Assert.Equal(HttpStatusCode.Created, (await admin.SendAsync(Req("COPY", "/davmcm/a.txt", null, "Destination: /davmcm/b.txt"))).StatusCode);
+        Assert.Equal(HttpStatusCode.Created, (await admin.SendAsync(Req("COPY", "/davmcm/a.txt", null, "Destination: /davmcm/a+b.txt"))).StatusCode);
+        var listing = XDocument.Parse(await (await admin.SendAsync(Req("PROPFIND", "/davmcm/", null, "Depth: 1"))).Content.ReadAsStringAsync());
+        Assert.Contains("/davmcm/a+b.txt", listing.Descendants(D + "href").Select(h => h.Value));
         Assert.Equal(HttpStatusCode.Created, (await admin.SendAsync(Req("MKCOL", "/davmcm/sub/"))).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await admin.SendAsync(Req("MOVE", "/davmcm/b.txt", null, "Destination: /davmcm/sub/c.txt"))).StatusCode);
         Assert.Equal("0123456789", await admin.GetStringAsync("/davmcm/sub/c.txt"));
@@ -170,6 +177,7 @@ public class WebDavMethodTests(ServerFixture server)
         var hrefs = XDocument.Parse(await report.Content.ReadAsStringAsync()).Root!.Elements(D + "response").Select(r => r.Element(D + "href")!.Value).ToList();
         Assert.Equal(2, hrefs.Count);
         Assert.Equal(checkin.Headers.Location!.OriginalString, hrefs[1]);
+        Assert.Equal(HttpStatusCode.BadRequest, (await admin.SendAsync(Req("REPORT", "/davmvc/a.txt"))).StatusCode);
         Assert.Equal(HttpStatusCode.PreconditionFailed, (await admin.SendAsync(Req("RESTORE", "/davmvc/a.txt"))).StatusCode);
     }
 
