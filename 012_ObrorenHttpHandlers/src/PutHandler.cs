@@ -51,11 +51,11 @@ namespace Obroren.HttpHandlers
                 await context.Request.Body.CopyToAsync(fileStream, cancellationToken);
             }
 
-            bool IfNonMatchParam = WebDavHelper.GetIfNonMatchParamExists(context);
+            bool overWrite = WebDavHelper.GetIfNonMatchParamMissing(context);
             string description = WebDavHelper.GetDescription(context);
             string versionComment = WebDavHelper.GetComment(context);
 
-            IFuncResponse funcResponse = await StoreResourceAsync(context, context.User, new DavEntryPath(resourcePath.Value), tempFilePath, IfNonMatchParam, description, versionComment);
+            IFuncResponse funcResponse = await StoreResourceAsync(context, context.User, new DavEntryPath(resourcePath.Value), tempFilePath, overWrite, description, versionComment);
 
             // An IOException on delete is ignored so the store result is still returned.
             try

@@ -291,7 +291,7 @@ namespace Obroren.Web.DAV.Server
             return false;
         }
 
-        public static bool GetIfNonMatchParamExists(HttpContext context)
+        public static bool GetIfNonMatchParamMissing(HttpContext context)
         {
             if (GetIfNonMatchParam(context) != null)
                 return false;

@@ -37,7 +37,7 @@ namespace Obroren.Web.DAV.Server.Handlers
             Encoding requestEncoding = WebDavHelper.GetRequestEncoding(context);
             byte[] fileContent = GetRequestInput(context);
             // overWrite reaches only PutNewOperation; the existing-entry branch does not use it.
-            bool overWrite = WebDavHelper.GetIfNonMatchParamExists(context);
+            bool overWrite = WebDavHelper.GetIfNonMatchParamMissing(context);
 
             return Run(context, serviceList, currentUser, new EntryPath(resourcePath.Value), fileContent, requestContentType, requestEncoding, overWrite);
         }

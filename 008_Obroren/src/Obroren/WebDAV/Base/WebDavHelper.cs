@@ -410,9 +410,9 @@ public static class WebDavHelper
     }
 
     /**
-     * Check for the existence of the If-None-Match parameter in the request header  
+     * Check for the absence of the If-None-Match parameter in the request header  
      */
-    public static bool GetIfNonMatchParamExists(HttpContext context)
+    public static bool GetIfNonMatchParamMissing(HttpContext context)
     {
         // Returns true only when If-None-Match is absent from both the header and the
         // X-If-None-Match query value.
