@@ -359,17 +359,17 @@ public static class FileSystem
 
     private static string GetFileDateSum(string filePath)
     {
-        (DateTime creationTimeUtc, DateTime modificationTimeUtc, _, _, _) = FsIo.GetFileInfo(filePath);
-        // Modification ticks come first, then creation ticks, joined by a comma, for example "M,C"
+        (DateTime lastWriteTime, DateTime creationTime, _, _, _) = FsIo.GetFileInfo(filePath);
+        // Creation ticks come first, then last-write ticks, joined by a comma, for example "C,W"
         // where both are invariant culture tick counts. Restamping either time changes the
         // checksum.
-        return modificationTimeUtc.Ticks.ToString(CultureInfo.InvariantCulture) + "," + creationTimeUtc.Ticks.ToString(CultureInfo.InvariantCulture);
+        return creationTime.Ticks.ToString(CultureInfo.InvariantCulture) + "," + lastWriteTime.Ticks.ToString(CultureInfo.InvariantCulture);
     }
 
     private static string GetDirectoryDateSum(string dirPath)
     {
-        (_, DateTime modificationTimeUtc, _, _) = FsIo.GetDirectoryInfo(dirPath);
-        return modificationTimeUtc.Ticks.ToString(CultureInfo.InvariantCulture);
+        (_, DateTime creationTime, _, _) = FsIo.GetDirectoryInfo(dirPath);
+        return creationTime.Ticks.ToString(CultureInfo.InvariantCulture);
     }
 
     public static IList<ResourcePath> GetSubItems(string mappedFileSystemPath, ContainerPath collectionPath)
@@ -453,7 +453,7 @@ public static class FileSystem
     private static async Task<Result<IResourceInfo>> GetDocumentInfoAsync(string mappedFileSystemPath, ResourcePath resourcePath)
     {
         string fileSystemPath = FsIo.GetFilePath(mappedFileSystemPath, resourcePath);
-        (DateTime creationTimeUtc, DateTime modificationTimeUtc, long size, bool hidden, bool readOnly) = FsIo.GetFileInfo(fileSystemPath);
+        (DateTime lastWriteTime, DateTime creationTime, long size, bool hidden, bool readOnly) = FsIo.GetFileInfo(fileSystemPath);
 
         (string hash, string hashOfPublishedItemsOnly) = await GetItemSumAsync(fileSystemPath);
 
@@ -466,7 +466,7 @@ public static class FileSystem
             guid = Guid.NewGuid();
             await SetPropertyValueAsync(mappedFileSystemPath, resourcePath, "id", guid.ToString());
         }
-        return Result<IResourceInfo>.Ok(new ResourceInfo(guid, (EntryPath)resourcePath, modificationTimeUtc, creationTimeUtc, hidden, readOnly, size, hashOfPublishedItemsOnly, hash, publishedVersionInfo.VersionNumber));
+        return Result<IResourceInfo>.Ok(new ResourceInfo(guid, (EntryPath)resourcePath, creationTime, lastWriteTime, hidden, readOnly, size, hashOfPublishedItemsOnly, hash, publishedVersionInfo.VersionNumber));
     }
 
     public static void Move(string mappedFileSystemPath, ResourcePath sourcePath, ContainerPath targetCollectionPath, string targetName)
