@@ -119,7 +119,7 @@ namespace TelveLin
                 {
                     await WriteContentResultAsync(context, funcResponse);
                 }
-                _logger.LogDebug((string)(davHandler.HttpMethod + ":" + resourcePath.Value));
+                _logger.LogDebug(davHandler.HttpMethod + ":" + resourcePath.Value);
             }
             catch (DAVException dex)
             {
@@ -142,7 +142,7 @@ namespace TelveLin
         private async Task ProduceObrorenErrorResultAsync(HttpContext context, DAVException dex,
     string httpMethod, string resourcePath)
         {
-            _logger.LogDebug((string)(httpMethod + " : " + resourcePath));
+            _logger.LogDebug(httpMethod + " : " + resourcePath);
 
             if (context.Response.HasStarted)
                 return;
