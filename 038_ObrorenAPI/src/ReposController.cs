@@ -41,8 +41,8 @@ public class ReposController : DapiController {
         try {
             List<IResourceInfo> repoList = new();
             ResourcePath rootPath = ResourcePath.Create("/");
-            // Every repository's info is read through the root's service, using a container path
-            // built from the bare repository name.
+            // Every repository's info is read through the root's service, using the repository's
+            // own path from ExistingRepos, such as /docs/.
             IDCServices rootService = _repoServiceContainer.GetRepoService(rootPath.GetRoot());
             IUserInfo user = UserInfo.CreateFromClaimsPrincipal(HttpContext.User);
             // A repository whose info lookup yields nothing is left out rather than failing the
