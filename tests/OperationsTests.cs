@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Obroren.Tests;
 
-/// <summary>026 LibraryService operations, run through the running program's IDCServices.</summary>
+/// <summary>Obroren.Library LibraryService operations, run through the running program's IDCServices.</summary>
 [Collection("Server")]
 public class OperationsTests(ServerFixture server)
 {

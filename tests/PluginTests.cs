@@ -20,7 +20,7 @@ public class PluginTests(ServerFixture server)
     [Fact]
     public async Task Converter_plug_in_is_found_and_run_for_its_input_type_and_its_defaults_and_schema_are_stored()
     {
-        // The running program's service, loading the thumbnail plug-in (042) deployed under its PlugInsLocation.
+        // The running program's service, loading the thumbnail plug-in (Obroren.ContentConverters.ImageThumnailCreator) deployed under its PlugInsLocation.
         var service = ((WebApplicationFactory<Program>)server).Services.GetRequiredService<IContentConversionService>();
         Assert.Contains("png", service.GetTypesByOutput("tmb.jpg"));
         Assert.Contains("tmb.jpg", service.GetTypesByInput("PNG"));

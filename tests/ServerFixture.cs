@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Obroren.Tests;
 
-/// <summary>The running program (002 Program) on temp folders; one instance shared by the "Server" collection.</summary>
+/// <summary>The running program (Obroren.Server Program) on temp folders; one instance shared by the "Server" collection.</summary>
 public sealed class ServerFixture : WebApplicationFactory<Program>
 {
     public const string ResetCode = "ResetMe2024";

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Obroren.Tests;
 
-/// <summary>The running program's storage container (035) with the file-system engine (023) loaded as a plug-in.</summary>
+/// <summary>The running program's storage container (Obroren.Storage.ServiceContainer) with the file-system engine (Obroren.Storage.FileSystem) loaded as a plug-in.</summary>
 [Collection("Server")]
 public class StorageTests(ServerFixture server)
 {

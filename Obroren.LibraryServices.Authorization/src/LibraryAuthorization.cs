@@ -4,7 +4,7 @@ using Obroren.SecurityService;
 namespace Obroren.LibraryServices.Authorization
 {
     /// <summary>
-    /// The library's ISecurity: 009's Security with the built-in admin user and role named by the
+    /// The library's ISecurity: Obroren.SecurityService's Security with the built-in admin user and role named by the
     /// authorization settings.
     /// </summary>
     public class LibraryAuthorization : Security

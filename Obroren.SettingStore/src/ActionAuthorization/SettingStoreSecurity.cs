@@ -4,7 +4,7 @@ using Obroren.SecurityService;
 namespace Obroren.SettingStore.ActionAuthorization
 {
     /// <summary>
-    /// The setting store's ISecurity: 009's Security with the built-in admin user and role named by
+    /// The setting store's ISecurity: Obroren.SecurityService's Security with the built-in admin user and role named by
     /// the authorization settings.
     /// </summary>
     public class SettingStoreSecurity : Security

@@ -1,5 +1,5 @@
 // Stand-in for System.DirectoryServices.AccountManagement (Windows only): principals are read from the
-// stand-in directory file (see StandInDirectory.cs). Only what 022's NTLM stores call is here.
+// stand-in directory file (see StandInDirectory.cs). Only what Obroren.PrincipalService.NTLM's NTLM stores call is here.
 namespace System.DirectoryServices.AccountManagement
 {
     public enum ContextType { Machine = 0, Domain = 1 }

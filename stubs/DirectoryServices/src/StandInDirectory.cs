@@ -1,4 +1,4 @@
-// Stand-in for the Windows directory (Active Directory / local machine accounts) that 022's NTLM stores query.
+// Stand-in for the Windows directory (Active Directory / local machine accounts) that Obroren.PrincipalService.NTLM's NTLM stores query.
 // It reads users and groups from a JSON file whose path is set by the setting
 // PrincipalServiceConfiguration:NtlmPrincipalServiceOptions:StandInDirectoryFile (AppContext data "Obroren.DirectoryStandIn").
 // Shape: { "Domain": "OBROREN", "Users": [ { "SamAccountName", "Password", "DisplayName", "GivenName", "Description",
