@@ -10,7 +10,7 @@ namespace Obroren.Initialize;
 public static class ComponentUpdater
 {
     // Set by the start from the setting Obroren:UpdateBaseUri.
-    public static Uri UpdateBaseUri = new("http://www.updates.example/app/");
+    public static Uri UpdateBaseUri = new("https://www.updates.example/app/");
 
     public static async Task UpdateComponentsAsync(ILogger logger, Version appVersion, IStartupSettings startupSettings)
     {
