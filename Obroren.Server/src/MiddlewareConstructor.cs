@@ -32,8 +32,8 @@ namespace Obroren.Server
         public static IApplicationBuilder UseObroren(this IApplicationBuilder builder)
         {
             return builder
-                .UseMvc()
                 .UseCors("ObrorenCorsPolicy")
+                .UseMvc()
                 .UseObrorenWebDAVMiddleware();
         }
     }
