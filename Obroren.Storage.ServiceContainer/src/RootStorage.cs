@@ -120,7 +120,7 @@ internal class RootStorage : IStorageService
             if (!IsCollectionExists(containerPath))
                 return Task.FromResult(ExistResult.None);
             else
-                return Task.FromResult(ExistResult.Entry);
+                return Task.FromResult(ExistResult.Collection);
         }
         catch (Exception ex)
         {
