@@ -91,13 +91,13 @@ namespace Obroren.Base
     }
 
     /// <summary>
-    /// Only GroupSid claims are read, so Role claims are not included. The query runs again on each
+    /// Reads the Role claims that CreateClaimsPrincipalX writes. The query runs again on each
     /// enumeration.
     /// </summary>
     public static IEnumerable<string> Roles(this ClaimsPrincipal claimsPrincipal)
     {
       IEnumerable<string> roles = claimsPrincipal.Claims
-        .Where(q => q.Type == ClaimTypes.GroupSid)
+        .Where(q => q.Type == ClaimTypes.Role)
         .Select(q => q.Value);
 
       return roles;
