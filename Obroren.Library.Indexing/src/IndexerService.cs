@@ -121,15 +121,21 @@ namespace Obroren.Library.Indexing
                     switch (status)
                     {
                         // The old entry is queued for removal before the new one is added. An
-                        // exception from fetching content here is not caught locally, so it ends
-                        // the pass and nothing batched is sent.
+                        // exception from fetching content is logged, and the pass goes on.
                         case IndexStatus.IndexedChanged:
                             removalList.Add((resource.Value.path, false));
                             addingList.RemoveAll(d => resource.Value.path == d.Path);
-                            var addingDocument = await getIndexingContent.Invoke(resource.Value.path, resource.Value.etag);
-                            if (addingDocument != null)
+                            try
                             {
-                                addingList.Add(addingDocument);
+                                var addingDocument = await getIndexingContent.Invoke(resource.Value.path, resource.Value.etag);
+                                if (addingDocument != null)
+                                {
+                                    addingList.Add(addingDocument);
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                logger.LogError(ex, $"Error occurred while adding item to the index. que item:[{resource.Value.path}].");
                             }
                             break;
                         case IndexStatus.NotIndexed:
