@@ -74,8 +74,10 @@ namespace Obroren.WebDAV.Serilizaition
             {
                 await rw.WriteStartObjectAsync("principal-collection-set", false);
                 // The principal collections are always the fixed paths /users/ and /roles/.
-                await rw.WriteElementStringAsync("href", "/users/");
-                await rw.WriteElementStringAsync("href", "/roles/");
+                await rw.WriteStartArrayAsync("href");
+                await rw.WriteObjectWithValueAsync("href", true, "/users/");
+                await rw.WriteObjectWithValueAsync("href", true, "/roles/");
+                await rw.WriteEndArrayAsync();
                 await rw.WriteEndObjectAsync();//principal-collection-set
             }
 

@@ -104,8 +104,10 @@ namespace Obroren.Web.DAV.Server.ResponseWriters
             if (propertyRq.HasProp("principal-collection-set", true))
             {
                 rw.WriteStartObject("principal-collection-set", false);
-                rw.WriteElementString("href", "/users/");
-                rw.WriteElementString("href", "/roles/");
+                rw.WriteStartArray("href");
+                rw.WriteObjectWithValue("href", true, "/users/");
+                rw.WriteObjectWithValue("href", true, "/roles/");
+                rw.WriteEndArray();
                 rw.WriteEndObject();
             }
 
