@@ -40,7 +40,7 @@ namespace Obroren.Library.DataLayer.Operations
 
 					// The string returned by the check-in is logged as VersionNumber.
 					var jsonObject = JsonConvert.SerializeObject(new { VersionNumber = commentResult });
-					ActivityListener.WriteActivity(currentUser, resourceInfo.Id, entryPath, UserAction.Edit,
+					ActivityListener.WriteActivity(currentUser, resourceInfo.Id, entryPath, UserAction.CheckInFile,
 						DateTime.UtcNow, jsonObject);
 				},
 				exception => { throw exception; });
