@@ -35,7 +35,7 @@ public sealed class SetReadOnlyAttributeOperation : ResourceOperation, ISetReadO
         {
             // The repository feature is checked first, so an unsupporting root answers 412
             // whatever the caller's rights.
-            if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.AllowToModifyOwner))
+            if (!Storage.IsRepositorySupport(resourcePath.GetRoot(), RepositoryFeature.AllowToModifyReadOnlyAttribute))
                 throw new ObrorenException(HttpStatusCode.PreconditionFailed,
                     AppErrorCode.AppCondition_NotSupported,
                     Resources.ResourcePropertiesCannotbeChangeInthisRepo);
