@@ -158,46 +158,53 @@ namespace Obroren.Indexer.LuceneCore
             {
                 var searcher = searchManager.Acquire();
 
-                // Walks every document id from 0 to MaxDoc - 1 and reads its stored fields.
-                var totalItems = searcher.IndexReader.MaxDoc;
-                var duplicate = new Dictionary<string, int>();
-                cancelToken.ThrowIfCancellationRequested();
-                for (int i = 0; i < totalItems; i++)
+                try
                 {
+                    // Walks every document id from 0 to MaxDoc - 1 and reads its stored fields.
+                    var totalItems = searcher.IndexReader.MaxDoc;
+                    var duplicate = new Dictionary<string, int>();
                     cancelToken.ThrowIfCancellationRequested();
-                    var doc = searcher.IndexReader.Document(i);
-
-                    if (doc != null)
+                    for (int i = 0; i < totalItems; i++)
                     {
-                        var path = doc.Get(LuceneServiceCommon.FULL_PATH);
-                        var etag = doc.Get(LuceneServiceCommon.FIELD_ETAG);
-                        // A document without a stored full path gives a null key, and ContainsKey
-                        // throws ArgumentNullException. For a repeated path, the ETag of the
-                        // document read last wins. Repeats with an unchanged ETag are only counted
-                        // in duplicate.
-                        if(all.ContainsKey(path))
+                        cancelToken.ThrowIfCancellationRequested();
+                        var doc = searcher.IndexReader.Document(i);
+
+                        if (doc != null)
                         {
-                            if (all[path] == etag)
+                            var path = doc.Get(LuceneServiceCommon.FULL_PATH);
+                            var etag = doc.Get(LuceneServiceCommon.FIELD_ETAG);
+                            // A document without a stored full path gives a null key, and ContainsKey
+                            // throws ArgumentNullException. For a repeated path, the ETag of the
+                            // document read last wins. Repeats with an unchanged ETag are only counted
+                            // in duplicate.
+                            if(all.ContainsKey(path))
                             {
-                                if (duplicate.ContainsKey(path))
+                                if (all[path] == etag)
                                 {
-                                    duplicate[path] += 1;
+                                    if (duplicate.ContainsKey(path))
+                                    {
+                                        duplicate[path] += 1;
+                                    }
+                                    else
+                                    {
+                                        duplicate.Add(path, 1);
+                                    }
                                 }
                                 else
                                 {
-                                    duplicate.Add(path, 1);
+                                    all[path] = etag;
                                 }
                             }
                             else
                             {
-                                all[path] = etag;
+                                all.Add(path, etag);
                             }
                         }
-                        else
-                        {
-                            all.Add(path, etag);
-                        }
                     }
+                }
+                finally
+                {
+                    searchManager.Release(searcher);
                 }
             }
 
@@ -228,7 +235,7 @@ namespace Obroren.Indexer.LuceneCore
 
         /// <summary>
         /// The result is MUST(scope) plus, when where elements exist, MUST(group). Inside the
-        /// group, each clause's occur usually comes from its logical operator.
+        /// group, each clause's occur comes from its logical operator.
         /// </summary>
         private static BooleanQuery QueryBuilder(Analyzer analyzer, SearchParameters searchParams)
         {
@@ -257,7 +264,7 @@ namespace Obroren.Indexer.LuceneCore
                         // The field name keeps its "meta." prefix.
                         if (double.TryParse(whereElement.Literal, out var tempLiteralMetaDouble))
                         {
-                            SearchByDoubleNumericField(tempBooleanQuery, Occur.MUST, whereElement.PropertyName, whereElement.ComparisonOperator, tempLiteralMetaDouble);
+                            SearchByDoubleNumericField(tempBooleanQuery, GetOccur(whereElement.LogicalOperator), whereElement.PropertyName, whereElement.ComparisonOperator, tempLiteralMetaDouble);
                         }
                         else if (DateTime.TryParse(whereElement.Literal, out var tempLiteralMetaDate))
                         {
@@ -268,7 +275,7 @@ namespace Obroren.Indexer.LuceneCore
                         }
                         else
                         {
-                            SearchByStringField(tempBooleanQuery, Occur.MUST, whereElement.PropertyName, whereElement.ComparisonOperator, whereElement.Literal.ToUpperIndexable());
+                            SearchByStringField(tempBooleanQuery, GetOccur(whereElement.LogicalOperator), whereElement.PropertyName, whereElement.ComparisonOperator, whereElement.Literal.ToUpperIndexable());
                         }
                     }
                     else if (whereElement.PropertyName.Equals(SearchFields.ResourceType, StringComparison.OrdinalIgnoreCase))
@@ -410,7 +417,7 @@ namespace Obroren.Indexer.LuceneCore
                 case ComparisonOperator.Equal:
                     {
                         Query tempQuery = new Lucene.Net.Search.TermQuery(new Term(fieldName, fieldvalue));
-                        booleanQuery.Add(tempQuery, Occur.MUST);
+                        booleanQuery.Add(tempQuery, occur);
                         break;
                     }
 
