@@ -267,7 +267,7 @@ namespace Obroren.PrincipalService.UserStoreService
             AuthenticationHelper.SetSessionCookie(HttpContext.Response, jwtToken, _principalServiceConfiguration);
             HttpContext.User = new ClaimsPrincipal(new ClaimsIdentity(ui.Claims(), "Form"));
             
-            return new OkObjectResult(jwt);
+            return new OkObjectResult(jwtToken);
          }
          catch (PrincipalServiceException pex)
          {
