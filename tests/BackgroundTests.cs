@@ -50,6 +50,8 @@ public class BackgroundTests(ServerFixture server)
         await server.Services.MetaDataOperations.SetMetaAsync(ServerFixture.Admin, doc.Path, "project", new() { ["code"] = "ibexmeta" });
         var found = await PollAsync(() => SearchAsync(admin, "/bgrepo/", Contains("ibexmeta")), "/bgrepo/report.txt");
         Assert.Single(found.Split("/bgrepo/report.txt").Skip(1));
+        // A "not" condition excludes: the document is not owned by nobody.
+        Assert.Contains("/bgrepo/report.txt", await SearchAsync(admin, "/bgrepo/", $"<D:and>{Contains("ibexmeta")}</D:and><D:not><D:eq><D:prop><D:owner/></D:prop><D:literal>nobody</D:literal></D:eq></D:not>"));
     }
 
     [Fact]

@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
 using System.Text.RegularExpressions;
 using netDumbster.smtp;
 using Xunit;
@@ -23,6 +24,12 @@ public class PrincipalTests(ServerFixture server)
         var signIn = await client.GetAsync($"/dapi/users/SignIn/administrator?password={ServerFixture.AdminPassword}");
         Assert.Equal(HttpStatusCode.OK, signIn.StatusCode);
         Assert.Contains(signIn.Headers.GetValues("Set-Cookie"), c => c.StartsWith("Obroren.Authentication="));
+        // The body is the token itself: a client without the cookie signs in with it, also from another origin.
+        var bearer = new HttpRequestMessage(HttpMethod.Get, "/dapi/users/List") { Headers = { { "Origin", "http://other.example" } } };
+        bearer.Headers.Authorization = new AuthenticationHeaderValue("Bearer", JsonSerializer.Deserialize<string>(await signIn.Content.ReadAsStringAsync()));
+        var listed = await server.CreateClient().SendAsync(bearer);
+        Assert.Equal(HttpStatusCode.OK, listed.StatusCode);
+        Assert.Equal("http://other.example", listed.Headers.GetValues("Access-Control-Allow-Origin").Single());
 
         Assert.Equal(HttpStatusCode.Created, (await client.PutAsync("/dapi/users/Add/prn_alice", Json("{\"givenname\":\"Alice\"}"))).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await client.PutAsync("/dapi/users/Claims/prn_alice", Json("{\"givenname\":\"Alicia\",\"surname\":\"Smith\"}"))).StatusCode);

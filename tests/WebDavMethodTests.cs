@@ -51,6 +51,10 @@ public class WebDavMethodTests(ServerFixture server)
         using var privilegeJson = JsonDocument.Parse(await privileges.Content.ReadAsStringAsync());
         var privilegeSet = privilegeJson.RootElement.GetProperty("multistatus").GetProperty("response")[0].GetProperty("propstat").GetProperty("prop").GetProperty("current-user-privilege-set");
         Assert.Equal(JsonValueKind.Object, privilegeSet.GetProperty("privilege")[0].GetProperty("all").ValueKind);
+        var collections = await admin.SendAsync(Req("PROPFIND", "/davmpf/", "<D:propfind xmlns:D=\"DAV:\"><D:prop><D:principal-collection-set/></D:prop></D:propfind>", "Depth: 0", "Accept: application/json"));
+        using var collectionsJson = JsonDocument.Parse(await collections.Content.ReadAsStringAsync());
+        Assert.Equal(new[] { "/users/", "/roles/" }, collectionsJson.RootElement.GetProperty("multistatus").GetProperty("response")[0].GetProperty("propstat").GetProperty("prop")
+            .GetProperty("principal-collection-set").GetProperty("href").EnumerateArray().Select(h => h.GetString()));
         var named = await admin.SendAsync(Req("PROPFIND", "/davmpf/a.txt", "<D:propfind xmlns:D=\"DAV:\"><D:prop><D:displayname/></D:prop></D:propfind>", "Depth: 0"));
         Assert.Equal("a.txt", XDocument.Parse(await named.Content.ReadAsStringAsync()).Descendants(D + "displayname").Single().Value);
         Assert.Equal(HttpStatusCode.BadRequest, (await admin.SendAsync(Req("PROPFIND", "/davmpf/a.txt", "<D:propfind xmlns:D=\"DAV:\"><D:prop>", "Depth: 0"))).StatusCode);
@@ -73,6 +77,7 @@ public class WebDavMethodTests(ServerFixture server)
         Assert.Equal(10, head.Content.Headers.ContentLength);
         Assert.Equal(HttpStatusCode.NoContent, (await admin.SendAsync(Req("DELETE", "/davmrw/sub/"))).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await admin.SendAsync(Req("HEAD", "/davmrw/sub/"))).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await admin.SendAsync(Req("HEAD", "/"))).StatusCode);
         var range = await admin.SendAsync(Req("GET", "/davmrw/a.txt", null, "Range: bytes=2-4"));
         Assert.Equal(HttpStatusCode.PartialContent, range.StatusCode);
         Assert.Equal("234", await range.Content.ReadAsStringAsync());
