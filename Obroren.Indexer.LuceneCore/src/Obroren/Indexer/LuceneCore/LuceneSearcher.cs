@@ -43,19 +43,24 @@ namespace Obroren.Indexer.LuceneCore
                 cancelToken.ThrowIfCancellationRequested();
 
                 var indexSearcher = searchManager.Acquire();
-                var query = QueryBuilder(analyzer, searchParams);
+                try
+                {
+                    var query = QueryBuilder(analyzer, searchParams);
 
-                cancelToken.ThrowIfCancellationRequested();
-                // Only the 1000 best-scoring hits are kept; further matches are dropped without
-                // any signal to the caller.
-                var hits = indexSearcher.Search(query, 1000);
-                cancelToken.ThrowIfCancellationRequested();
+                    cancelToken.ThrowIfCancellationRequested();
+                    // Only the 1000 best-scoring hits are kept; further matches are dropped without
+                    // any signal to the caller.
+                    var hits = indexSearcher.Search(query, 1000);
+                    cancelToken.ThrowIfCancellationRequested();
 
-                // SearchIterator is lazy: it is read here, while the searcher and its directory
-                // are open, and the searcher is then released.
-                var results = SearchIterator(indexSearcher, hits, cancelToken).ToList();
-                searchManager.Release(indexSearcher);
-                return results;
+                    // SearchIterator is lazy: it is read here, while the searcher and its directory
+                    // are open, and the searcher is then released, also when the search fails.
+                    return SearchIterator(indexSearcher, hits, cancelToken).ToList();
+                }
+                finally
+                {
+                    searchManager.Release(indexSearcher);
+                }
             }
             catch (ThreadAbortException)
             {
