@@ -165,14 +165,16 @@ namespace Obroren.Indexer.LuceneCore
 
                 try
                 {
-                    // Walks every document id from 0 to MaxDoc - 1 and reads its stored fields.
+                    // Walks every document id from 0 to MaxDoc - 1 and reads the stored fields of
+                    // each live one; deleted documents not yet merged away are skipped.
                     var totalItems = searcher.IndexReader.MaxDoc;
+                    var liveDocs = MultiFields.GetLiveDocs(searcher.IndexReader);
                     var duplicate = new Dictionary<string, int>();
                     cancelToken.ThrowIfCancellationRequested();
                     for (int i = 0; i < totalItems; i++)
                     {
                         cancelToken.ThrowIfCancellationRequested();
-                        var doc = searcher.IndexReader.Document(i);
+                        var doc = liveDocs == null || liveDocs.Get(i) ? searcher.IndexReader.Document(i) : null;
 
                         if (doc != null)
                         {
