@@ -56,22 +56,22 @@ namespace Obroren.Library.Indexing
                 this.indexer = new Indexer(
 
                     searchIndexer: searchIndexer,
-                    config: config,
+                    indexerConfiguration: config,
                     catalog: this.catalog,
-                    getResourceIndexingQue: crawlerListener.Where(c => c is IIndexingQue).FirstOrDefault() as IIndexingQue,
-                    storageService: storage,
+                    indexingQue: crawlerListener.Where(c => c is IIndexingQue).FirstOrDefault() as IIndexingQue,
+                    storage: storage,
                     getMetaDataCollectionOperation: getMetaDataCollectionOperation,
-                    resourceContent: getContent,
-                    getDocumentOperation: getResourceOperation
+                    getContent: getContent,
+                    getResourceOperation: getResourceOperation
                 );
 
                 this.searcher = new Searcher(
                     storage: storage,
                     searchIndexer: searchIndexer,
-                    config: this.indexerConfiguration,
-                    getResourceIndexingQue: crawlerListener.Where(c => c is IIndexingQue).FirstOrDefault() as IIndexingQue,
-                    resourceExists: resourceExistsOperation,
-                    checkExists: getResourceOperation
+                    indexerConfiguration: this.indexerConfiguration,
+                    indexQue: crawlerListener.Where(c => c is IIndexingQue).FirstOrDefault() as IIndexingQue,
+                    resourceExistsOperation: resourceExistsOperation,
+                    getResourceOperation: getResourceOperation
                 );
 
                 // The crawler receives the whole listener list, including the indexing queue
@@ -80,8 +80,8 @@ namespace Obroren.Library.Indexing
                 (
                     logger: this.indexerConfiguration.Logger,
                     crawlerQue: crawlerQue,
-                    crawlerListeners: crawlerListener,
-                    storageService: storage
+                    listeners: crawlerListener,
+                    storage: storage
                 );
 
 
@@ -103,7 +103,7 @@ namespace Obroren.Library.Indexing
         /// <returns>Result with the paths of the found resources. Please check exception for operation failure.</returns>
         public Result<IEnumerable<Result<ResourcePath>>> Run(SearchParameters searchParameters) => this.searcher.Search
         (
-            withSearchParameters: searchParameters
+            searchParams: searchParameters
         );
 
         /// <summary>
